@@ -1,0 +1,18 @@
+namespace Sybase.Data.AseClient
+{
+    internal class AseBulkCopyBusinessNonBulk : AseBulkCopyBusiness
+    {
+
+        internal AseBulkCopyBusinessNonBulk(AseBulkCopy bulkCopy, int batchSize)
+            : base(bulkCopy, batchSize)
+        {
+
+        }
+
+        //finalize
+        ~AseBulkCopyBusinessNonBulk()
+        {
+
+        }
+    }
+}
