@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Starts MariaDB on loopback (if it is not up) and makes the database and user that the tests and the README example use.
+set -eu
+if ! mariadb-admin ping >/dev/null 2>&1; then
+  mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld 2>/dev/null || true
+  [ -d /var/lib/mysql/mysql ] || mariadb-install-db --user=mysql >/dev/null
+  (mariadbd-safe --user=mysql --bind-address=127.0.0.1 >/dev/null 2>&1 &)
+  for _ in $(seq 60); do mariadb-admin ping >/dev/null 2>&1 && break; sleep 1; done
+fi
+mariadb -e "CREATE DATABASE IF NOT EXISTS asetest;
+CREATE USER IF NOT EXISTS 'ase'@'localhost' IDENTIFIED BY 'ase';
+CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
+GRANT ALL ON asetest.* TO 'ase'@'localhost';
+GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
