@@ -254,6 +254,43 @@ namespace Sybase.Data.AseClient
 		internal static extern  int CMD_SetDBRPC(IntPtr hCommand, [MarshalAs(UnmanagedType.LPWStr)] string stmt, Int32 numParams);
 
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_SetCommandEncryption(IntPtr hCommand, bool isEncrypted);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_GetCodePage(IntPtr hCommand, out int unilibCodePage);
+
+		/// <summary>
+		/// 'capacity' bounds the characters written into newCommandText.
+		/// </summary>
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int ModifyCommandTextForSchemaOnly([MarshalAs(UnmanagedType.LPWStr)] string commandText, [MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder newCommandText, int capacity);
+
+		// Bulk output API: the managed side builds the bulk PDUs and hands them over in pieces.
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_Begin(out IntPtr ppTdsOutput, IntPtr hCommand);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_WriteBytes(IntPtr pTdsOutput, byte[] bytes, int length);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_Flush(IntPtr pTdsOutput);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_Done(IntPtr pTdsOutput, bool isSucceeded);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_SendLastBulkPDU(IntPtr pTdsOutput, bool isSucceeded);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int CMD_SetHasStreamEnd(IntPtr hCommand, bool hasStreamEnd);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
+		internal static extern int IsCompatibleCharsetForBulkInsert(IntPtr pConnection, out int isValid);
+
+		[DllImport(UnmanagedDLL, EntryPoint="SetIsPassword", CharSet=CharSet.Unicode)]
+		internal static extern int SetIsPassword_Unmanaged(IntPtr pConnection, bool isPassword);
+
+		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
 		internal static extern int CMD_GetResultSet(IntPtr pCommand, out IntPtr ppResultSet, out int hasNextResult);
 
 		/// <summary>
