@@ -22,6 +22,7 @@ namespace Sybase.Data.AseClient
         /// 本AseDataReader对象对应的实现对象。
         /// </summary>
         internal Sybase.Data.AseClient1.AseDataReader oldReader;
+        internal string _missingKey;
 
         #endregion
 

@@ -36,6 +36,10 @@ namespace Sybase.Data.AseClient
 		/// from the given connection when there is one, otherwise from the provider's default
 		/// language.
 		/// </summary>
+		internal AseException(DriverMsgNumber msgNum) : this(msgNum, null)
+		{
+		}
+
 		internal AseException(DriverMsgNumber msgNum, AseConnection connection)
 		{
 			string language = "";

@@ -162,6 +162,9 @@ namespace Sybase.Data.AseClient
 		[DllImport(UnmanagedDLL, EntryPoint="CreateAseCommand", CharSet=CharSet.Unicode)]
 		internal static extern int CreateCommand(IntPtr pConnectionHandle,Int32 timeoutSec, out IntPtr pCommandHandle);
 
+		[DllImport(UnmanagedDLL, EntryPoint="CreateAseCommand", CharSet=CharSet.Unicode)]
+		internal static extern int CreateCommand(IntPtr pConnectionHandle,Int32 timeoutSec, bool commandEncryption, out IntPtr pCommandHandle);
+
 		[DllImport(UnmanagedDLL, EntryPoint="CloseAseCommand", CharSet=CharSet.Unicode)]
 		internal static extern int CloseCommand(IntPtr pConnectionHandle, IntPtr pCommandHandle);
 

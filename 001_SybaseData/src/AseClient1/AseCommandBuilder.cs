@@ -23,9 +23,9 @@ namespace Sybase.Data.AseClient1
 		private bool _pessimisticUpdate;
 		private DataTable _schema;
 		private ArrayList _keyColumns;
-		private AseCommand _insertCmd;
-		private AseCommand _deleteCmd;
-		private AseCommand _updateCmd;
+		private Sybase.Data.AseClient.AseCommand _insertCmd;
+		private Sybase.Data.AseClient.AseCommand _deleteCmd;
+		private Sybase.Data.AseClient.AseCommand _updateCmd;
 		private	bool _disposed;
 
 		internal void SetDataAdapter (AseDataAdapter adapter)
@@ -161,7 +161,7 @@ namespace Sybase.Data.AseClient1
 			}
 		}
 
-		public AseCommand GetInsertCommand () 
+		public Sybase.Data.AseClient.AseCommand GetInsertCommand () 
 		{
 			if (_insertCmd != null) 
 			{
@@ -171,7 +171,7 @@ namespace Sybase.Data.AseClient1
 			GetSchema();
 			CheckBaseTable();
 			CheckColumnName();
-			_insertCmd = new AseCommand();
+			_insertCmd = new Sybase.Data.AseClient.AseCommand();
 			_insertCmd.UpdatedRowSource = UpdateRowSource.None;
 			int parmssofar = 0;
 			string colname;
@@ -234,7 +234,7 @@ namespace Sybase.Data.AseClient1
 			return _insertCmd;
 		}
 
-		public AseCommand GetDeleteCommand () 
+		public Sybase.Data.AseClient.AseCommand GetDeleteCommand () 
 		{
 			if (_deleteCmd != null) 
 			{
@@ -248,7 +248,7 @@ namespace Sybase.Data.AseClient1
 			// with no condition.
 			CheckKeyColumn("DeleteCommand");
 
-			_deleteCmd = new AseCommand();
+			_deleteCmd = new Sybase.Data.AseClient.AseCommand();
 			_deleteCmd.UpdatedRowSource = UpdateRowSource.None;
 			StringBuilder sbdelete = new StringBuilder();
 
@@ -271,7 +271,7 @@ namespace Sybase.Data.AseClient1
 			return _deleteCmd;
 		}
 
-		public AseCommand GetUpdateCommand() 
+		public Sybase.Data.AseClient.AseCommand GetUpdateCommand() 
 		{
 			if (_updateCmd != null) 
 			{
@@ -286,7 +286,7 @@ namespace Sybase.Data.AseClient1
 			CheckKeyColumn("UpdateCommand");
 
 			// Generate the update command.
-			_updateCmd = new AseCommand();
+			_updateCmd = new Sybase.Data.AseClient.AseCommand();
 			_updateCmd.UpdatedRowSource = UpdateRowSource.None;
 			int parmssofar = 0;
 			string colname;
@@ -345,7 +345,7 @@ namespace Sybase.Data.AseClient1
 		/// Fills cmd.Parameters from the server's sp_sproc_columns result. The connection must
 		/// already be open and the command must be a stored procedure.
 		/// </summary>
-		public static void DeriveParameters(AseCommand cmd) 
+		public static void DeriveParameters(Sybase.Data.AseClient.AseCommand cmd) 
 		{
 			if (cmd.CommandType != CommandType.StoredProcedure) 
 			{
@@ -421,7 +421,7 @@ namespace Sybase.Data.AseClient1
 				}
 			}
 
-			using (AseCommand spcmd = new AseCommand(sprocedure, cmd.Connection))
+			using (Sybase.Data.AseClient.AseCommand spcmd = new Sybase.Data.AseClient.AseCommand(sprocedure, cmd.Connection))
 			{
 				try 
 				{
@@ -435,7 +435,7 @@ namespace Sybase.Data.AseClient1
 						spparm.Value = spowner;
 					}
 					
-					AseDataReader reader = spcmd.ExecuteReader();
+					Sybase.Data.AseClient.AseDataReader reader = spcmd.ExecuteReader();
 
 					bool first = true;
 					while (reader.Read()) 
@@ -553,7 +553,7 @@ namespace Sybase.Data.AseClient1
 		//
 		// Obtains a where clause sql statement
 		//
-		private string GenerateWhereClause(AseCommand cmd) 
+		private string GenerateWhereClause(Sybase.Data.AseClient.AseCommand cmd) 
 		{
 			int parmssofar = 0;
 			StringBuilder sb = new StringBuilder();
@@ -656,7 +656,7 @@ namespace Sybase.Data.AseClient1
 					opennow = true;
 				}
 
-				AseDataReader r = DataAdapter.SelectCommand.ExecuteReader(CommandBehavior.SchemaOnly);
+				Sybase.Data.AseClient.AseDataReader r = DataAdapter.SelectCommand.ExecuteReader(CommandBehavior.SchemaOnly);
 				_schema = r.GetSchemaTable();
 				r.Close();
 
@@ -754,7 +754,7 @@ namespace Sybase.Data.AseClient1
 		private void ChangeDb(string catalogname)
 		{
 			string sql = "use " + catalogname;
-			using (AseCommand usecmd = new AseCommand( sql, _adapter.SelectCommand.Connection ) ) 
+			using (Sybase.Data.AseClient.AseCommand usecmd = new Sybase.Data.AseClient.AseCommand( sql, _adapter.SelectCommand.Connection ) ) 
 			{
 				try 
 				{
@@ -813,7 +813,7 @@ namespace Sybase.Data.AseClient1
 
 			string selopt = "'R'";
 			string select = String.Format("sp_special_columns  {0}, NULL, NULL, {1}", tablename,selopt);
-			using (AseCommand spHelpIndexCmd = new AseCommand( select, _adapter.SelectCommand.Connection ) ) 
+			using (Sybase.Data.AseClient.AseCommand spHelpIndexCmd = new Sybase.Data.AseClient.AseCommand( select, _adapter.SelectCommand.Connection ) ) 
 			{
 				try 
 				{
@@ -825,7 +825,7 @@ namespace Sybase.Data.AseClient1
 						closenow = true;
 					}
 	
-					AseDataReader reader = spHelpIndexCmd.ExecuteReader();
+					Sybase.Data.AseClient.AseDataReader reader = spHelpIndexCmd.ExecuteReader();
 				
 					while (reader.Read()) 
 					{

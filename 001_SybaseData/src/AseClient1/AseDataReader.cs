@@ -52,7 +52,7 @@ namespace Sybase.Data.AseClient1
 		/// throws InvalidOperationException.
 		/// </summary>
 		internal bool _isClosed;
-		internal AseCommand _command;
+		internal Sybase.Data.AseClient.AseCommand _command;
 		internal CommandBehavior _commandBehavior;
         /// <summary>
         /// Marker for counts not known yet. _recordsAffected keeps it until the server reports a
@@ -194,7 +194,7 @@ namespace Sybase.Data.AseClient1
 		/// <param name="commandBehavior"></param>
 		internal AseDataReader(
             Sybase.Data.AseClient.AseDataReader realReader,
-			AseCommand command, 
+			Sybase.Data.AseClient.AseCommand command, 
 			CommandBehavior commandBehavior)
 		{
             thisReader = realReader;
@@ -305,7 +305,7 @@ namespace Sybase.Data.AseClient1
             // reset, and the new manager becomes current.
             if (rmtType == (byte)TdsTypesDefines.TDS_ROWFMT2)
             {
-                _rowManager = new RowManager(_inputStream, rmtType);
+                _rowManager = new RowManager(_inputStream, rmtType, _command._connection._impl._useAseDecimal);
                 _rowManager.Read();
 
                 _numOfRowsFetched = 0;
@@ -454,7 +454,7 @@ namespace Sybase.Data.AseClient1
                 OnTraceExitEvent("Close", null);
             }
 
-            AseConnection connection = null;
+            Sybase.Data.AseClient.AseConnection connection = null;
             // A disposed command is skipped. Otherwise the command is detached here and its
             // connection is returned, so the connection can still be closed.
             if (HaveCommand())
@@ -515,7 +515,7 @@ namespace Sybase.Data.AseClient1
                OnTraceExitEvent("Close", null);
            }
 
-           AseConnection connection = null;
+           Sybase.Data.AseClient.AseConnection connection = null;
            if (HaveCommand())
            {
                connection = this.DropCommand(isNeedUnregCmd);
@@ -533,7 +533,7 @@ namespace Sybase.Data.AseClient1
         /// Marks the reader closed only after connection.Close returns; if that call throws, the
         /// flag stays unchanged.
         /// </summary>
-        private void CloseConnection(AseConnection connection)
+        private void CloseConnection(Sybase.Data.AseClient.AseConnection connection)
         {
             connection.Close();
             _isClosed = true;
@@ -543,7 +543,7 @@ namespace Sybase.Data.AseClient1
         /// A bit test, so CloseConnection counts even when it is combined with other behavior
         /// flags.
         /// </summary>
-        private bool ShouldCloseConnection(AseConnection connection)
+        private bool ShouldCloseConnection(Sybase.Data.AseClient.AseConnection connection)
         {
             return (connection != null) && ((_commandBehavior & CommandBehavior.CloseConnection) > 0);
         }
@@ -552,9 +552,9 @@ namespace Sybase.Data.AseClient1
         /// Unregisters the outer reader from the command and forgets the command. After this, the
         /// trace helpers do nothing.
         /// </summary>
-        private AseConnection DropCommand(bool isNeedUnregCmd)
+        private Sybase.Data.AseClient.AseConnection DropCommand(bool isNeedUnregCmd)
         {
-            AseConnection connection = _command.Connection;
+            Sybase.Data.AseClient.AseConnection connection = _command.Connection;
             _command.UnregisterReader(thisReader);
            
             // Closes the command's TDS command and removes the command from the connection only
@@ -821,15 +821,15 @@ namespace Sybase.Data.AseClient1
                 dataRow["IsKey"] = col.IsKey();
                 dataRow["BaseServerName"] = "";
 
-                dataRow["BaseCatalogName"] = col.m_Catalog;
-                dataRow["BaseColumnName"] = col.m_Name;
-                dataRow["BaseSchemaName"] = col.m_Schema;
-                dataRow["BaseTableName"] = col.m_Table;
+                dataRow["BaseCatalogName"] = col._columnInfo._catalog;
+                dataRow["BaseColumnName"] = col._columnInfo._name;
+                dataRow["BaseSchemaName"] = col._columnInfo._schema;
+                dataRow["BaseTableName"] = col._columnInfo._table;
                 // DataType follows the same mapping as GetFieldType, including the switch to
                 // AseDecimal when the connection uses AseDecimal.
                 Type clrType = CTypeMap.GetTypeFromCType(col.GetDefaultCType());
 
-                if ((col.m_sqlType == SqlTypesDefines.SQL_CODE_DAY || col.m_sqlType == SqlTypesDefines.SQL_CODE_MONTH)
+                if ((col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_DAY || col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_MONTH)
                     && this._command._connection._impl._useAseDecimal
                     && clrType.Equals(typeof(decimal)))
                 {
@@ -841,13 +841,13 @@ namespace Sybase.Data.AseClient1
 
                 // Both money types report SQL_CODE_DAY as ProviderType; every other column reports
                 // its own SQL type.
-                if ((col.m_sqlType == SqlTypesDefines.SQL_MONEY) || (col.m_sqlType == SqlTypesDefines.SQL_SMALLMONEY))
+                if ((col._columnInfo._sqlType == SqlTypesDefines.SQL_MONEY) || (col._columnInfo._sqlType == SqlTypesDefines.SQL_SMALLMONEY))
                 {
                     dataRow["ProviderType"] = SqlTypesDefines.SQL_CODE_DAY;
                 }
                 else
                 {
-                    dataRow["ProviderType"] = col.m_sqlType;
+                    dataRow["ProviderType"] = col._columnInfo._sqlType;
                 }
 
                 dataRow["IsAliased"] = col.IsAliased();
@@ -1142,11 +1142,11 @@ namespace Sybase.Data.AseClient1
         {
             if (_readibleColInx != null)
             {
-                return _currentRowManager.GetTdsCol(_readibleColInx[index]).m_cType;
+                return _currentRowManager.GetTdsCol(_readibleColInx[index])._columnInfo._cType;
             }
             else
             {
-                return _currentRowManager.GetTdsCol(index).m_cType;
+                return _currentRowManager.GetTdsCol(index)._columnInfo._cType;
             }
         }
 
@@ -2316,7 +2316,7 @@ namespace Sybase.Data.AseClient1
 				throw new System.NullReferenceException();
 
 			if (this._isClosed == true)
-                throw new AseException(DriverMsgNumber.ERR_RESULTSET_DEAD, (AseConnection)null);
+                throw new AseException(DriverMsgNumber.ERR_RESULTSET_DEAD, (Sybase.Data.AseClient.AseConnection)null);
 
 			bool hasRead = false;
 			// A result without a rows format has nothing to read, so false is returned without
@@ -2478,23 +2478,23 @@ namespace Sybase.Data.AseClient1
                     // Text, image and unitext values start with a text pointer. A pointer length
                     // of 0 means the value is null and no data length follows; otherwise the
                     // pointer and the 8 bytes after it are skipped.
-                    if (col.m_type == TdsTypesDefines.TDS_IMAGE ||
-                        col.m_type == TdsTypesDefines.TDS_TEXT ||
-                        col.m_type == TdsTypesDefines.TDS_UNITEXT
+                    if (col._columnInfo._type == TdsTypesDefines.TDS_IMAGE ||
+                        col._columnInfo._type == TdsTypesDefines.TDS_TEXT ||
+                        col._columnInfo._type == TdsTypesDefines.TDS_UNITEXT
                         )
                     {
                         byte textPtrLength = _inputStream.ReadByte();
 
                         if (textPtrLength == 0)
                         {
-                            col.m_ImgTableName = null;
+                            col._columnInfo._imgTableName = null;
                             isNull = true;
 
                         }
                         else
                         {
                             _inputStream.ReadBytes((int)textPtrLength);
-                            col.m_ImgTableName = null;
+                            col._columnInfo._imgTableName = null;
                             _inputStream.ReadBytes(8);
                         }
 
@@ -2502,45 +2502,45 @@ namespace Sybase.Data.AseClient1
 
                     // BLOB values carry a serialization byte and a length-prefixed class name
                     // before a 4-byte data length.
-                    if (col.m_type == TdsTypesDefines.TDS_BLOB)
+                    if (col._columnInfo._type == TdsTypesDefines.TDS_BLOB)
                     {
-                        col.m_blobSerializeType = _inputStream.ReadByte();
+                        col._columnInfo._blobSerializeType = _inputStream.ReadByte();
                         short shortClassName = _inputStream.ReadShort();
                         if (shortClassName != 0)
                         {
                             _inputStream.ReadBytes(shortClassName);
-                            col.m_ClassName = null;
+                            col._columnInfo._className = null;
                         }
-                        col.m_dataLengthSize = 4;
+                        col._columnInfo._dataLengthSize = 4;
                     }
 
                     if (isNull == true)
                     {
-                        col.m_dataLength = 0;
+                        col._columnInfo._dataLength = 0;
                     }
                     else
                     {
                         // The length prefix is 1, 2 or 4 bytes wide; a width of 0 means a
                         // fixed-length type whose length is m_length.
-                        if (col.m_dataLengthSize == 1)
+                        if (col._columnInfo._dataLengthSize == 1)
                         {
-                            col.m_dataLength = _inputStream.ReadByte();
+                            col._columnInfo._dataLength = _inputStream.ReadByte();
                         }
-                        else if (col.m_dataLengthSize == 2)
+                        else if (col._columnInfo._dataLengthSize == 2)
                         {
-                            col.m_dataLength = _inputStream.ReadShort();
+                            col._columnInfo._dataLength = _inputStream.ReadShort();
                         }
-                        else if (col.m_dataLengthSize == 4)
+                        else if (col._columnInfo._dataLengthSize == 4)
                         {
-                            col.m_dataLength = _inputStream.ReadInt();
+                            col._columnInfo._dataLength = _inputStream.ReadInt();
                         }
-                        else if (col.m_dataLengthSize == 0)
+                        else if (col._columnInfo._dataLengthSize == 0)
                         {
-                            col.m_dataLength = col.m_length;
+                            col._columnInfo._dataLength = col._columnInfo._length;
                         }
                     }
 
-                    if (col.m_dataLength == 0)
+                    if (col._columnInfo._dataLength == 0)
                     {
                         _isNullOrLen[inx] = -1;
                         continue;
@@ -2579,21 +2579,21 @@ namespace Sybase.Data.AseClient1
             // Dispatches on the column's SQL type to a stream reader. The CLR type chosen here is
             // what GetValue returns and what the typed getters compare against. Integer types use
             // unsigned readers only when the C type is the unsigned one.
-            if (col.m_sqlType == SqlTypesDefines.SQL_BIT)
+            if (col._columnInfo._sqlType == SqlTypesDefines.SQL_BIT)
             {
                 this._currentRow[i] = _inputStream.ReadBoolean();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_TINYINT)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_TINYINT)
             {
 
                 _currentRow[i] = _inputStream.ReadByte();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_CODE_MINUTE
-                || col.m_sqlType == SqlTypesDefines.SQL_USMALLINT
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_MINUTE
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_USMALLINT
                 )
             {
                
-                if (col.m_cType == CTypes.SQL_C_USHORT)
+                if (col._columnInfo._cType == CTypes.SQL_C_USHORT)
                 {
                     this._currentRow[i] = _inputStream.ReadUInt16();
                 }
@@ -2603,10 +2603,10 @@ namespace Sybase.Data.AseClient1
                 }
 
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_CODE_HOUR
-                || col.m_sqlType == SqlTypesDefines.SQL_UINTEGER)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_HOUR
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_UINTEGER)
             {
-                if (col.m_cType == CTypes.SQL_C_ULONG)
+                if (col._columnInfo._cType == CTypes.SQL_C_ULONG)
                 {
                     this._currentRow[i] = _inputStream.ReadUInt32();
                 }
@@ -2615,11 +2615,11 @@ namespace Sybase.Data.AseClient1
                     this._currentRow[i] = _inputStream.ReadInt();
                 }
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_BIGINT
-                || col.m_sqlType == SqlTypesDefines.SQL_UBIGINT
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_BIGINT
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_UBIGINT
                 )
             {
-                if (col.m_cType == CTypes.SQL_C_UBIGINT)
+                if (col._columnInfo._cType == CTypes.SQL_C_UBIGINT)
                 {
                     this._currentRow[i] = _inputStream.ReadUInt64();
                 }
@@ -2629,52 +2629,52 @@ namespace Sybase.Data.AseClient1
                 }
 
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_CODE_YEAR_TO_MONTH)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_YEAR_TO_MONTH)
             {
                 _currentRow[i] = _inputStream.ReadFloat();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_CODE_SECOND
-                || col.m_sqlType == SqlTypesDefines.SQL_CODE_DAY_TO_HOUR)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_SECOND
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_DAY_TO_HOUR)
             {
                 _currentRow[i] = _inputStream.ReadDouble();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_BINARY
-                || col.m_sqlType == SqlTypesDefines.SQL_VARBINARY
-                || col.m_sqlType == SqlTypesDefines.SQL_LONGVARBINARY
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_BINARY
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_VARBINARY
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_LONGVARBINARY
                 )
             {
                 // Binary columns take exactly m_dataLength bytes.
-                _currentRow[i] = _inputStream.ReadBytes(col.m_dataLength);
+                _currentRow[i] = _inputStream.ReadBytes(col._columnInfo._dataLength);
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_CODE_YEAR
-                || col.m_sqlType == SqlTypesDefines.SQL_CODE_HOUR_TO_SECOND)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_YEAR
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_HOUR_TO_SECOND)
             {
-                _currentRow[i] = _inputStream.ReadString(col.m_dataLength);
+                _currentRow[i] = _inputStream.ReadString(col._columnInfo._dataLength);
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_WCHAR ||
-                    col.m_sqlType == SqlTypesDefines.SQL_WVARCHAR)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_WCHAR ||
+                    col._columnInfo._sqlType == SqlTypesDefines.SQL_WVARCHAR)
             {
-                _currentRow[i] = _inputStream.ReadUnicodeString(col.m_dataLength);
+                _currentRow[i] = _inputStream.ReadUnicodeString(col._columnInfo._dataLength);
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_CODE_DAY || col.m_sqlType == SqlTypesDefines.SQL_CODE_MONTH)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_DAY || col._columnInfo._sqlType == SqlTypesDefines.SQL_CODE_MONTH)
             {
                 // The AseDecimal setting decides the stored type, in step with GetFieldType and
                 // the schema's DataType.
                 if (_command._connection._impl._useAseDecimal)
                 {
-                    _currentRow[i] = _inputStream.ReadAseDecimal((int)col.m_precision, (int)col.m_scale, col.m_dataLength);
+                    _currentRow[i] = _inputStream.ReadAseDecimal(col._columnInfo._precision, col._columnInfo._scale, col._columnInfo._dataLength);
                 }
                 else
                 {
-                    _currentRow[i] = _inputStream.ReadNumeric((int)col.m_precision, (int)col.m_scale, col.m_dataLength);
+                    _currentRow[i] = _inputStream.ReadNumeric(col._columnInfo._precision, col._columnInfo._scale, col._columnInfo._dataLength);
                 }
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_MONEY)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_MONEY)
             {
 
                 // A 4-byte money value is read in the short money layout, and longer values in the
                 // full layout.
-                if (col.m_dataLength == 4)
+                if (col._columnInfo._dataLength == 4)
                 {
                     _currentRow[i] = _inputStream.ReadShortMoney();
                 }
@@ -2684,21 +2684,21 @@ namespace Sybase.Data.AseClient1
                 }
 
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_SMALLMONEY)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_SMALLMONEY)
             {
                 _currentRow[i] = _inputStream.ReadShortMoney();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_TYPE_TIMESTAMP)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_TYPE_TIMESTAMP)
             {
 
                 // Timestamp columns are decoded by their declared length: lengths 4, 26 and 15
                 // select their own readers, and any other length uses ReadDateTime. For length 26
                 // an extra length byte comes before the value, and a 0 there marks null.
-                if (col.m_length == 4)
+                if (col._columnInfo._length == 4)
                 {
                     _currentRow[i] = _inputStream.ReadSmallDateTime();
                 }
-                else if (col.m_length == 26)
+                else if (col._columnInfo._length == 26)
                 {
                     int timeLen = _inputStream.ReadByte();
                     if (timeLen == 0)
@@ -2709,7 +2709,7 @@ namespace Sybase.Data.AseClient1
                     else
                         _currentRow[i] = _inputStream.ReadBigDateTime();
                 }
-                else if (col.m_length == 15)
+                else if (col._columnInfo._length == 15)
                 {
                     _currentRow[i] = _inputStream.ReadBigTime();
                 }
@@ -2719,44 +2719,44 @@ namespace Sybase.Data.AseClient1
                 }
 
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_SMALLDATETIME)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_SMALLDATETIME)
             {
                 _currentRow[i] = _inputStream.ReadSmallDateTime();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_TYPE_TIME)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_TYPE_TIME)
             {
                 _currentRow[i] = _inputStream.ReadTime();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_TYPE_DATE)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_TYPE_DATE)
             {
                 _currentRow[i] = _inputStream.ReadDate();
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_LONGVARCHAR
-                || col.m_sqlType == SqlTypesDefines.SQL_WLONGVARCHAR
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_LONGVARCHAR
+                || col._columnInfo._sqlType == SqlTypesDefines.SQL_WLONGVARCHAR
                 )
             {
-                // Long text comes back as a char array whose last element is dropped; a null array
+                // Long text comes back as a char array of which actualLength characters are filled; a null array
                 // becomes an empty string.
-                char[] chars = _inputStream.ReadBlobChars(col.m_dataLength, (int)col.m_cType, (byte)col.m_type, col.m_userType, col.m_blobType);
+                char[] chars = _inputStream.ReadBlobChars(col._columnInfo._dataLength, (int)col._columnInfo._cType, (byte)col._columnInfo._type, col._columnInfo._userType, col._columnInfo._blobType, out int actualLength);
                 if (chars == null)
                 {
                     _currentRow[i] = "";
                 }
                 else
                 {
-                    _currentRow[i] = new string(chars, 0, chars.Length - 1);
+                    _currentRow[i] = new string(chars, 0, actualLength);
                 }
 
             }
-            else if (col.m_sqlType == SqlTypesDefines.SQL_LONGVARBINARY)
+            else if (col._columnInfo._sqlType == SqlTypesDefines.SQL_LONGVARBINARY)
             {
-                _currentRow[i] = _inputStream.ReadBlobBinaries(col.m_dataLength, (int)col.m_cType, (byte)col.m_type, col.m_userType, col.m_blobType);
+                _currentRow[i] = _inputStream.ReadBlobBinaries(col._columnInfo._dataLength, (int)col._columnInfo._cType, (byte)col._columnInfo._type, col._columnInfo._userType, col._columnInfo._blobType);
             }
             else
             {
                 // Any other type is kept as its raw bytes.
-                _currentRow[i] = new Byte[col.m_dataLength];
-                _inputStream.ReadBufferBytes((byte[])_currentRow[i], col.m_dataLength);
+                _currentRow[i] = new Byte[col._columnInfo._dataLength];
+                _inputStream.ReadBufferBytes((byte[])_currentRow[i], col._columnInfo._dataLength);
             }
         }
 
@@ -2775,9 +2775,9 @@ namespace Sybase.Data.AseClient1
                 for (int inx = 0; inx < numOfCols; inx++)
                 {
                     ColumnMetaData col = _currentRowManager.GetTdsCol(inx);
-                    if (col.m_type == TdsTypesDefines.TDS_IMAGE ||
-                            col.m_type == TdsTypesDefines.TDS_TEXT ||
-                            col.m_type == TdsTypesDefines.TDS_UNITEXT
+                    if (col._columnInfo._type == TdsTypesDefines.TDS_IMAGE ||
+                            col._columnInfo._type == TdsTypesDefines.TDS_TEXT ||
+                            col._columnInfo._type == TdsTypesDefines.TDS_UNITEXT
                             )
                     {
                         byte textPtrLength = _inputStream.ReadByte();
@@ -2785,65 +2785,65 @@ namespace Sybase.Data.AseClient1
                         // A null text pointer means nothing more follows for this column.
                         if (textPtrLength == 0)
                         {
-                            col.m_ImgTableName = null;
+                            col._columnInfo._imgTableName = null;
                             continue;
                         }
                         else
                         {
                             _inputStream.ReadBytes((int)textPtrLength);
-                            col.m_ImgTableName = null;
+                            col._columnInfo._imgTableName = null;
                             _inputStream.ReadBytes(8);
                         }
                     }
 
-                    if (col.m_type == TdsTypesDefines.TDS_BLOB)
+                    if (col._columnInfo._type == TdsTypesDefines.TDS_BLOB)
                     {
-                        col.m_blobSerializeType = _inputStream.ReadByte();
+                        col._columnInfo._blobSerializeType = _inputStream.ReadByte();
                         short shortClassName = _inputStream.ReadShort();
                         if (shortClassName != 0)
                         {
                             _inputStream.ReadBytes(shortClassName);
-                            col.m_ClassName = null;
+                            col._columnInfo._className = null;
                         }
-                        col.m_dataLengthSize = 4;
+                        col._columnInfo._dataLengthSize = 4;
                     }
 
 
-                    if (col.m_dataLengthSize == 1)
+                    if (col._columnInfo._dataLengthSize == 1)
                     {
-                        col.m_dataLength = _inputStream.ReadByte();
+                        col._columnInfo._dataLength = _inputStream.ReadByte();
                     }
-                    else if (col.m_dataLengthSize == 2)
+                    else if (col._columnInfo._dataLengthSize == 2)
                     {
-                        col.m_dataLength = _inputStream.ReadShort();
+                        col._columnInfo._dataLength = _inputStream.ReadShort();
                     }
-                    else if (col.m_dataLengthSize == 4)
+                    else if (col._columnInfo._dataLengthSize == 4)
                     {
-                        col.m_dataLength = _inputStream.ReadInt();
+                        col._columnInfo._dataLength = _inputStream.ReadInt();
                     }
 
-                    if (col.m_dataLength != 0)
+                    if (col._columnInfo._dataLength != 0)
                     {
                         // BLOB data comes in chunks, and the high bit of each length says another
                         // chunk follows. A length of 0x80000010 skips 16 bytes and reads the next
                         // length; a following length of 5 skips 5 bytes and stops, because it has
                         // no high bit.
-                        if (col.m_type == TdsTypesDefines.TDS_BLOB)
+                        if (col._columnInfo._type == TdsTypesDefines.TDS_BLOB)
                         {
                             // 2GB is enough for usual purpose                    
-                            int curLen = col.m_dataLength & Int32.MaxValue;  //2GB
+                            int curLen = col._columnInfo._dataLength & Int32.MaxValue;  //2GB
                             _inputStream.SkipBytes(curLen);
-                            while (curLen != col.m_dataLength)
+                            while (curLen != col._columnInfo._dataLength)
                             {
-                                col.m_dataLength = _inputStream.ReadInt();
-                                curLen = col.m_dataLength & Int32.MaxValue;
+                                col._columnInfo._dataLength = _inputStream.ReadInt();
+                                curLen = col._columnInfo._dataLength & Int32.MaxValue;
                                 _inputStream.SkipBytes(curLen);
                             }
 
                         }
                         else
                         {
-                            _inputStream.SkipBytes(col.m_dataLength);
+                            _inputStream.SkipBytes(col._columnInfo._dataLength);
                         }
                     }
 
@@ -2998,7 +2998,7 @@ namespace Sybase.Data.AseClient1
             // Runs the index-info procedure for the first base table named in the schema and marks
             // matching columns as key and unique. Any failure of that query is swallowed, which
             // leaves the flags that came from the column metadata.
-            AseConnection connection = this._command.Connection.GetSchemaConnection();
+            Sybase.Data.AseClient.AseConnection connection = this._command.Connection.GetSchemaConnection();
             // Cleared first; afterwards it holds the last index column that matched no schema row.
             thisReader._missingKey = null;
             string catalog = null;

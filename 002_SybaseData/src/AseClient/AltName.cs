@@ -22,7 +22,7 @@ namespace Sybase.Data.AseClient
 		}
 		
 		private void Read(byte format) {
-			if (format == TdsTypesDefines.TDS_ALT_NAME) {
+			if (format == (byte)TdsTypesDefines.TDS_ALTNAME) {
 				short length = this._inputstream.ReadShort();
 				this._id = this._inputstream.ReadShort();
 				short name_length = 0;

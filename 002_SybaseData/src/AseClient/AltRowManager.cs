@@ -35,7 +35,7 @@ namespace Sybase.Data.AseClient {
 		}
 		
 		public override void Read(){
-			this._altName = new AltName(this._inputStream, TdsTypesDefines.TDS_ALT_NAME);
+			this._altName = new AltName(this._inputStream, (byte)TdsTypesDefines.TDS_ALTNAME);
 			this._id = this._altName.GetID();
 		}
 	}

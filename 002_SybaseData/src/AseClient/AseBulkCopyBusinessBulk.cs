@@ -648,7 +648,7 @@ namespace Sybase.Data.AseClient
             SqlTypesDefines SQLType = SqlTypesDefines.SQL_UNKNOWN_TYPE;
             AseDbType DbType = AseDbType.Unsupported;
             int ColSize = 0;
-            TdsUserTypes userType = TdsUserTypes.TDS_UT_UNICHAR;
+            TdsUserTypes userType = TdsUserTypes.UNICHAR;
             int ColOn = 0;
             Boolean IsNullable = false, IsdefaultValue = false;
             int Precision = 0, Scale = 0;

@@ -833,7 +833,7 @@ namespace Sybase.Data.AseClient
             myReader.Read();
             // colindex is zero-based. The check compares it against _fieldCount before
             // GetDataTypeName reads that column.
-            if(myReader._fieldCount < colindex)
+            if(myReader.oldReader._fieldCount < colindex)
                 throw new AseException(DriverMsgNumber.ERR_COLUMN_METADATA, Connection);
             string fieldType = myReader.GetDataTypeName(colindex);
 			return fieldType;

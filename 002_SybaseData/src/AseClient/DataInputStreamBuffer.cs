@@ -873,7 +873,7 @@ namespace Sybase.Data.AseClient
             }
             nint blobReader = System.IntPtr.Zero;
             ulong bytesRead = 0;
-            ulong outputLength = 0;
+            uint outputLength = 0;
             int res = Unmanaged.RS_CreateStreamReader(_ursHandle, out blobReader, dataType, tdsType,
                         userType, blobType, dataLen, this._currentBuffer.buffer, out _currentBuffer.CurrentPos, out _currentBuffer.Occupied, out bytesRead);
             CheckResult(res);

@@ -22,7 +22,7 @@ namespace Sybase.Data.AseClient1
 		private string				_commandText = string.Empty;
 		private int					_commandTimeout = DEFAULT_TIMEOUT;
 		private CommandType			_commandType = CommandType.Text;
-		internal AseConnection		_connection = null;
+		internal Sybase.Data.AseClient.AseConnection		_connection = null;
 		private AseTransaction		_transaction = null;
 		private UpdateRowSource		_updatedRowSource = UpdateRowSource.Both;
 		private AseParameterCollection _parameters = null;
@@ -31,7 +31,7 @@ namespace Sybase.Data.AseClient1
 		/// -1 means the command has no handle tied to a particular open session of the connection.
 		/// </summary>
 		internal long				_connCount = -1;
-		private AseDataReader		_dataReader = null;
+		private Sybase.Data.AseClient.AseDataReader		_dataReader = null;
 		/// <summary>
 		/// The outer command, used for errors, readers and the parameter collection.
 		/// </summary>
@@ -63,7 +63,7 @@ namespace Sybase.Data.AseClient1
 				OnTraceExitEvent("AseCommand", null);
 		}
 		
-		internal AseCommand (AseClient.AseCommand realCommand, string cmdText, AseConnection connection)
+		internal AseCommand (AseClient.AseCommand realCommand, string cmdText, Sybase.Data.AseClient.AseConnection connection)
 		{
 			Connection = connection;
 			ThisCommand = realCommand;
@@ -77,7 +77,7 @@ namespace Sybase.Data.AseClient1
 				OnTraceExitEvent("AseCommand", null);
 		}
 		
-		internal AseCommand (AseClient.AseCommand realCommand, string cmdText, AseConnection connection, AseTransaction transaction)
+		internal AseCommand (AseClient.AseCommand realCommand, string cmdText, Sybase.Data.AseClient.AseConnection connection, AseTransaction transaction)
 		{
 			Connection = connection;
 			ThisCommand = realCommand;
@@ -139,7 +139,7 @@ namespace Sybase.Data.AseClient1
 				{
 					if (Connection != null)
 					{
-						((AseConnection)Connection).OnInfoMessage(AseInfoMessageEventArgs.Create(ThisCommand));
+						((Sybase.Data.AseClient.AseConnection)Connection).OnInfoMessage(AseInfoMessageEventArgs.Create(ThisCommand));
 					}
 					AseErrorCollection errors = AseErrorCollection.GetErrors(ThisCommand);
 					//Clear any commandEncryption errors
@@ -509,7 +509,7 @@ namespace Sybase.Data.AseClient1
 		}
 
 		[Category("Behavior")]
-		internal AseConnection Connection 
+		internal Sybase.Data.AseClient.AseConnection Connection 
 		{ 
 			get 
 			{
@@ -710,7 +710,7 @@ namespace Sybase.Data.AseClient1
 			Execute(CommandBehavior.Default);
 
 			// Every result set is drained so RecordsAffected covers all statements in the batch.
-			AseDataReader dataReader = new AseDataReader (ThisCommand, CommandBehavior.Default);
+			Sybase.Data.AseClient.AseDataReader dataReader = new Sybase.Data.AseClient.AseDataReader (ThisCommand, CommandBehavior.Default);
 			do
 			{
 			} while (dataReader.NextResult ());
@@ -729,9 +729,9 @@ namespace Sybase.Data.AseClient1
 			return recordsAffected;
 		}
 
-		internal AseDataReader ExecuteReader()
+		internal Sybase.Data.AseClient.AseDataReader ExecuteReader()
 		{
-			AseDataReader retval = null;
+			Sybase.Data.AseClient.AseDataReader retval = null;
 
 			if(_connection != null && _connection._tracer != null)
 				OnTraceEnterEvent("ExecuteReader", null);
@@ -745,9 +745,9 @@ namespace Sybase.Data.AseClient1
 		}
 
 
-		internal AseDataReader ExecuteReader (CommandBehavior commandBehavior)
+		internal Sybase.Data.AseClient.AseDataReader ExecuteReader (CommandBehavior commandBehavior)
 		{
-			AseDataReader retval = null;
+			Sybase.Data.AseClient.AseDataReader retval = null;
 
 			if(_connection != null && _connection._tracer != null)
 				OnTraceEnterEvent("ExecuteReader", null);
@@ -760,7 +760,7 @@ namespace Sybase.Data.AseClient1
 			return retval;
 		}
 
-		private AseDataReader _ExecuteReader (CommandBehavior commandBehavior)
+		private Sybase.Data.AseClient.AseDataReader _ExecuteReader (CommandBehavior commandBehavior)
 		{
 			if(_connection != null && _connection._tracer != null)
 				OnTraceEnterEvent("ExecuteReader", new object [] {commandBehavior});
@@ -776,7 +776,7 @@ namespace Sybase.Data.AseClient1
 			Execute(commandBehavior);
 
 			// Create a new dataReader
-			AseDataReader reader = new AseDataReader (ThisCommand, commandBehavior);
+			Sybase.Data.AseClient.AseDataReader reader = new Sybase.Data.AseClient.AseDataReader (ThisCommand, commandBehavior);
 
 			// Register the reader with the connection
 			_connection.RegisterCommand (ThisCommand);
@@ -794,7 +794,7 @@ namespace Sybase.Data.AseClient1
 		
 			object val = null;
 			Execute(CommandBehavior.Default);
-			AseDataReader reader = new AseDataReader (ThisCommand, CommandBehavior.Default);
+			Sybase.Data.AseClient.AseDataReader reader = new Sybase.Data.AseClient.AseDataReader (ThisCommand, CommandBehavior.Default);
 			if (reader.Read()) 
 			{
 				// Only the first column of the first row is returned. With no rows the result is
@@ -814,11 +814,11 @@ namespace Sybase.Data.AseClient1
 
 		internal XmlReader ExecuteXmlReader()
 		{
-			AseDataReader dataReader = ExecuteReader();
+			Sybase.Data.AseClient.AseDataReader dataReader = ExecuteReader();
 			// Only the first row is used, and more than one column is rejected. Character and text
 			// columns are accepted; any other type raises ERR_SQL_TYPE.
 			dataReader.Read();
-			if(dataReader._fieldCount > 1)
+			if(dataReader.oldReader._fieldCount > 1)
 				throw new AseException (DriverMsgNumber.ERR_INVALID_RESULTSET, ThisCommand.Connection);
 			string typeName = dataReader.GetDataTypeName(0);
 			if(String.Compare(typeName, "varchar", true) == 0 || String.Compare(typeName,"char", true) == 0 || String.Compare(typeName, "nvarchar", true) == 0 || String.Compare(typeName, "nchar", true) == 0 )
@@ -1640,23 +1640,23 @@ namespace Sybase.Data.AseClient1
 			get { return _cmdHandle; }
 		}
 		
-		internal void RegisterReader (AseDataReader reader)
+		internal void RegisterReader (Sybase.Data.AseClient.AseDataReader reader)
 		{
 			_dataReader = reader;
 		}
 		
-		internal void UnregisterReader (AseDataReader reader)
+		internal void UnregisterReader (Sybase.Data.AseClient.AseDataReader reader)
 		{
 			if (_dataReader == reader)
 				_dataReader = null;
 		}
 
-		internal AseDataReader DataReader
+		internal Sybase.Data.AseClient.AseDataReader DataReader
 		{
 			get 
 			{
 				if (_dataReader == null)
-					new AseDataReader (ThisCommand,CommandBehavior.Default);
+					new Sybase.Data.AseClient.AseDataReader (ThisCommand,CommandBehavior.Default);
 
 				return _dataReader;
 			}

@@ -1,0 +1,4 @@
+namespace Sybase.Data.AseClient
+{
+    public delegate void AseInfoMessageEventHandler(object sender, AseInfoMessageEventArgs e);
+}
