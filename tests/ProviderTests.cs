@@ -9,7 +9,7 @@ namespace Sybase.Data.AseClient.Tests
     public class ProviderTests : IDisposable
     {
         internal static readonly string ConnectionString = Environment.GetEnvironmentVariable("ASE_TEST_CONNECTION")
-            ?? "Data Source=127.0.0.1;Port=3306;Database=asetest;User ID=ase;Password=ase";
+            ?? "Data Source=127.0.0.1;Port=3306;Database=asetest;User ID=ase;Password=ase;Enlist=false";
 
         private readonly AseConnection _connection = new AseConnection(ConnectionString);
         private readonly string _table = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);

@@ -1,0 +1,305 @@
+/*
+ * Part of the stand-in for the native client library (handing on to MariaDB): connections, login,
+ * transactions, errors and messages. Directory services (LDAP) and distributed transactions are not
+ * available here; those calls fail with an error.
+ */
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include "drv.h"
+
+enum { DISCONNECTED = 0, CONNECTED = 2 };
+
+static void copy_out(const char *s, wchar16 *buf, int cap)
+{
+	if (buf != NULL && cap > 0)
+		drv_utf16(s ? s : "", s ? strlen(s) : 0, buf, (size_t)cap);
+}
+
+static int run(drv_conn *c, const char *sql)
+{
+	drv_err_clear(&c->errs);
+	if (mysql_query(c->my, sql) != 0) {
+		drv_err_mysql(&c->errs, c->my);
+		return DRV_ERROR;
+	}
+	return DRV_OK;
+}
+
+EXPORT int CreateConnection(void **pp)
+{
+	drv_conn *c = calloc(1, sizeof *c);
+	c->my = mysql_init(NULL);
+	c->isolation = 1;
+	*pp = c;
+	return DRV_OK;
+}
+
+EXPORT int DestroyConnection(drv_conn *c)
+{
+	if (c == NULL)
+		return DRV_OK;
+	mysql_close(c->my);
+	drv_err_clear(&c->errs);
+	free(c->errs.items);
+	free(c);
+	return DRV_OK;
+}
+
+EXPORT int OpenConnection(drv_conn *c, wchar16 **names, wchar16 **values, int count)
+{
+	char *host = NULL, *user = NULL, *pwd = NULL, *db = NULL;
+	unsigned port = 0;
+	for (int i = 0; i < count; i++) {
+		char *n = drv_utf8(names[i]), *v = drv_utf8(values[i]);
+		char **slot = !strcasecmp(n, "Server") ? &host : !strcasecmp(n, "UserID") ? &user
+			: !strcasecmp(n, "Password") ? &pwd : !strcasecmp(n, "Database") ? &db : NULL;
+		if (!strcasecmp(n, "Port") && v != NULL)
+			port = (unsigned)atoi(v);
+		if (slot != NULL && *slot == NULL) {
+			*slot = v;
+			v = NULL;
+		}
+		free(n);
+		free(v);
+	}
+	drv_err_clear(&c->errs);
+	if (c->my == NULL)
+		c->my = mysql_init(NULL);
+	int ok = mysql_real_connect(c->my, host, user, pwd, db, port, NULL, CLIENT_MULTI_RESULTS) != NULL;
+	if (ok)
+		mysql_set_character_set(c->my, "utf8mb4");
+	else {
+		drv_err_mysql(&c->errs, c->my);
+		mysql_close(c->my);
+		c->my = NULL;
+	}
+	c->open = ok;
+	free(host);
+	free(user);
+	free(pwd);
+	free(db);
+	return ok ? DRV_OK : DRV_ERROR;
+}
+
+EXPORT int CloseConnection(drv_conn *c)
+{
+	if (c->my != NULL)
+		mysql_close(c->my);
+	c->my = NULL;
+	c->open = 0;
+	return DRV_OK;
+}
+
+EXPORT int GetConnectionStatus(drv_conn *c)
+{
+	return c != NULL && c->open ? CONNECTED : DISCONNECTED;
+}
+
+EXPORT int IsTdsError(int res)
+{
+	return res < 0;
+}
+
+EXPORT int IsTdsInfo(int res)
+{
+	return res == DRV_INFO;
+}
+
+EXPORT int IsTdsFailover(int res)
+{
+	return res == DRV_FAILOVER;
+}
+
+EXPORT int SetIsPassword(drv_conn *c, int isPassword)
+{
+	return DRV_OK;
+}
+
+EXPORT int ClearTdsCommands(drv_conn *c)
+{
+	return DRV_OK;
+}
+
+EXPORT int GetTdsErrorsCountFromConnection(drv_conn *c)
+{
+	return c->errs.count;
+}
+
+EXPORT int GetTdsErrorFromConnection(drv_conn *c, void **pp, int idx)
+{
+	*pp = idx >= 0 && idx < c->errs.count ? c->errs.items[idx] : NULL;
+	return *pp ? DRV_OK : DRV_ERROR;
+}
+
+EXPORT int GetTdsErrorsCountFromCommand(drv_cmd *c)
+{
+	return c->errs.count;
+}
+
+EXPORT int GetTdsErrorFromCommand(drv_cmd *c, void **pp, int idx)
+{
+	*pp = idx >= 0 && idx < c->errs.count ? c->errs.items[idx] : NULL;
+	return *pp ? DRV_OK : DRV_ERROR;
+}
+
+EXPORT void GetIWEInformation(drv_iwe *w, int *msgno, int *state, int *severity, int *line, int *status,
+	int *transtate, int *fromServer, int *fromClient, int *isError, int *isWarning, int *isInfo,
+	wchar16 *sqlState, int sqlStateCap, wchar16 *message, int messageCap, wchar16 *server, int serverCap,
+	wchar16 *proc, int procCap)
+{
+	*msgno = w->msgno;
+	*state = w->state;
+	*severity = w->severity;
+	*line = w->line;
+	*status = w->status;
+	*transtate = w->transtate;
+	*fromServer = w->from_server;
+	*fromClient = w->from_client;
+	*isError = w->is_error;
+	*isWarning = w->is_warning;
+	*isInfo = w->is_info;
+	copy_out(w->sqlstate, sqlState, sqlStateCap);
+	copy_out(w->message, message, messageCap);
+	copy_out(w->server, server, serverCap);
+	copy_out(w->proc, proc, procCap);
+}
+
+/* The driver's own messages: the number and a plain statement of it. */
+EXPORT int GetIWEFromMsgNumber(void **pp, int msgNum, const wchar16 *language)
+{
+	char text[64];
+	drv_errs one = { 0 };
+	snprintf(text, sizeof text, "Driver error %d.", msgNum);
+	drv_err_add(&one, msgNum, 16, "ZZZZZ", text, 0);
+	*pp = one.items[0];
+	free(one.items);
+	return DRV_OK;
+}
+
+EXPORT int DestroyIWE(drv_iwe *w)
+{
+	drv_iwe_free(w);
+	return DRV_OK;
+}
+
+EXPORT int BeginTransactionFromConnection(drv_conn *c)
+{
+	int res = run(c, "START TRANSACTION");
+	c->in_tran = res == DRV_OK;
+	return res;
+}
+
+EXPORT int CommitTransaction(drv_conn *c)
+{
+	c->in_tran = 0;
+	return run(c, "COMMIT");
+}
+
+EXPORT int RollbackTransaction(drv_conn *c)
+{
+	c->in_tran = 0;
+	return run(c, "ROLLBACK");
+}
+
+/* AseIsolationLevel: 0 read uncommitted, 1 read committed, 2 repeatable read, 3 serializable. */
+EXPORT int SetConnectionTransactionIsolation(drv_conn *c, int level)
+{
+	static const char *names[] = { "READ UNCOMMITTED", "READ COMMITTED", "REPEATABLE READ", "SERIALIZABLE" };
+	char sql[80];
+	int i = level >= 0 && level <= 3 ? level : 1;
+	snprintf(sql, sizeof sql, "SET SESSION TRANSACTION ISOLATION LEVEL %s", names[i]);
+	int res = run(c, sql);
+	if (res == DRV_OK)
+		c->isolation = level;
+	return res;
+}
+
+EXPORT int GetConnectionTransactionIsolation(drv_conn *c, int *level)
+{
+	*level = c->isolation;
+	return DRV_OK;
+}
+
+EXPORT int AseChangeDatabase(drv_conn *c, const wchar16 *database)
+{
+	char *db = drv_utf8(database);
+	drv_err_clear(&c->errs);
+	int res = DRV_OK;
+	if (mysql_select_db(c->my, db) != 0) {
+		drv_err_mysql(&c->errs, c->my);
+		res = DRV_ERROR;
+	}
+	free(db);
+	return res;
+}
+
+EXPORT int AseGetDatabase(drv_conn *c, wchar16 *buf, int cap)
+{
+	int res = run(c, "SELECT DATABASE()");
+	if (res != DRV_OK)
+		return res;
+	MYSQL_RES *r = mysql_store_result(c->my);
+	MYSQL_ROW row = r ? mysql_fetch_row(r) : NULL;
+	copy_out(row ? row[0] : "", buf, cap);
+	mysql_free_result(r);
+	return DRV_OK;
+}
+
+EXPORT int GetServerVer(drv_conn *c, wchar16 *buf, int cap)
+{
+	copy_out(mysql_get_server_info(c->my), buf, cap);
+	return DRV_OK;
+}
+
+/* The stand-in's own version; its major and minor numbers are the ones the managed assembly checks. */
+EXPORT int AseGetDriverVersion(wchar16 *buf, int cap)
+{
+	copy_out("0.0.1", buf, cap);
+	return DRV_OK;
+}
+
+EXPORT int IsCompatibleCharsetForBulkInsert(drv_conn *c, int *isValid)
+{
+	*isValid = 1;
+	return DRV_OK;
+}
+
+EXPORT int SetStatisticsStatus(drv_conn *c, int isEnabled)
+{
+	c->statistics = isEnabled;
+	return DRV_OK;
+}
+
+static int unavailable(drv_errs *e, const char *what)
+{
+	drv_err_add(e, 30000, 16, "ZZZZZ", what, 0);
+	return DRV_ERROR;
+}
+
+EXPORT int CreateDSManager(drv_conn *c, void **pp)
+{
+	*pp = NULL;
+	return unavailable(&c->errs, "Directory services (LDAP) are not available.");
+}
+
+EXPORT int OleEnlistTransaction(drv_conn *c, void *transaction)
+{
+	return unavailable(&c->errs, "Distributed transactions are not available.");
+}
+
+EXPORT int OleToXAEnlistTransaction(drv_conn *c, const wchar16 *dll, void *transaction)
+{
+	return unavailable(&c->errs, "Distributed transactions are not available.");
+}
+
+EXPORT int IsInDistributedTxn(drv_conn *c)
+{
+	return 0;
+}
+
+EXPORT int DestroyDSMgr(void *dsmgr)
+{
+	return DRV_OK;
+}
