@@ -7,6 +7,7 @@
  * must map it for the managed side.
  */
 #define _GNU_SOURCE
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
@@ -282,7 +283,8 @@ static int parse_row(const bcol *cols, int n, const unsigned char *r, size_t len
 	unsigned char bits[8] = { 0 };
 	for (int i = 0; i < n; i++)
 		nbits += cols[i].kind == K_BIT;
-	nbytes = nbits / 8 + (nbits % 8 != 0 || nbits < 8);   /* as AseBulkManager.SetBytesForBits counts */
+	nbytes = nbits / 8;   /* as AseBulkManager.SetBytesForBits counts */
+	nbytes += nbytes % 8 != 0 || nbytes == 0;
 	for (int i = 0; i < n; i++) {
 		const bcol *k = &cols[i];
 		if (!is_fixed(k))
@@ -307,9 +309,9 @@ static int parse_row(const bcol *cols, int n, const unsigned char *r, size_t len
 		p += k->width;
 	}
 	/* offsets: low bytes, reversed, at the end; the adjust table before them counts 256-byte steps */
-	size_t adj = 0, low = nvar ? r[len - 1 - nvar] : 0;
+	size_t adj = 0, low;
 	if (nvar) {
-		if (len < (size_t)nvar + 2 + low)
+		if (len < (size_t)nvar + 2 || len < nvar + 2 + (low = r[len - 1 - nvar]))
 			return -1;
 		adj = (len - nvar - 2 - low) / 257;
 	}
@@ -409,8 +411,8 @@ static int bulk_rows(drv_cmd *c, int final)
 			b[i].is_unsigned = cols[i].kind == K_UINT;
 			b[i].length = &v[i].len;
 			b[i].buffer = t == MYSQL_TYPE_DOUBLE ? (void *)&v[i].d : t == MYSQL_TYPE_LONGLONG ? (void *)&v[i].i
-				: t == MYSQL_TYPE_BLOB || cols[i].kind != K_DEC && t == MYSQL_TYPE_STRING ? v[i].p
-				: cols[i].kind == K_DEC ? (void *)v[i].s : (void *)&v[i].t;
+				: cols[i].kind == K_DEC ? (void *)v[i].s : t == MYSQL_TYPE_STRING || t == MYSQL_TYPE_BLOB ? v[i].p
+				: (void *)&v[i].t;
 		}
 		if (mysql_stmt_bind_param(st, b) || mysql_stmt_execute(st)) {
 			stmt_err(c, st);
