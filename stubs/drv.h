@@ -86,5 +86,7 @@ void drv_err_add(drv_errs *e, int msgno, int severity, const char *sqlstate, con
 void drv_err_mysql(drv_errs *e, MYSQL *my);                 /* records mysql_errno/mysql_error as a server error */
 void drv_err_clear(drv_errs *e);
 void drv_iwe_free(drv_iwe *w);
+/* bulk.c: ExecuteCommand calls it first; 0 not taken, 1 taken (no result set), DRV_ERROR taken and failed */
+int drv_bulk_statement(drv_cmd *c, const char *sql);
 
 #endif
