@@ -6,4 +6,4 @@ dotnet build tests -nologo -v q
 ver=$(monodis --assembly tests/bin/Debug/net48/Sybase.AdoNet4.AseClient.dll | awk '/^Version:/{print $2}')
 # The driver unpacks its native library into this folder; Mono cannot set the Windows ACLs the driver sets on a new one.
 mkdir -p "${TMPDIR:-/tmp}/Sybase.AdoNet4.AseClient.64bits.$ver"
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/net48/Sybase.Data.AseClient.Tests.dll -noshadow
+timeout 900 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/net48/Sybase.Data.AseClient.Tests.dll -noshadow
