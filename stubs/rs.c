@@ -416,11 +416,15 @@ EXPORT int RS_LoadPDU(drv_rs *rs, int isNextPdu, int isFirstPdu, unsigned char *
 	return DRV_OK;
 }
 
-/* The managed side loads further PDUs itself, so reading always goes on where it stands. */
+/*
+ * Called with the position right after the format: when a row follows, its TDS_ROW token is
+ * passed over so that reading goes on at the row's data. The managed side loads further PDUs itself.
+ */
 EXPORT int RS_InitHasNext(drv_rs *rs, int *hasNext, int curPos, int *newCurPos, int *isSamePdu)
 {
-	*hasNext = rs->rows > 0;
-	*newCurPos = rs->pos = curPos;
+	size_t at = rs->pdu + (size_t)curPos;
+	*hasNext = at < rs->len && rs->data[at] == TDS_ROW;
+	*newCurPos = rs->pos = curPos + *hasNext;
 	*isSamePdu = 1;
 	return DRV_OK;
 }
