@@ -91,6 +91,14 @@ namespace Sybase.Data.AseClient
 						e.Command = _commandBuilder.GetDeleteCommand();
 						break;
 				}
+				// The generated command's parameters take their values from the row being updated.
+				foreach (AseParameter parameter in ((AseCommand)e.Command).Parameters)
+				{
+					if (!string.IsNullOrEmpty(parameter.SourceColumn))
+					{
+						parameter.Value = e.Row[e.TableMapping.GetColumnMappingBySchemaAction(parameter.SourceColumn, MissingMappingAction).DataSetColumn, parameter.SourceVersion];
+					}
+				}
 			}
 
 			if (RowUpdating != null)

@@ -15,15 +15,6 @@ enum { DIR_INPUT = 1, DIR_OUTPUT = 2, DIR_INOUT = 3, DIR_RETURN = 6 };
 typedef struct { uint8_t precision, scale, sign, val[16]; } mt_numeric;
 typedef struct { int16_t year; uint16_t month, day, hour, minute, second; uint32_t fraction; } mt_timestamp;
 
-/* Reads and drops whatever results of an earlier statement are still pending. */
-static void drain(MYSQL *my)
-{
-	do {
-		MYSQL_RES *r = mysql_store_result(my);
-		mysql_free_result(r);
-	} while (mysql_next_result(my) == 0);
-}
-
 EXPORT int CreateAseCommand(drv_conn *conn, int timeout, int encryption, void **pp)
 {
 	drv_cmd *c = calloc(1, sizeof *c);
@@ -301,11 +292,56 @@ static int set_variable(drv_cmd *c, drv_param *p)
 	return ok ? DRV_OK : DRV_ERROR;
 }
 
+static int ident_char(int ch)
+{
+	return (ch >= 'a' && ch <= 'z') || (ch >= 'A' && ch <= 'Z') || (ch >= '0' && ch <= '9') || ch == '_' || ch == '.';
+}
+
+/*
+ * A batch that starts with a bare procedure name, such as "sp_special_columns t, NULL, NULL, 'R'",
+ * runs that procedure; MariaDB needs CALL name(...), and a bare name among the arguments is a
+ * string. Returns NULL where the text does not start with a name followed by a space or its end.
+ */
+static char *proc_call(const char *sql)
+{
+	while (*sql == ' ' || *sql == '\t' || *sql == '\r' || *sql == '\n')
+		sql++;
+	size_t name = 0;
+	while (ident_char((unsigned char)sql[name]))
+		name++;
+	if (name == 0 || (sql[0] >= '0' && sql[0] <= '9') || (sql[name] && sql[name] != ' ' && sql[name] != '\t'))
+		return NULL;
+	char *out = malloc(strlen(sql) * 3 + 16);
+	sprintf(out, "CALL %.*s(", (int)name, sql);
+	const char *p = sql + name;
+	while (*p) {
+		while (*p == ' ' || *p == '\t' || *p == '\r' || *p == '\n')
+			p++;
+		const char *start = p;
+		char quote = 0;
+		for (; *p && (quote || *p != ','); p++)
+			if (*p == '\'' || *p == '"')
+				quote = quote == *p ? 0 : quote ? quote : *p;
+		size_t n = (size_t)(p - start);
+		while (n > 0 && (start[n - 1] == ' ' || start[n - 1] == '\t' || start[n - 1] == '\r' || start[n - 1] == '\n'))
+			n--;
+		size_t k = 0;
+		while (k < n && ident_char((unsigned char)start[k]))
+			k++;
+		int bare = n > 0 && k == n && !(start[0] >= '0' && start[0] <= '9') && !(n == 4 && strncasecmp(start, "null", 4) == 0);
+		sprintf(out + strlen(out), bare ? "'%.*s'" : "%.*s", (int)n, start);
+		if (*p == ',')
+			strcat(out, ", "), p++;
+	}
+	strcat(out, ")");
+	return out;
+}
+
 EXPORT int ExecuteCommand(drv_cmd *c)
 {
 	MYSQL *my = c->conn->my;
 	drv_err_clear(&c->errs);
-	drain(my);
+	drv_drain(my);
 	for (int i = 0; i < c->nparams; i++) {
 		drv_param *p = &c->params[i];
 		if (p->direction != DIR_OUTPUT && p->direction != DIR_RETURN && set_variable(c, p) != DRV_OK)
@@ -328,8 +364,19 @@ EXPORT int ExecuteCommand(drv_cmd *c)
 		strcat(sql, ")");
 	}
 	int res = mysql_real_query(my, sql, strlen(sql)) == 0 ? DRV_OK : DRV_ERROR;
+	char *call = res != DRV_OK && !c->is_rpc && mysql_errno(my) == 1064 ? proc_call(sql) : NULL;
 	if (res != DRV_OK)
 		drv_err_mysql(&c->errs, my);
+	if (call != NULL) {
+		/* Where no such procedure is found, the batch's own error stands. */
+		res = mysql_real_query(my, call, strlen(call)) == 0 ? DRV_OK : DRV_ERROR;
+		free(call);
+		if (res == DRV_OK || (mysql_errno(my) != 1305 && mysql_errno(my) != 1064)) {
+			drv_err_clear(&c->errs);
+			if (res != DRV_OK)
+				drv_err_mysql(&c->errs, my);
+		}
+	}
 	if (sql != c->text)
 		free(sql);
 	c->executed = res == DRV_OK;
@@ -352,7 +399,7 @@ static drv_param *output(drv_cmd *c, const wchar16 *name, int index)
 	MYSQL *my = c->conn->my;
 	char sql[300];
 	snprintf(sql, sizeof sql, "SELECT %s", p->name);
-	drain(my);
+	drv_drain(my);
 	if (mysql_query(my, sql) != 0) {
 		drv_err_mysql(&c->errs, my);
 		return NULL;
@@ -516,13 +563,13 @@ EXPORT int CMD_PutUniChars(drv_cmd *c, int index, const wchar16 *chars, int leng
 	return put_chars(c, index, chars, length);
 }
 
-/* Schema only: the statement runs inside a query that returns no rows. */
+/* Schema only: the statement runs with a row limit of 0, so its columns keep their base tables. */
 EXPORT int ModifyCommandTextForSchemaOnly(const wchar16 *text, wchar16 *out, int cap)
 {
 	char *sql = drv_utf8(text);
-	size_t n = strlen(sql) + 48;
+	size_t n = strlen(sql) + 40;
 	char *wrapped = malloc(n);
-	snprintf(wrapped, n, "SELECT * FROM (%s) schema_only WHERE 1 = 0", sql);
+	snprintf(wrapped, n, "SET STATEMENT sql_select_limit = 0 FOR %s", sql);
 	drv_utf16(wrapped, strlen(wrapped), out, (size_t)cap);
 	free(wrapped);
 	free(sql);

@@ -20,6 +20,7 @@ static void copy_out(const char *s, wchar16 *buf, int cap)
 static int run(drv_conn *c, const char *sql)
 {
 	drv_err_clear(&c->errs);
+	drv_drain(c->my);
 	if (mysql_query(c->my, sql) != 0) {
 		drv_err_mysql(&c->errs, c->my);
 		return DRV_ERROR;
@@ -227,6 +228,7 @@ EXPORT int AseChangeDatabase(drv_conn *c, const wchar16 *database)
 	char *db = drv_utf8(database);
 	drv_err_clear(&c->errs);
 	int res = DRV_OK;
+	drv_drain(c->my);
 	if (mysql_select_db(c->my, db) != 0) {
 		drv_err_mysql(&c->errs, c->my);
 		res = DRV_ERROR;

@@ -85,6 +85,7 @@ size_t drv_utf16(const char *s, size_t n, wchar16 *out, size_t cap); /* converts
 void drv_err_add(drv_errs *e, int msgno, int severity, const char *sqlstate, const char *message, int from_server);
 void drv_err_mysql(drv_errs *e, MYSQL *my);                 /* records mysql_errno/mysql_error as a server error */
 void drv_err_clear(drv_errs *e);
+void drv_drain(MYSQL *my);                                   /* reads and drops the results of an earlier statement still pending */
 void drv_iwe_free(drv_iwe *w);
 /* bulk.c: ExecuteCommand calls it first; 0 not taken, 1 taken (no result set), DRV_ERROR taken and failed */
 int drv_bulk_statement(drv_cmd *c, const char *sql);

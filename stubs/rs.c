@@ -18,7 +18,7 @@ enum {
 	TDS_LONGCHAR = 0xAF, TDS_LONGBINARY = 0xE1, TDS_INTN = 0x26, TDS_UINTN = 0x44, TDS_FLTN = 0x6D,
 	TDS_NUMN = 0x6C, TDS_DATETIMN = 0x6F, TDS_DATEN = 0x7B, TDS_TIMEN = 0x93, TDS_BIT = 0x32,
 	TDS_ROWFMT2 = 0x61, TDS_ROW = 0xD1, TDS_DONE = 0xFD,
-	ROW_NULLALLOWED = 0x20, ROW_IDENTITY = 0x40
+	ROW_KEY = 0x02, ROW_UPDATABLE = 0x10, ROW_NULLALLOWED = 0x20, ROW_IDENTITY = 0x40
 };
 
 struct drv_rs {
@@ -254,6 +254,10 @@ static drv_rs *build(MYSQL_RES *r)
 			status |= ROW_NULLALLOWED;
 		if (f->flags & AUTO_INCREMENT_FLAG)
 			status |= ROW_IDENTITY;
+		if (f->flags & PRI_KEY_FLAG)
+			status |= ROW_KEY;
+		if (f->org_table && *f->org_table && f->org_name && *f->org_name)
+			status |= ROW_UPDATABLE;
 		put_name(rs, f->name);
 		put_name(rs, f->db);
 		put_name(rs, "");

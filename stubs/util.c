@@ -108,3 +108,11 @@ void drv_err_clear(drv_errs *e)
 		drv_iwe_free(e->items[i]);
 	e->count = 0;
 }
+
+void drv_drain(MYSQL *my)
+{
+	do {
+		MYSQL_RES *r = mysql_store_result(my);
+		mysql_free_result(r);
+	} while (mysql_next_result(my) == 0);
+}

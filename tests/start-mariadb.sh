@@ -12,3 +12,4 @@ CREATE USER IF NOT EXISTS 'ase'@'localhost' IDENTIFIED BY 'ase';
 CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
 GRANT ALL ON asetest.* TO 'ase'@'localhost';
 GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
+mariadb asetest < "$(dirname "$0")/../stubs/catalog.sql"
