@@ -1118,6 +1118,16 @@ namespace Sybase.Data.AseClient
 
 		private static CompareValue Compare(AseDecimal a, AseDecimal b)
 		{
+			// A negative value is below a non-negative one. The magnitudes are compared from the
+			// side of the operand with the smaller scale, and two negative values reverse the result.
+			if (a._sign != b._sign)
+				return (a._sign < b._sign) ? CompareValue.NUME_GREATER : CompareValue.NUME_SMALLER;
+			CompareValue result = (a._scale > b._scale) ? CompareMagnitude(b, a) : CompareMagnitude(a, b);
+			return ((a._scale > b._scale) != (a._sign == 0x01)) ? (CompareValue)(-(int)result) : result;
+		}
+
+		private static CompareValue CompareMagnitude(AseDecimal a, AseDecimal b)
+		{
 			AseDecimal	aTemp,bTemp;
 			int			cmpscale;
 			Int32		diffLen;
@@ -1203,8 +1213,7 @@ namespace Sybase.Data.AseClient
 			i = 0;
 			elem1 = first;
 			elem2 = second;
-			// The pre-increment starts the comparison at index 1, so index 0 is never compared.
-			while(++i < elem1._length)
+			for (i = 0; i < elem1._length; i++)
 			{
 				if (elem1._value[i] != elem2._value[i])
 				{
