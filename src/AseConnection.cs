@@ -229,7 +229,7 @@ namespace Sybase.Data.AseClient
 			}
 
 			string sql = "select db_name() as TABLE_CATALOG, user_name(o.uid) as TABLE_SCHEMA, o.name as TABLE_NAME, "
-				+ "c.name as COLUMN_NAME, convert(int, c.colid) as ORDINAL_POSITION, t.name as DATA_TYPE "
+				+ "c.name as COLUMN_NAME, c.colid as ORDINAL_POSITION, t.name as DATA_TYPE "
 				+ "from sysobjects o, syscolumns c, systypes t "
 				+ "where o.id = c.id and c.usertype = t.usertype and o.type in ('U', 'V', 'S') "
 				+ "and (@table_name is null or o.name = @table_name) "
