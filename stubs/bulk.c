@@ -228,7 +228,7 @@ static void decode(const bcol *k, const unsigned char *p, int n, bval *v)
 			memcpy(&v->d, p, 8);
 		break;
 	case K_DEC: {
-		/* sign byte (1 positive), then the scaled value big-endian */
+		/* sign byte (1 negative), then the scaled value big-endian */
 		unsigned __int128 m = 0;
 		char dig[48], *q = dig + sizeof dig;
 		for (int i = 1; i < n; i++)
@@ -240,7 +240,7 @@ static void decode(const bcol *k, const unsigned char *p, int n, bval *v)
 			*--q = (char)('0' + (int)(m % 10));
 			m /= 10;
 		}
-		snprintf(v->s, sizeof v->s, "%s%s", p[0] ? "" : "-", q);
+		snprintf(v->s, sizeof v->s, "%s%s", p[0] ? "-" : "", q);
 		v->len = strlen(v->s);
 		break;
 	}

@@ -41,6 +41,8 @@ EXPORT int CloseAseCommand(drv_conn *conn, drv_cmd *c)
 	clear_params(c);
 	free(c->params);
 	free(c->text);
+	free(c->bulk);
+	free(c->bulk_table);
 	drv_err_clear(&c->errs);
 	free(c->errs.items);
 	free(c);
@@ -75,7 +77,7 @@ EXPORT int CMD_SetCommandEncryption(drv_cmd *c, int isEncrypted)
 
 EXPORT int CMD_GetCodePage(drv_cmd *c, int *codePage)
 {
-	*codePage = 65001;
+	*codePage = -4;   /* UTF-8, as RS_GetCodePage */
 	return DRV_OK;
 }
 
@@ -311,8 +313,10 @@ static char *proc_call(const char *sql)
 		name++;
 	if (name == 0 || (sql[0] >= '0' && sql[0] <= '9') || (sql[name] && sql[name] != ' ' && sql[name] != '\t'))
 		return NULL;
-	char *out = malloc(strlen(sql) * 3 + 16);
+	char *out = malloc(strlen(sql) * 3 + 16), *dots;
 	sprintf(out, "CALL %.*s(", (int)name, sql);
+	if ((dots = strstr(out, "..")) != NULL)   /* db..name: the owner is left out */
+		memmove(dots, dots + 1, strlen(dots));
 	const char *p = sql + name;
 	while (*p) {
 		while (*p == ' ' || *p == '\t' || *p == '\r' || *p == '\n')
@@ -329,7 +333,7 @@ static char *proc_call(const char *sql)
 		while (k < n && ident_char((unsigned char)start[k]))
 			k++;
 		int bare = n > 0 && k == n && !(start[0] >= '0' && start[0] <= '9') && !(n == 4 && strncasecmp(start, "null", 4) == 0);
-		sprintf(out + strlen(out), bare ? "'%.*s'" : "%.*s", (int)n, start);
+		sprintf(out + strlen(out), bare ? "'%.*s'" : n ? "%.*s" : "NULL", (int)n, start);
 		if (*p == ',')
 			strcat(out, ", "), p++;
 	}
@@ -346,6 +350,11 @@ EXPORT int ExecuteCommand(drv_cmd *c)
 		drv_param *p = &c->params[i];
 		if (p->direction != DIR_OUTPUT && p->direction != DIR_RETURN && set_variable(c, p) != DRV_OK)
 			return DRV_ERROR;
+	}
+	int bulk = c->is_rpc ? 0 : drv_bulk_statement(c, c->text);
+	if (bulk != 0) {
+		c->executed = 0;
+		return bulk == 1 ? DRV_OK : DRV_ERROR;
 	}
 	char *sql = c->text;
 	if (c->is_rpc) {

@@ -119,8 +119,10 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Contains(_table + "_missing", error.Message);
         }
 
-        [Fact]
-        public void BulkCopyWritesTableRows()
+        [Theory]
+        [InlineData(AseBulkCopyOptions.Default)]
+        [InlineData(AseBulkCopyOptions.EnableBulkLoad_1)]
+        public void BulkCopyWritesTableRows(AseBulkCopyOptions options)
         {
             DataTable rows = new DataTable();
             rows.Columns.Add("id", typeof(int));
@@ -128,13 +130,14 @@ namespace Sybase.Data.AseClient.Tests
             rows.Columns.Add("amount", typeof(decimal));
             rows.Columns.Add("created", typeof(DateTime));
             rows.Rows.Add(10, "ten", 1.25m, new DateTime(2020, 1, 2));
-            rows.Rows.Add(11, DBNull.Value, DBNull.Value, DBNull.Value);
-            using (AseBulkCopy bulk = new AseBulkCopy(_connection))
+            rows.Rows.Add(11, DBNull.Value, -2.5m, DBNull.Value);
+            using (AseBulkCopy bulk = new AseBulkCopy(_connection, options, null))
             {
                 bulk.DestinationTableName = _table;
                 bulk.WriteToServer(rows);
             }
             Assert.Equal("ten", Scalar("select name from " + _table + " where id = 10"));
+            Assert.Equal(-2.5m, Scalar("select amount from " + _table + " where id = 11"));
             Assert.Equal(4, Convert.ToInt32(Scalar("select count(*) from " + _table)));
         }
 
