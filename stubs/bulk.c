@@ -284,7 +284,7 @@ static int parse_row(const bcol *cols, int n, const unsigned char *r, size_t len
 	for (int i = 0; i < n; i++)
 		nbits += cols[i].kind == K_BIT;
 	nbytes = nbits / 8;   /* as AseBulkManager.SetBytesForBits counts */
-	nbytes += nbytes % 8 != 0 || nbytes == 0;
+	nbytes += nbits % 8 != 0 || nbytes == 0;
 	for (int i = 0; i < n; i++) {
 		const bcol *k = &cols[i];
 		if (!is_fixed(k))

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sybase.Data.AseClient.Tests
 {
-    /// <summary>The value rules that the jobs rest on, without a server.</summary>
+    /// <summary>The rules and error paths that the jobs rest on.</summary>
     public class RuleTests
     {
         [Fact]
@@ -26,6 +26,39 @@ namespace Sybase.Data.AseClient.Tests
             AseConnection connection = new AseConnection(ProviderTests.ConnectionString.Replace("Password=ase", "Password=wrong"));
             Assert.Throws<AseException>(() => connection.Open());
             Assert.Equal(System.Data.ConnectionState.Closed, connection.State);
+        }
+
+        [Fact]
+        public void BulkLoadPacksEightBitColumnsInOneByte()
+        {
+            using (AseConnection connection = new AseConnection(ProviderTests.ConnectionString))
+            {
+                connection.Open();
+                string table = "b" + Guid.NewGuid().ToString("N").Substring(0, 12);
+                System.Data.DataTable rows = new System.Data.DataTable();
+                string columns = "";
+                for (int i = 1; i <= 8; i++)
+                {
+                    columns += "b" + i + " bit not null, ";
+                    rows.Columns.Add("b" + i, typeof(bool));
+                }
+                rows.Columns.Add("tail", typeof(int));
+                rows.Rows.Add(true, false, true, false, false, false, false, true, 77);
+                new AseCommand("create table " + table + " (" + columns + "tail int not null)", connection).ExecuteNonQuery();
+                try
+                {
+                    using (AseBulkCopy bulk = new AseBulkCopy(connection, AseBulkCopyOptions.EnableBulkLoad_1, null))
+                    {
+                        bulk.DestinationTableName = table;
+                        bulk.WriteToServer(rows);
+                    }
+                    Assert.Equal("10100001 77", new AseCommand("select concat(b1+0, b2+0, b3+0, b4+0, b5+0, b6+0, b7+0, b8+0, ' ', tail) from " + table, connection).ExecuteScalar());
+                }
+                finally
+                {
+                    new AseCommand("drop table " + table, connection).ExecuteNonQuery();
+                }
+            }
         }
     }
 }

@@ -133,7 +133,7 @@ namespace Sybase.Data.AseClient
             if(_countBits > 0)
             {                          
                 _bytesForBits = _countBits/8;
-                if(((_bytesForBits%8 )!= 0) ||(_bytesForBits==0))
+                if(((_countBits%8 )!= 0) ||(_bytesForBits==0))
                     _bytesForBits ++;
                 _totalFixedLen += _bytesForBits;
                 _BitV = new double[_bytesForBits];
