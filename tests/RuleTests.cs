@@ -29,7 +29,7 @@ namespace Sybase.Data.AseClient.Tests
         }
 
         [Fact]
-        public void BulkLoadPacksEightBitColumnsInOneByte()
+        public void BulkLoadWritesFixedWidthColumns()
         {
             using (AseConnection connection = new AseConnection(ProviderTests.ConnectionString))
             {
@@ -42,9 +42,15 @@ namespace Sybase.Data.AseClient.Tests
                     columns += "b" + i + " bit not null, ";
                     rows.Columns.Add("b" + i, typeof(bool));
                 }
+                rows.Columns.Add("c", typeof(string));
+                rows.Columns.Add("bin", typeof(byte[]));
                 rows.Columns.Add("tail", typeof(int));
-                rows.Rows.Add(true, false, true, false, false, false, false, true, 77);
-                new AseCommand("create table " + table + " (" + columns + "tail int not null)", connection).ExecuteNonQuery();
+                // Eight bit columns share one byte; a short value must not shorten the next row's
+                // value, and an empty char takes the width of one space.
+                rows.Rows.Add(true, false, true, false, false, false, false, true, "ab", new byte[] { 1, 2 }, 7);
+                rows.Rows.Add(false, false, false, false, false, false, false, false, "xyz12", new byte[] { 1, 2, 3, 4 }, 8);
+                rows.Rows.Add(true, true, true, true, true, true, true, true, "", new byte[] { 9 }, 9);
+                new AseCommand("create table " + table + " (" + columns + "c char(5) not null, bin binary(4) not null, tail int not null)", connection).ExecuteNonQuery();
                 try
                 {
                     using (AseBulkCopy bulk = new AseBulkCopy(connection, AseBulkCopyOptions.EnableBulkLoad_1, null))
@@ -52,7 +58,15 @@ namespace Sybase.Data.AseClient.Tests
                         bulk.DestinationTableName = table;
                         bulk.WriteToServer(rows);
                     }
-                    Assert.Equal("10100001 77", new AseCommand("select concat(b1+0, b2+0, b3+0, b4+0, b5+0, b6+0, b7+0, b8+0, ' ', tail) from " + table, connection).ExecuteScalar());
+                    string result = "";
+                    using (AseDataReader reader = new AseCommand("select concat(b1+0, b2+0, b3+0, b4+0, b5+0, b6+0, b7+0, b8+0, ' ', c, ' ', hex(bin), ' ', tail) from " + table + " order by tail", connection).ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            result += reader.GetString(0) + ";";
+                        }
+                    }
+                    Assert.Equal("10100001 ab 01020000 7;00000000 xyz12 01020304 8;11111111  09000000 9;", result);
                 }
                 finally
                 {

@@ -204,8 +204,8 @@ namespace Sybase.Data.AseClient
 		}
 
 		/// <summary>
-		/// Shrinks len to the actual size of the value when it is shorter, so padding can fill the
-		/// rest of the fixed width.
+		/// Sets len to the actual size of the value, at most the column width, so padding can fill
+		/// the rest of the fixed width.
 		/// </summary>
 		private void SetLength(AseBulkData data)
 		{
@@ -221,8 +221,7 @@ namespace Sybase.Data.AseClient
 					c= (char[])data.Data;
 					len = c.Length;
 
-					if(len < data.len)
-						data.len = len;
+					data.len = (len < data.columnlen) ? len : data.columnlen;
 				}
 				else if(data.Data is System.String)
 				{
@@ -240,18 +239,14 @@ namespace Sybase.Data.AseClient
 						len = s.Length;
 					}
 				
-					// Strings compare against columnlen while char and byte arrays compare against
-					// len.
-					if(len < data.columnlen)
-						data.len = len;
+					data.len = (len < data.columnlen) ? len : data.columnlen;
 				}
 				else if(data.Data is System.Byte[])
 				{
 					b= (byte[])data.Data;
 					len = b.Length;
 				
-					if(len < data.len)
-						data.len = len;
+					data.len = (len < data.columnlen) ? len : data.columnlen;
 				}
 				
 			}
@@ -275,8 +270,8 @@ namespace Sybase.Data.AseClient
 								this.SetLength(data[i]);
 								retValue = WriteTdsBcpCol(data[i]);
 								// A Char value of 3 bytes in a column of 10 is followed by 7
-								// spaces to reach the fixed width.
-								remainigBits = data[i].columnlen - data[i].len;
+								// spaces to reach the fixed width; an empty value is sent as one space.
+								remainigBits = data[i].columnlen - Math.Max(data[i].len, 1);
 								if(remainigBits > 0)
 								{
 									for(int c = 0; c< remainigBits;c++)
