@@ -306,8 +306,8 @@ static int ident_char(int ch)
  */
 static char *proc_call(const char *sql)
 {
-	while (*sql == ' ' || *sql == '\t' || *sql == '\r' || *sql == '\n')
-		sql++;
+	static const char *space = " \t\r\n";
+	sql += strspn(sql, space);
 	size_t name = 0;
 	while (ident_char((unsigned char)sql[name]))
 		name++;
@@ -319,15 +319,14 @@ static char *proc_call(const char *sql)
 		memmove(dots, dots + 1, strlen(dots));
 	const char *p = sql + name;
 	while (*p) {
-		while (*p == ' ' || *p == '\t' || *p == '\r' || *p == '\n')
-			p++;
+		p += strspn(p, space);
 		const char *start = p;
 		char quote = 0;
 		for (; *p && (quote || *p != ','); p++)
 			if (*p == '\'' || *p == '"')
 				quote = quote == *p ? 0 : quote ? quote : *p;
 		size_t n = (size_t)(p - start);
-		while (n > 0 && (start[n - 1] == ' ' || start[n - 1] == '\t' || start[n - 1] == '\r' || start[n - 1] == '\n'))
+		while (n > 0 && strchr(space, start[n - 1]))
 			n--;
 		size_t k = 0;
 		while (k < n && ident_char((unsigned char)start[k]))

@@ -1122,8 +1122,9 @@ namespace Sybase.Data.AseClient
 			// side of the operand with the smaller scale, and two negative values reverse the result.
 			if (a._sign != b._sign)
 				return (a._sign < b._sign) ? CompareValue.NUME_GREATER : CompareValue.NUME_SMALLER;
-			CompareValue result = (a._scale > b._scale) ? CompareMagnitude(b, a) : CompareMagnitude(a, b);
-			return ((a._scale > b._scale) != (a._sign == 0x01)) ? (CompareValue)(-(int)result) : result;
+			bool swapped = a._scale > b._scale;
+			CompareValue result = swapped ? CompareMagnitude(b, a) : CompareMagnitude(a, b);
+			return (swapped != (a._sign == 0x01)) ? (CompareValue)(-(int)result) : result;
 		}
 
 		private static CompareValue CompareMagnitude(AseDecimal a, AseDecimal b)
