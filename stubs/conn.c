@@ -28,11 +28,15 @@ static int run(drv_conn *c, const char *sql)
 	return DRV_OK;
 }
 
+static drv_conn *live;
+
 EXPORT int CreateConnection(void **pp)
 {
 	drv_conn *c = calloc(1, sizeof *c);
 	c->my = mysql_init(NULL);
 	c->isolation = 1;
+	c->next = live;
+	live = c;
 	*pp = c;
 	return DRV_OK;
 }
@@ -41,6 +45,11 @@ EXPORT int DestroyConnection(drv_conn *c)
 {
 	if (c == NULL)
 		return DRV_OK;
+	for (drv_conn **q = &live; *q != NULL; q = &(*q)->next)
+		if (*q == c) {
+			*q = c->next;
+			break;
+		}
 	mysql_close(c->my);
 	drv_err_clear(&c->errs);
 	free(c->errs.items);
@@ -268,9 +277,12 @@ EXPORT int IsCompatibleCharsetForBulkInsert(drv_conn *c, int *isValid)
 	return DRV_OK;
 }
 
+/* A connection's finalizer may call this after its handle was destroyed; such a handle is passed over. */
 EXPORT int SetStatisticsStatus(drv_conn *c, int isEnabled)
 {
-	c->statistics = isEnabled;
+	for (drv_conn *q = live; q != NULL; q = q->next)
+		if (q == c)
+			c->statistics = isEnabled;
 	return DRV_OK;
 }
 

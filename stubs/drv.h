@@ -39,6 +39,7 @@ typedef struct drv_conn {
 	int in_tran;
 	int statistics;
 	drv_errs errs;
+	struct drv_conn *next;   /* the live connections, for calls that come after DestroyConnection */
 } drv_conn;
 
 /* A bound parameter. Values are kept as text for MariaDB, or NULL. */
