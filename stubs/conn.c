@@ -1,7 +1,7 @@
 /*
  * Part of the stand-in for the native client library (handing on to MariaDB): connections, login,
- * transactions, errors and messages. Directory services (LDAP) and distributed transactions are not
- * available here; those calls fail with an error.
+ * transactions, errors and messages. Distributed transactions are not available here; those calls fail
+ * with an error. The directory service (LDAP) is in ds.c.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -292,12 +292,6 @@ static int unavailable(drv_errs *e, const char *what)
 	return DRV_ERROR;
 }
 
-EXPORT int CreateDSManager(drv_conn *c, void **pp)
-{
-	*pp = NULL;
-	return unavailable(&c->errs, "Directory services (LDAP) are not available.");
-}
-
 EXPORT int OleEnlistTransaction(drv_conn *c, void *transaction)
 {
 	return unavailable(&c->errs, "Distributed transactions are not available.");
@@ -311,9 +305,4 @@ EXPORT int OleToXAEnlistTransaction(drv_conn *c, const wchar16 *dll, void *trans
 EXPORT int IsInDistributedTxn(drv_conn *c)
 {
 	return 0;
-}
-
-EXPORT int DestroyDSMgr(void *dsmgr)
-{
-	return DRV_OK;
 }
