@@ -70,8 +70,10 @@ static int search(drv_ds *m, const char *service, LDAPMessage **res)
 	char *filter = strdup("(objectClass=ipService)");
 	if (service != NULL) {
 		struct berval in = { strlen(service), (char *)service }, esc;
-		if (ldap_bv2escaped_filter_value(&in, &esc) != 0)
+		if (ldap_bv2escaped_filter_value(&in, &esc) != 0) {
+			free(filter);
 			return ds_error(m, LDAP_NO_MEMORY);
+		}
 		filter = realloc(filter, esc.bv_len + 40);
 		sprintf(filter, "(&(objectClass=ipService)(cn=%s))", esc.bv_val);
 		ldap_memfree(esc.bv_val);
