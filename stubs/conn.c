@@ -77,7 +77,7 @@ EXPORT int OpenConnection(drv_conn *c, wchar16 **names, wchar16 **values, int co
 	drv_err_clear(&c->errs);
 	if (c->my == NULL)
 		c->my = mysql_init(NULL);
-	int ok = mysql_real_connect(c->my, host, user, pwd, db, port, NULL, CLIENT_MULTI_RESULTS) != NULL;
+	int ok = mysql_real_connect(c->my, host, user, pwd, db, port, NULL, CLIENT_MULTI_RESULTS | CLIENT_MULTI_STATEMENTS) != NULL;
 	if (ok)
 		mysql_set_character_set(c->my, "utf8mb4");
 	else {
@@ -176,12 +176,64 @@ EXPORT void GetIWEInformation(drv_iwe *w, int *msgno, int *state, int *severity,
 	copy_out(w->proc, proc, procCap);
 }
 
+/* Texts of the driver messages (DriverMsgNumber) that the managed code raises, from 30001 on. */
+static const char *const driver_texts[] = {
+	"The connection is already open.",
+	"More than one server matches the name given.",
+	"A required argument is null.",
+	"An argument is not valid.",
+	"The value cannot be converted to the type asked for.",
+	"The data is not valid for this operation.",
+	"The parameter index is out of range.",
+	"The server sent a response the driver cannot read.",
+	"The column metadata cannot be read.",
+	"The command timed out.",
+	"The connection is not an AseConnection.",
+	NULL,
+	"The connection pool is full.",
+	"The connection string is missing or has a property that is not valid.",
+	"The connection to the server failed.",
+	"The data type is not supported here.",
+	"The value is too large for its type.",
+	"A transaction is already in progress on this connection.",
+	"The information type asked for is not supported.",
+	"Internal driver error.",
+	"The numeric value is not valid.",
+	"The parameter is not valid.",
+	"The result set is not valid for this operation.",
+	"A row of the batch could not be copied.",
+	"No server was found in the directory service.",
+	NULL,
+	"Bulk load options cannot be combined.",
+	NULL,
+	"The operation is not supported.",
+	"The data type is not supported.",
+	"The connection is not open.",
+	"A null value was given for a column that does not allow nulls.",
+	NULL,
+	"The result set is closed.",
+	"There is no result set.",
+	"Bulk copy needs the server's character set on the connection.",
+	"Parameters are not permitted in generated SQL.",
+	"The column's SQL type cannot be read as XML.",
+	"The statement is closed: its connection is not open.",
+	"The storage manifest version is not supported.",
+	"The storage version is missing or not supported.",
+	NULL,
+	"The driver does not support this capability.",
+	"The column value is null.",
+};
+
 /* The driver's own messages: the number and a plain statement of it. */
 EXPORT int GetIWEFromMsgNumber(void **pp, int msgNum, const wchar16 *language)
 {
-	char text[64];
+	char text[96];
 	drv_errs one = { 0 };
-	snprintf(text, sizeof text, "Driver error %d.", msgNum);
+	int i = msgNum - 30001;
+	if (i >= 0 && i < (int)(sizeof driver_texts / sizeof *driver_texts) && driver_texts[i] != NULL)
+		snprintf(text, sizeof text, "%s", driver_texts[i]);
+	else
+		snprintf(text, sizeof text, "Driver error %d.", msgNum);
 	drv_err_add(&one, msgNum, 16, "ZZZZZ", text, 0);
 	*pp = one.items[0];
 	free(one.items);

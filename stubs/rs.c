@@ -295,6 +295,26 @@ static drv_rs *build(MYSQL_RES *r)
 }
 
 /*
+ * The notes and warnings that MariaDB keeps for the statement just done (the batch's last: earlier
+ * ones are gone once the next has run), added as informational messages; DRV_INFO when there are any.
+ */
+static int warnings(drv_cmd *cmd)
+{
+	MYSQL *my = cmd->conn->my;
+	if (mysql_warning_count(my) == 0 || mysql_query(my, "SHOW WARNINGS") != 0)
+		return DRV_OK;
+	MYSQL_RES *r = mysql_store_result(my);
+	MYSQL_ROW row;
+	while (r != NULL && (row = mysql_fetch_row(r)) != NULL) {
+		int note = row[0] != NULL && strcmp(row[0], "Note") == 0;
+		drv_err_add(&cmd->errs, row[1] ? atoi(row[1]) : 0, note ? 0 : 10, "01000", row[2], 1);
+		cmd->errs.items[cmd->errs.count - 1]->is_warning = !note;
+	}
+	mysql_free_result(r);
+	return cmd->errs.count > 0 ? DRV_INFO : DRV_OK;
+}
+
+/*
  * Walks the pending MariaDB results from the current one up to the next one with columns, adding
  * the affected rows of the others to update_count. cmd->executed stays 1 while results are pending.
  */
@@ -308,7 +328,7 @@ static int walk(drv_cmd *cmd, drv_rs **out)
 			*out = build(r);
 			mysql_free_result(r);
 			cmd->executed = mysql_more_results(my) != 0;
-			return DRV_OK;
+			return cmd->executed ? DRV_OK : warnings(cmd);
 		}
 		if (mysql_field_count(my) != 0) {
 			drv_err_mysql(&cmd->errs, my);
@@ -325,6 +345,8 @@ static int walk(drv_cmd *cmd, drv_rs **out)
 			return DRV_ERROR;
 		}
 		cmd->executed = next == 0;
+		if (!cmd->executed)
+			return warnings(cmd);
 	}
 	return DRV_OK;
 }

@@ -73,7 +73,7 @@ namespace Sybase.Data.AseClient
 
         public override CodeAccessPermission CreatePermission(PermissionState state)
         {
-            return null;
+            return new AseClientPermission(state);
         }
     }
 }
