@@ -348,7 +348,7 @@ EXPORT int ExecuteCommand(drv_cmd *c)
 	for (int i = 0; i < c->nparams; i++) {
 		drv_param *p = &c->params[i];
 		if (p->direction != DIR_OUTPUT && p->direction != DIR_RETURN && set_variable(c, p) != DRV_OK)
-			return DRV_ERROR;
+			return drv_failover(c->conn, &c->errs);
 	}
 	int bulk = c->is_rpc ? 0 : drv_bulk_statement(c, c->text);
 	if (bulk != 0) {
@@ -388,7 +388,7 @@ EXPORT int ExecuteCommand(drv_cmd *c)
 	if (sql != c->text)
 		free(sql);
 	c->executed = res == DRV_OK;
-	return res;
+	return res == DRV_OK ? res : drv_failover(c->conn, &c->errs);
 }
 
 /* Reads an output value back from its user variable, once the results are done with. */

@@ -23,7 +23,7 @@ static int run(drv_conn *c, const char *sql)
 	drv_drain(c->my);
 	if (mysql_query(c->my, sql) != 0) {
 		drv_err_mysql(&c->errs, c->my);
-		return DRV_ERROR;
+		return drv_failover(c, &c->errs);
 	}
 	return DRV_OK;
 }
@@ -53,18 +53,38 @@ EXPORT int DestroyConnection(drv_conn *c)
 	mysql_close(c->my);
 	drv_err_clear(&c->errs);
 	free(c->errs.items);
+	free(c->user), free(c->pwd), free(c->db), free(c->secondary);
 	free(c);
 	return DRV_OK;
 }
 
+static int connect_to(drv_conn *c, const char *host, unsigned port)
+{
+	if (c->my == NULL)
+		c->my = mysql_init(NULL);
+	if (mysql_real_connect(c->my, host, c->user, c->pwd, c->db, port, NULL, CLIENT_MULTI_RESULTS | CLIENT_MULTI_STATEMENTS) != NULL) {
+		mysql_set_character_set(c->my, "utf8mb4");
+		return 1;
+	}
+	drv_err_mysql(&c->errs, c->my);
+	mysql_close(c->my);
+	c->my = NULL;
+	return 0;
+}
+
+/* With HASession on, a primary that can't be reached leaves the connection open on the secondary. */
 EXPORT int OpenConnection(drv_conn *c, wchar16 **names, wchar16 **values, int count)
 {
-	char *host = NULL, *user = NULL, *pwd = NULL, *db = NULL;
+	char *host = NULL, *ha = NULL, *secondary_port = NULL;
 	unsigned port = 0;
+	free(c->user), free(c->pwd), free(c->db), free(c->secondary);
+	c->user = c->pwd = c->db = c->secondary = NULL;
 	for (int i = 0; i < count; i++) {
 		char *n = drv_utf8(names[i]), *v = drv_utf8(values[i]);
-		char **slot = !strcasecmp(n, "Server") ? &host : !strcasecmp(n, "UserID") ? &user
-			: !strcasecmp(n, "Password") ? &pwd : !strcasecmp(n, "Database") ? &db : NULL;
+		char **slot = !strcasecmp(n, "Server") ? &host : !strcasecmp(n, "UserID") ? &c->user
+			: !strcasecmp(n, "Password") ? &c->pwd : !strcasecmp(n, "Database") ? &c->db
+			: !strcasecmp(n, "HASession") ? &ha : !strcasecmp(n, "SecondaryServer") ? &c->secondary
+			: !strcasecmp(n, "SecondaryPort") ? &secondary_port : NULL;
 		if (!strcasecmp(n, "Port") && v != NULL)
 			port = (unsigned)atoi(v);
 		if (slot != NULL && *slot == NULL) {
@@ -74,23 +94,36 @@ EXPORT int OpenConnection(drv_conn *c, wchar16 **names, wchar16 **values, int co
 		free(n);
 		free(v);
 	}
+	c->ha = ha != NULL && (!strcmp(ha, "1") || !strcasecmp(ha, "true") || !strcasecmp(ha, "yes"));
+	c->secondary_port = secondary_port ? (unsigned)atoi(secondary_port) : port;
 	drv_err_clear(&c->errs);
-	if (c->my == NULL)
-		c->my = mysql_init(NULL);
-	int ok = mysql_real_connect(c->my, host, user, pwd, db, port, NULL, CLIENT_MULTI_RESULTS | CLIENT_MULTI_STATEMENTS) != NULL;
-	if (ok)
-		mysql_set_character_set(c->my, "utf8mb4");
-	else {
-		drv_err_mysql(&c->errs, c->my);
-		mysql_close(c->my);
-		c->my = NULL;
+	int ok = connect_to(c, host, port), res = ok ? DRV_OK : DRV_ERROR;
+	unsigned e = c->errs.count ? (unsigned)c->errs.items[0]->msgno : 0;
+	if (!ok && c->ha && c->secondary != NULL && (e == 2002 || e == 2003 || e == 2005 || e == 2013)) {
+		ok = connect_to(c, c->secondary, c->secondary_port);
+		res = ok ? DRV_FAILOVER : DRV_ERROR;
 	}
 	c->open = ok;
 	free(host);
-	free(user);
-	free(pwd);
-	free(db);
-	return ok ? DRV_OK : DRV_ERROR;
+	free(ha);
+	free(secondary_port);
+	return res;
+}
+
+int drv_failover(drv_conn *c, drv_errs *e)
+{
+	int n = e->count ? e->items[e->count - 1]->msgno : 0;
+	if (!c->ha || c->secondary == NULL || (n != 1927 && n != 2006 && n != 2013))
+		return DRV_ERROR;
+	mysql_close(c->my);
+	c->my = NULL;
+	c->open = connect_to(c, c->secondary, c->secondary_port);
+	if (!c->open) {
+		c->my = mysql_init(NULL);   /* later calls fail on it rather than on no handle */
+		return DRV_ERROR;
+	}
+	drv_err_add(e, n, 16, "08S01", "The connection to the server was lost; the session failed over to the secondary server.", 0);
+	return DRV_FAILOVER;
 }
 
 EXPORT int CloseConnection(drv_conn *c)

@@ -39,6 +39,10 @@ typedef struct drv_conn {
 	int in_tran;
 	int statistics;
 	drv_errs errs;
+	/* login, kept for failover (HASession) to the secondary server */
+	char *user, *pwd, *db, *secondary;
+	unsigned secondary_port;
+	int ha;
 	struct drv_conn *next;   /* the live connections, for calls that come after DestroyConnection */
 } drv_conn;
 
@@ -88,6 +92,9 @@ void drv_err_mysql(drv_errs *e, MYSQL *my);                 /* records mysql_err
 void drv_err_clear(drv_errs *e);
 void drv_drain(MYSQL *my);                                   /* reads and drops the results of an earlier statement still pending */
 void drv_iwe_free(drv_iwe *w);
+/* conn.c: after a failed call whose error is last in e, fails over to the secondary server when the
+   connection was lost and HASession is on; DRV_FAILOVER when it did, DRV_ERROR otherwise */
+int drv_failover(drv_conn *c, drv_errs *e);
 /* bulk.c: ExecuteCommand calls it first; 0 not taken, 1 taken (no result set), DRV_ERROR taken and failed */
 int drv_bulk_statement(drv_cmd *c, const char *sql);
 

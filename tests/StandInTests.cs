@@ -56,6 +56,29 @@ namespace Sybase.Data.AseClient.Tests
         }
 
         [Fact]
+        public void HASessionFailsOverToTheSecondaryServer()
+        {
+            // tests/start-mariadb.sh starts the secondary on port 3307; nothing listens on port 1.
+            string ha = ProviderTests.ConnectionString + ";HASession=1;SecondaryServer=127.0.0.1;SecondaryPort=3307";
+            using (AseConnection connection = new AseConnection(ha.Replace("Port=3306", "Port=1")))
+            {
+                connection.Open();
+                Assert.Equal(3307, Convert.ToInt32(new AseCommand("select @@port", connection).ExecuteScalar()));
+            }
+            using (AseConnection connection = new AseConnection(ha))
+            using (AseConnection other = new AseConnection(ProviderTests.ConnectionString))
+            {
+                connection.Open();
+                other.Open();
+                AseCommand kill = new AseCommand("kill @id", other);
+                kill.Parameters.Add(new AseParameter("@id", AseDbType.Integer)).Value = new AseCommand("select connection_id()", connection).ExecuteScalar();
+                kill.ExecuteNonQuery();
+                Assert.Throws<AseFailoverException>(() => new AseCommand("select 1", connection).ExecuteScalar());
+                Assert.Equal(3307, Convert.ToInt32(new AseCommand("select @@port", connection).ExecuteScalar()));
+            }
+        }
+
+        [Fact]
         public void DriverErrorsSayWhatWentWrong()
         {
             AseException error = Assert.Throws<AseException>(() => new AseConnection("").Open());

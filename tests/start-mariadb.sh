@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Starts MariaDB on loopback (if it is not up) and makes the database and user that the tests and the README example use.
+# Starts MariaDB on loopback (if it is not up) and makes the database and user that the tests and the README example use;
+# then the same on a second MariaDB on 127.0.0.1:3307 (own datadir and socket), the secondary server for failover.
 set -eu
 if ! mariadb-admin ping >/dev/null 2>&1; then
   mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld 2>/dev/null || true
@@ -13,3 +14,16 @@ CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
 GRANT ALL ON asetest.* TO 'ase'@'localhost';
 GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
 mariadb asetest < "$(dirname "$0")/../stubs/catalog.sql"
+sec=/run/mysqld/mysqld-secondary.sock
+if ! mariadb-admin --socket=$sec ping >/dev/null 2>&1; then
+  [ -d /var/lib/mysql-secondary/mysql ] || mariadb-install-db --user=mysql --datadir=/var/lib/mysql-secondary >/dev/null
+  (mariadbd --user=mysql --datadir=/var/lib/mysql-secondary --socket=$sec --pid-file=/run/mysqld/mysqld-secondary.pid \
+    --port=3307 --bind-address=127.0.0.1 >/dev/null 2>&1 &)
+  for _ in $(seq 60); do mariadb-admin --socket=$sec ping >/dev/null 2>&1 && break; sleep 1; done
+fi
+mariadb --socket=$sec -e "CREATE DATABASE IF NOT EXISTS asetest;
+CREATE USER IF NOT EXISTS 'ase'@'localhost' IDENTIFIED BY 'ase';
+CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
+GRANT ALL ON asetest.* TO 'ase'@'localhost';
+GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
+mariadb --socket=$sec asetest < "$(dirname "$0")/../stubs/catalog.sql"
