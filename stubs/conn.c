@@ -1,7 +1,7 @@
 /*
  * Part of the stand-in for the native client library (handing on to MariaDB): connections, login,
- * transactions, errors and messages. Directory services (LDAP) and distributed transactions are not
- * available here; those calls fail with an error.
+ * failover to the secondary server (HASession), transactions, errors and messages. Directory services
+ * (LDAP) and distributed transactions are not available here; those calls fail with an error.
  */
 #include <stdio.h>
 #include <stdlib.h>
