@@ -2,6 +2,8 @@
 # Builds the provider and its tests, then runs the tests under Mono.
 set -eu
 cd "$(dirname "$0")/.."
+# The design-time editors' dialogs open on the X server that tests/start-xvfb.sh starts.
+export DISPLAY=${DISPLAY:-:99}
 dotnet build tests -nologo -v q
 ver=$(monodis --assembly tests/bin/Debug/net48/Sybase.AdoNet4.AseClient.dll | awk '/^Version:/{print $2}')
 # The driver unpacks its native library into this folder; Mono cannot set the Windows ACLs the driver sets on a new one.

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts MariaDB on loopback (if it is not up) and makes the database and user that the tests and the README example use.
+# Starts MariaDB on loopback (if it is not up) and makes the databases (asetest, and asetest2 for ChangeDatabase) and user that the tests and the README example use.
 set -eu
 if ! mariadb-admin ping >/dev/null 2>&1; then
   mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld 2>/dev/null || true
@@ -11,5 +11,8 @@ mariadb -e "CREATE DATABASE IF NOT EXISTS asetest;
 CREATE USER IF NOT EXISTS 'ase'@'localhost' IDENTIFIED BY 'ase';
 CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
 GRANT ALL ON asetest.* TO 'ase'@'localhost';
-GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
+GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';
+CREATE DATABASE IF NOT EXISTS asetest2;
+GRANT ALL ON asetest2.* TO 'ase'@'localhost';
+GRANT ALL ON asetest2.* TO 'ase'@'127.0.0.1';"
 mariadb asetest < "$(dirname "$0")/../stubs/catalog.sql"
