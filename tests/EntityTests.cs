@@ -1,0 +1,95 @@
+using System;
+using System.Data.EntityClient;
+using System.Data.Objects;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+namespace Sybase.Data.AseClient.Tests
+{
+    /// <summary>The entity type of Model.csdl (table efitems).</summary>
+    public class Item
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Category { get; set; }
+        public decimal? Amount { get; set; }
+    }
+
+    /// <summary>Runs the model in Model.csdl/.ssdl/.msl through EntityConnection and ObjectContext with the provider's Entity Framework services.</summary>
+    public class EntityTests : IDisposable
+    {
+        private static readonly string Folder = Path.GetDirectoryName(typeof(EntityTests).Assembly.Location);
+
+        private readonly AseConnection _connection = new AseConnection(ProviderTests.ConnectionString);
+        private readonly ObjectContext _context;
+
+        static EntityTests()
+        {
+            // Mono's System.Data.Entity lacks the XML schemas it checks models against; EntityFramework.dll carries them under the same names.
+            Assembly schemas = Assembly.LoadFrom(Path.Combine(Folder, "EntityFramework.dll"));
+            AppDomain.CurrentDomain.ResourceResolve += (sender, e) => e.Name.StartsWith("System.Data.Resources.") ? schemas : null;
+        }
+
+        public EntityTests()
+        {
+            _connection.Open();
+            Execute("drop table if exists efitems");
+            Execute("create table efitems (id int not null primary key, name varchar(40) null, category varchar(20) null, amount decimal(10,2) null)");
+            Execute("insert into efitems values (1, 'pen', 'office', 2.50), (2, 'desk', 'furniture', 120.00), (3, 'ink', 'office', 7.25), (4, 'chair', 'furniture', 45.00)");
+            string metadata = string.Join("|", new[] { "csdl", "ssdl", "msl" }.Select(x => Path.Combine(Folder, "Model." + x)));
+            _context = new ObjectContext(new EntityConnection("metadata=" + metadata + ";provider=Sybase.Data.AseClient;provider connection string=\""
+                + ProviderTests.ConnectionString + "\"")) { DefaultContainerName = "Entities" };
+        }
+
+        public void Dispose()
+        {
+            _context.Dispose();
+            Execute("drop table if exists efitems");
+            _connection.Close();
+        }
+
+        private object Execute(string sql)
+        {
+            using (AseCommand command = new AseCommand(sql, _connection))
+                return command.ExecuteScalar();
+        }
+
+        [Fact]
+        public void QueriesFilterOrderGroupAndJoin()
+        {
+            decimal minimum = 5m;
+            ObjectSet<Item> items = _context.CreateObjectSet<Item>();
+            Assert.Equal(new[] { "chair", "desk", "ink" }, items.Where(i => i.Amount > minimum).OrderBy(i => i.Name).Select(i => i.Name).ToArray());
+            var groups = items.GroupBy(i => i.Category).Select(g => new { g.Key, Count = g.Count(), Total = g.Sum(i => i.Amount) }).OrderBy(g => g.Key).ToArray();
+            Assert.Equal("furniture 2 165.00, office 2 9.75", string.Join(", ", groups.Select(g => g.Key + " " + g.Count + " " + g.Total.Value.ToString("0.00"))));
+            ObjectQuery<System.Data.Common.DbDataRecord> pairs = _context.CreateQuery<System.Data.Common.DbDataRecord>(
+                "SELECT a.Name AS First, b.Name AS Second FROM Entities.Items AS a JOIN Entities.Items AS b ON a.Category = b.Category WHERE a.Id < b.Id ORDER BY a.Name");
+            Assert.Equal("desk-chair pen-ink", string.Join(" ", pairs.AsEnumerable().Select(r => r.GetString(0) + "-" + r.GetString(1))));
+        }
+
+        [Fact]
+        public void SaveChangesInsertsUpdatesAndDeletes()
+        {
+            ObjectSet<Item> items = _context.CreateObjectSet<Item>();
+            items.AddObject(new Item { Id = 5, Name = "lamp", Category = "furniture", Amount = 30m });
+            Item[] old = items.Where(i => i.Id < 3).OrderBy(i => i.Id).ToArray();
+            old[0].Amount = 3m;
+            items.DeleteObject(old[1]);
+            Assert.Equal(3, _context.SaveChanges());
+            Assert.Equal("1 3.00 | 3 7.25 | 4 45.00 | 5 30.00", string.Join(" | ", _context.CreateObjectSet<Item>().OrderBy(i => i.Id)
+                .Select(i => new { i.Id, i.Amount }).AsEnumerable().Select(i => i.Id + " " + i.Amount.Value.ToString("0.00"))));
+        }
+
+        [Fact]
+        public void GeneratesTopLikeEscapeAndConvert()
+        {
+            ObjectSet<Item> items = _context.CreateObjectSet<Item>();
+            string sql = ((ObjectQuery)items.Where(i => i.Name.StartsWith("50%")).OrderBy(i => i.Id).Take(2)).ToTraceString();
+            Assert.Contains("SELECT TOP 2 ", sql);
+            Assert.Contains("LIKE '50~%%' ESCAPE '~'", sql);
+            Assert.Contains("convert(nvarchar(4000), Extent1.id)", _context.CreateQuery<string>("SELECT VALUE CAST(i.Id AS System.String) FROM Entities.Items AS i").ToTraceString());
+        }
+    }
+}
