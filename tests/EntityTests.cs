@@ -57,7 +57,7 @@ namespace Sybase.Data.AseClient.Tests
         }
 
         [Fact]
-        public void QueriesFilterOrderGroupAndJoin()
+        public void QueriesFilterOrderGroupJoinAndSetOperations()
         {
             decimal minimum = 5m;
             ObjectSet<Item> items = _context.CreateObjectSet<Item>();
@@ -66,6 +66,9 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal("furniture 2 165.00, office 2 9.75", string.Join(", ", groups.Select(g => g.Key + " " + g.Count + " " + g.Total.Value.ToString("0.00"))));
             ObjectQuery<System.Data.Common.DbDataRecord> pairs = _context.CreateQuery<System.Data.Common.DbDataRecord>(
                 "SELECT a.Name AS First, b.Name AS Second FROM Entities.Items AS a JOIN Entities.Items AS b ON a.Category = b.Category WHERE a.Id < b.Id ORDER BY a.Name");
+            IQueryable<string> office = items.Where(i => i.Category == "office").Select(i => i.Name);
+            Assert.Equal("chair desk ink ink pen", string.Join(" ", items.Where(i => i.Amount > minimum).Select(i => i.Name).Concat(office).AsEnumerable().OrderBy(n => n)));
+            Assert.Equal("ink", string.Join(" ", office.Intersect(items.Where(i => i.Amount > minimum).Select(i => i.Name)).Except(items.Where(i => i.Id == 1).Select(i => i.Name))));
             Assert.Equal("desk-chair pen-ink", string.Join(" ", pairs.AsEnumerable().Select(r => r.GetString(0) + "-" + r.GetString(1))));
         }
 
