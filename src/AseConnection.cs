@@ -215,6 +215,12 @@ namespace Sybase.Data.AseClient
 			return CreateCommand();
 		}
 
+		/// <summary>Entity Framework finds the provider's services through the connection's factory.</summary>
+		protected override DbProviderFactory DbProviderFactory
+		{
+			get { return AseClientFactory.Instance; }
+		}
+
 		/// <summary>
 		/// Only the "Columns" collection is served, from the current database. Restrictions are
 		/// table, owner, catalog and column name, in that order; a null or missing one matches all.

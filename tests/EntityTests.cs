@@ -1,5 +1,8 @@
 using System;
+using System.Data.Common;
 using System.Data.EntityClient;
+using System.Data.Mapping;
+using System.Data.Metadata.Edm;
 using System.Data.Objects;
 using System.IO;
 using System.Linq;
@@ -21,6 +24,7 @@ namespace Sybase.Data.AseClient.Tests
     public class EntityTests : IDisposable
     {
         private static readonly string Folder = Path.GetDirectoryName(typeof(EntityTests).Assembly.Location);
+        private static readonly Assembly Schemas = Assembly.LoadFrom(Path.Combine(Folder, "EntityFramework.dll"));
 
         private readonly AseConnection _connection = new AseConnection(ProviderTests.ConnectionString);
         private readonly ObjectContext _context;
@@ -28,8 +32,7 @@ namespace Sybase.Data.AseClient.Tests
         static EntityTests()
         {
             // Mono's System.Data.Entity lacks the XML schemas it checks models against; EntityFramework.dll carries them under the same names.
-            Assembly schemas = Assembly.LoadFrom(Path.Combine(Folder, "EntityFramework.dll"));
-            AppDomain.CurrentDomain.ResourceResolve += (sender, e) => e.Name.StartsWith("System.Data.Resources.") ? schemas : null;
+            AppDomain.CurrentDomain.ResourceResolve += (sender, e) => e.Name.StartsWith("System.Data.Resources.") ? Schemas : null;
         }
 
         public EntityTests()
@@ -83,6 +86,30 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal(3, _context.SaveChanges());
             Assert.Equal("1 3.00 | 3 7.25 | 4 45.00 | 5 30.00", string.Join(" | ", _context.CreateObjectSet<Item>().OrderBy(i => i.Id)
                 .Select(i => new { i.Id, i.Amount }).AsEnumerable().Select(i => i.Id + " " + i.Amount.Value.ToString("0.00"))));
+        }
+
+        [Fact]
+        public void StoreSchemaSetsMapTheCatalog()
+        {
+            DbProviderServices services = DbProviderServices.GetProviderServices(_connection);
+            DbProviderManifest manifest = services.GetProviderManifest("15.");
+            MetadataWorkspace workspace = new MetadataWorkspace();
+            workspace.RegisterItemCollection(new EdmItemCollection(new[] { System.Xml.XmlReader.Create(Schemas.GetManifestResourceStream("System.Data.Resources.DbProviderServices.ConceptualSchemaDefinition.csdl")) }));
+            StoreItemCollection store = new StoreItemCollection(new[] { manifest.GetInformation(DbProviderManifest.StoreSchemaDefinition) });
+            workspace.RegisterItemCollection(store);
+            workspace.RegisterItemCollection(new StorageMappingItemCollection((EdmItemCollection)workspace.GetItemCollection(DataSpace.CSpace), store,
+                new[] { manifest.GetInformation(DbProviderManifest.StoreSchemaMapping) }));
+            using (EntityConnection connection = new EntityConnection(workspace, new AseConnection(ProviderTests.ConnectionString)))
+            {
+                connection.Open();
+                EntityCommand command = new EntityCommand("SELECT c.Parent.Name, c.Name, c.Ordinal FROM SchemaInformation.TableColumns AS c WHERE c.Parent.Name = 'efitems' ORDER BY c.Ordinal", connection);
+                using (DbDataReader reader = command.ExecuteReader(System.Data.CommandBehavior.SequentialAccess))
+                {
+                    string columns = "";
+                    while (reader.Read()) columns += reader.GetString(0) + "." + reader.GetString(1) + " " + reader.GetValue(2) + "; ";
+                    Assert.Equal("efitems.id 1; efitems.name 2; efitems.category 3; efitems.amount 4; ", columns);
+                }
+            }
         }
 
         [Fact]
