@@ -158,6 +158,8 @@ namespace Sybase.Data.AseClient
         private Select Wrap(Select s, string alias, DbExpression input)
         {
             Symbol row = new Symbol(alias);
+            // A derived table's rows have no order; ORDER BY stays only where it decides which rows TOP keeps.
+            if (s.Top == null) s.OrderBy = null;
             if (s.Columns == null && s.Row != null && s.Row.Members != null)
             {
                 // SELECT * over a join would repeat column names: each input's columns get its variable's name as a prefix.
