@@ -340,6 +340,35 @@ static char *proc_call(const char *sql)
 	return out;
 }
 
+/*
+ * The server's batches put one statement after another on a new line ("INSERT ...\r\nSELECT ...")
+ * and read @@rowcount; MariaDB needs ";" between statements and has row_count(). Where MariaDB finds
+ * a batch's syntax wrong, it is tried again with ";" before each line that starts with SELECT outside
+ * parentheses and quotes, and with row_count() for @@rowcount. Returns NULL where nothing changes.
+ */
+static char *statements(const char *sql)
+{
+	char *out = malloc(strlen(sql) * 2 + 1), *o = out, quote = 0;
+	int depth = 0, changed = 0;
+	for (const char *p = sql; *p; p++) {
+		if (quote || *p == '\'' || *p == '"')
+			quote = quote == *p ? 0 : quote ? quote : *p;
+		else if (*p == '(' || *p == ')')
+			depth += *p == '(' ? 1 : -1;
+		else if (*p == '\n' && depth == 0 && strncasecmp(p + 1 + strspn(p + 1, " \t"), "SELECT ", 7) == 0)
+			*o++ = ';', changed = 1;
+		else if (strncasecmp(p, "@@rowcount", 10) == 0 && !ident_char((unsigned char)p[10])) {
+			o += sprintf(o, "row_count()"), p += 9, changed = 1;
+			continue;
+		}
+		*o++ = *p;
+	}
+	*o = 0;
+	if (!changed)
+		free(out);
+	return changed ? out : NULL;
+}
+
 EXPORT int ExecuteCommand(drv_cmd *c)
 {
 	MYSQL *my = c->conn->my;
@@ -372,6 +401,11 @@ EXPORT int ExecuteCommand(drv_cmd *c)
 		strcat(sql, ")");
 	}
 	int res = mysql_real_query(my, sql, strlen(sql)) == 0 ? DRV_OK : DRV_ERROR;
+	char *split = res != DRV_OK && !c->is_rpc && mysql_errno(my) == 1064 ? statements(sql) : NULL;
+	if (split != NULL) {
+		res = mysql_real_query(my, split, strlen(split)) == 0 ? DRV_OK : DRV_ERROR;
+		free(split);
+	}
 	char *call = res != DRV_OK && !c->is_rpc && mysql_errno(my) == 1064 ? proc_call(sql) : NULL;
 	if (res != DRV_OK)
 		drv_err_mysql(&c->errs, my);

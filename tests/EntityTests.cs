@@ -20,6 +20,14 @@ namespace Sybase.Data.AseClient.Tests
         public decimal? Amount { get; set; }
     }
 
+    /// <summary>The entity type over table eftags, whose key the server generates and whose len it computes.</summary>
+    public class Tag
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public int? Length { get; set; }
+    }
+
     /// <summary>Runs the model in Model.csdl/.ssdl/.msl through EntityConnection and ObjectContext with the provider's Entity Framework services.</summary>
     public class EntityTests : IDisposable
     {
@@ -38,7 +46,8 @@ namespace Sybase.Data.AseClient.Tests
         public EntityTests()
         {
             _connection.Open();
-            Execute("drop table if exists efitems");
+            Execute("drop table if exists efitems, eftags");
+            Execute("create table eftags (id int auto_increment primary key, name varchar(20) null, len int as (char_length(name)) virtual) auto_increment = 7");
             Execute("create table efitems (id int not null primary key, name varchar(40) null, category varchar(20) null, amount decimal(10,2) null)");
             Execute("insert into efitems values (1, 'pen', 'office', 2.50), (2, 'desk', 'furniture', 120.00), (3, 'ink', 'office', 7.25), (4, 'chair', 'furniture', 45.00)");
             string metadata = string.Join("|", new[] { "csdl", "ssdl", "msl" }.Select(x => Path.Combine(Folder, "Model." + x)));
@@ -49,7 +58,7 @@ namespace Sybase.Data.AseClient.Tests
         public void Dispose()
         {
             _context.Dispose();
-            Execute("drop table if exists efitems");
+            Execute("drop table if exists efitems, eftags");
             _connection.Close();
         }
 
@@ -86,6 +95,14 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal(3, _context.SaveChanges());
             Assert.Equal("1 3.00 | 3 7.25 | 4 45.00 | 5 30.00", string.Join(" | ", _context.CreateObjectSet<Item>().OrderBy(i => i.Id)
                 .Select(i => new { i.Id, i.Amount }).AsEnumerable().Select(i => i.Id + " " + i.Amount.Value.ToString("0.00"))));
+            // The key the server generates and the value it computes are read back, on insert and on update.
+            Tag tag = new Tag { Name = "new" };
+            _context.CreateObjectSet<Tag>().AddObject(tag);
+            _context.SaveChanges();
+            Assert.Equal("7 3", tag.Id + " " + tag.Length);
+            tag.Name = "renamed";
+            _context.SaveChanges();
+            Assert.Equal(7, tag.Length);
         }
 
         [Fact]
