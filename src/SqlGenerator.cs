@@ -72,8 +72,7 @@ namespace Sybase.Data.AseClient
             }
             EdmFunction function = functionTree.EdmFunction;
             MetadataProperty property;
-            string name = function.MetadataProperties.TryGetValue("StoreFunctionNameAttribute", false, out property)
-                && property.Value != null ? (string)property.Value : function.Name;
+            string name = FunctionName(function);
             string schema = function.MetadataProperties.TryGetValue("Schema", false, out property) ? property.Value as string : null;
             commandType = CommandType.StoredProcedure;
             return string.IsNullOrEmpty(schema) ? name : schema + "." + name;
