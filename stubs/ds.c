@@ -166,6 +166,7 @@ EXPORT int OpenLDAP(drv_conn *c, drv_ds *m, wchar16 **names, wchar16 **values, i
 		const char *who = pairs_get(&m->conn, "DSPrincipal"), *pwd = pairs_get(&m->conn, "DSPassword");
 		struct berval cred = { pwd ? strlen(pwd) : 0, (char *)pwd };
 		ldap_set_option(m->ld, LDAP_OPT_PROTOCOL_VERSION, &version);
+		ldap_set_option(m->ld, LDAP_OPT_RESTART, LDAP_OPT_ON);   /* I/O that a signal interrupts is taken up again */
 		rc = ldap_sasl_bind_s(m->ld, who, LDAP_SASL_SIMPLE, &cred, NULL, NULL, NULL);
 	}
 	ldap_free_urldesc(lud);
