@@ -282,7 +282,7 @@ namespace Sybase.Data.AseClient
                 case DbExpressionKind.Divide: return Binary(e, " / ");
                 case DbExpressionKind.Modulo: return Binary(e, " % ");
                 case DbExpressionKind.UnaryMinus:
-                    return "(-" + Expr(((DbUnaryExpression)e).Argument) + ")";
+                    return "(-" + Expr(((DbArithmeticExpression)e).Arguments[0]) + ")";
                 case DbExpressionKind.Not:
                     return "NOT " + Expr(((DbUnaryExpression)e).Argument);
                 case DbExpressionKind.IsNull:
@@ -312,6 +312,8 @@ namespace Sybase.Data.AseClient
 
         private string Binary(DbExpression e, string op)
         {
+            DbArithmeticExpression arithmetic = e as DbArithmeticExpression;
+            if (arithmetic != null) return "(" + Expr(arithmetic.Arguments[0]) + op + Expr(arithmetic.Arguments[1]) + ")";
             DbBinaryExpression b = (DbBinaryExpression)e;
             return "(" + Expr(b.Left) + op + Expr(b.Right) + ")";
         }

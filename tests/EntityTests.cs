@@ -81,6 +81,7 @@ namespace Sybase.Data.AseClient.Tests
             IQueryable<string> office = items.Where(i => i.Category == "office").Select(i => i.Name);
             Assert.Equal("chair desk ink ink pen", string.Join(" ", items.Where(i => i.Amount > minimum).Select(i => i.Name).Concat(office).AsEnumerable().OrderBy(n => n)));
             Assert.Equal("ink", string.Join(" ", office.Intersect(items.Where(i => i.Amount > minimum).Select(i => i.Name)).Except(items.Where(i => i.Id == 1).Select(i => i.Name))));
+            Assert.Equal(new[] { "ha", "es" }, items.Where(i => i.Amount * 2 > 50m && i.Id % 2 == 0).OrderBy(i => -i.Id).Select(i => i.Name.Substring(1, 2)).ToArray());
             Assert.Equal("desk-chair pen-ink", string.Join(" ", pairs.AsEnumerable().Select(r => r.GetString(0) + "-" + r.GetString(1))));
         }
 
