@@ -89,13 +89,13 @@ namespace Sybase.Data.AseClient
                     return new Select { From = Table(((DbScanExpression)e).Target) + " " + alias, Row = new Symbol(alias) };
                 case DbExpressionKind.Filter:
                     DbFilterExpression filter = (DbFilterExpression)e;
-                    s = Input(filter.Input, x => x.GroupBy != null || x.Top != null || x.Distinct);
+                    s = Input(filter.Input.Expression, filter.Input.VariableName, x => x.GroupBy != null || x.Top != null || x.Distinct);
                     string predicate = Expr(filter.Predicate);
                     s.Where = s.Where == null ? predicate : "(" + s.Where + ") AND " + predicate;
                     return s;
                 case DbExpressionKind.Project:
                     DbProjectExpression project = (DbProjectExpression)e;
-                    s = Input(project.Input, x => x.Distinct);
+                    s = Input(project.Input.Expression, project.Input.VariableName, x => x.Distinct);
                     if (!(project.Projection is DbVariableReferenceExpression))
                     {
                         s.Columns = Columns(project.Projection);
@@ -104,7 +104,7 @@ namespace Sybase.Data.AseClient
                     return s;
                 case DbExpressionKind.Sort:
                     DbSortExpression sort = (DbSortExpression)e;
-                    s = Input(sort.Input, x => x.Top != null || x.Distinct);
+                    s = Input(sort.Input.Expression, sort.Input.VariableName, x => x.Top != null || x.Distinct);
                     s.OrderBy = string.Join(", ", sort.SortOrder.Select(k => Expr(k.Expression) + (k.Ascending ? " ASC" : " DESC")));
                     return s;
                 case DbExpressionKind.Limit:
@@ -146,11 +146,11 @@ namespace Sybase.Data.AseClient
         /// The select for a binding's input, wrapped into a derived table named after the variable when
         /// it was projected or when wrap says the caller's clause cannot join it; the variable is bound to its rows.
         /// </summary>
-        private Select Input(DbExpressionBinding binding, Func<Select, bool> wrap)
+        private Select Input(DbExpression input, string variable, Func<Select, bool> wrap)
         {
-            Select s = Relation(binding.Expression, binding.VariableName);
-            if (s.Row == null || wrap(s)) s = Wrap(s, binding.VariableName, binding.Expression);
-            symbols.Add(binding.VariableName, s.Row);
+            Select s = Relation(input, variable);
+            if (s.Row == null || wrap(s)) s = Wrap(s, variable, input);
+            symbols.Add(variable, s.Row);
             return s;
         }
 
@@ -218,9 +218,7 @@ namespace Sybase.Data.AseClient
 
         private Select GroupBy(DbGroupByExpression g)
         {
-            Select s = Relation(g.Input.Expression, g.Input.VariableName);
-            if (s.Row == null || s.Top != null || s.Distinct || s.GroupBy != null) s = Wrap(s, g.Input.VariableName, g.Input.Expression);
-            symbols.Add(g.Input.VariableName, s.Row);
+            Select s = Input(g.Input.Expression, g.Input.VariableName, x => x.GroupBy != null || x.Top != null || x.Distinct);
             symbols.Add(g.Input.GroupVariableName, s.Row);
             ReadOnlyMetadataCollection<EdmProperty> names = ((RowType)ElementType(g)).Properties;
             List<string> keys = g.Keys.Select(Expr).ToList();
