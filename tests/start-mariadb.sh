@@ -8,15 +8,19 @@ if ! mariadb-admin ping >/dev/null 2>&1; then
   (mariadbd-safe --user=mysql --bind-address=127.0.0.1 >/dev/null 2>&1 &)
   for _ in $(seq 60); do mariadb-admin ping >/dev/null 2>&1 && break; sleep 1; done
 fi
-mariadb -e "CREATE DATABASE IF NOT EXISTS asetest;
+# Makes the database asetest, the user and the catalog stand-in on the server that the mariadb options given name.
+setup() {
+  mariadb "$@" -e "CREATE DATABASE IF NOT EXISTS asetest;
 CREATE USER IF NOT EXISTS 'ase'@'localhost' IDENTIFIED BY 'ase';
 CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
 GRANT ALL ON asetest.* TO 'ase'@'localhost';
-GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';
-CREATE DATABASE IF NOT EXISTS asetest2;
+GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
+  mariadb "$@" asetest < "$(dirname "$0")/../stubs/catalog.sql"
+}
+setup
+mariadb -e "CREATE DATABASE IF NOT EXISTS asetest2;
 GRANT ALL ON asetest2.* TO 'ase'@'localhost';
 GRANT ALL ON asetest2.* TO 'ase'@'127.0.0.1';"
-mariadb asetest < "$(dirname "$0")/../stubs/catalog.sql"
 sec=/run/mysqld/mysqld-secondary.sock
 if ! mariadb-admin --socket=$sec ping >/dev/null 2>&1; then
   [ -d /var/lib/mysql-secondary/mysql ] || mariadb-install-db --user=mysql --datadir=/var/lib/mysql-secondary >/dev/null
@@ -24,9 +28,4 @@ if ! mariadb-admin --socket=$sec ping >/dev/null 2>&1; then
     --port=3307 --bind-address=127.0.0.1 >/dev/null 2>&1 &)
   for _ in $(seq 60); do mariadb-admin --socket=$sec ping >/dev/null 2>&1 && break; sleep 1; done
 fi
-mariadb --socket=$sec -e "CREATE DATABASE IF NOT EXISTS asetest;
-CREATE USER IF NOT EXISTS 'ase'@'localhost' IDENTIFIED BY 'ase';
-CREATE USER IF NOT EXISTS 'ase'@'127.0.0.1' IDENTIFIED BY 'ase';
-GRANT ALL ON asetest.* TO 'ase'@'localhost';
-GRANT ALL ON asetest.* TO 'ase'@'127.0.0.1';"
-mariadb --socket=$sec asetest < "$(dirname "$0")/../stubs/catalog.sql"
+setup --socket=$sec
