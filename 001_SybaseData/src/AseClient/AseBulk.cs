@@ -317,7 +317,7 @@ namespace Sybase.Data.AseClient
                             padneeded = data[i].columnlen - data[i].len;
                             if (padneeded > 0)
                             {
-                                for (int j = 0; j < padneeded; j += 2)
+                                for (int j = 0; j < padneeded; j++)
                                 {
                                     _OutBfr.WriteByte(0x20);
                                 }
