@@ -347,7 +347,19 @@ namespace Sybase.Data.AseClient
 			}
 			_insertCmd.CommandTimeout = tmpTO;
 			_insertCmd.Transaction = _transaction;
-			_insertCmd.ExecuteNonQuery();
+			try
+			{
+				_insertCmd.ExecuteNonQuery();
+			}
+			catch
+			{
+				if ((_options & AseBulkCopyOptions.UseInternalTransaction) != 0 && _transaction != null)
+				{
+					_transaction.Rollback();
+					_transaction = null;
+				}
+				throw;
+			}
 			_numOfRowCopied++;
 			if (_notifyAfter != 0) 
 			{
@@ -357,9 +369,12 @@ namespace Sybase.Data.AseClient
 				{
 					AseRowsCopiedEventArgs e = new AseRowsCopiedEventArgs(_numOfRowCopied);
 					AseRowsCopied(this,e);
-					if( e.Abort && _transaction != null)
+					if( e.Abort)
 					{
-						_transaction.Rollback();
+						if (_transaction != null)
+						{
+							_transaction.Rollback();
+						}
 						isAbort = true;
 					}
 					checkstatus();
@@ -407,6 +422,10 @@ namespace Sybase.Data.AseClient
 				throw new AseException(DriverMsgNumber.ERR_INTERNAL_ERROR, _conn);
 			}
 			string insertStr = "insert into " + _tableName + " (";
+			if (_insertCmd != null)
+			{
+				_insertCmd.Dispose();
+			}
 			_insertCmd = new AseCommand();
 			_insertCmd.Connection = _conn;
 			string parmStr = " values (";
@@ -433,6 +452,31 @@ namespace Sybase.Data.AseClient
 			}
 			insertStr = insertStr + ")" + parmStr + ")";
             _insertCmd.CommandText = insertStr;
+			if ((_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity) 
+			{
+				EnableIdentityInsert();
+			}
+		}
+		private void EnableIdentityInsert()
+		{
+			string tableOwner=_schema.Rows[0]["TABLE_SCHEMA"] as string;
+			string tableCatalog=_schema.Rows[0]["TABLE_CATALOG"] as string;
+			string tableName =_schema.Rows[0]["TABLE_NAME"] as string;
+			using (AseCommand tmpCmd = _conn.CreateCommand())
+			{
+				tmpCmd.CommandText = "set identity_insert " + tableCatalog + "." + tableOwner + "." + tableName + " on";
+				tmpCmd.CommandTimeout = _timeout;
+				tmpCmd.Transaction = _transaction;
+				tmpCmd.CommandType = System.Data.CommandType.Text;
+				try
+				{
+					tmpCmd.ExecuteNonQuery();
+				}
+				catch (AseException)
+				{
+					throw new AseException(DriverMsgNumber.ERR_INTERNAL_ERROR, null);
+				}
+			}
 		}
 		private void GenerateInsertCmdByReaderMetaInfo(DataTable rowFmt) 
 		{
@@ -441,6 +485,10 @@ namespace Sybase.Data.AseClient
 				throw new AseException(DriverMsgNumber.ERR_INTERNAL_ERROR, _conn);
 			}
 			string insertStr = "insert into " + _tableName + " (";
+			if (_insertCmd != null)
+			{
+				_insertCmd.Dispose();
+			}
 			_insertCmd = new AseCommand();
 			_insertCmd.Connection = _conn;
 			string parmStr = " values (";
@@ -492,6 +540,10 @@ namespace Sybase.Data.AseClient
 				{
 			        throw new AseException(DriverMsgNumber.ERR_INTERNAL_ERROR, null);
 			    }
+				finally
+				{
+					tmpCmd.Dispose();
+				}
 			}
 		}
 
@@ -650,8 +702,8 @@ namespace Sybase.Data.AseClient
 			set{_timeout = value;}
 		}
 		/// <summary>
-		/// Matches only the first space-separated word of the lowercased type name, and the first
-		/// table entry with that word wins; for example, "INT identity" yields Integer. An unknown
+		/// Matches the first space-separated word, or the first two words, of the lowercased type
+		/// name, and the first table entry that matches wins; for example, "INT identity" yields Integer. An unknown
 		/// type throws ArgumentOutOfRangeException.
 		/// </summary>
 		private static AseDbType SQLName2AseDbType(string sqlName) 
@@ -665,7 +717,8 @@ namespace Sybase.Data.AseClient
 			foreach (SQLStrAseEnuMap map in Name2TypeMap) 
 			{
 				string[] nameVector=sqlName.ToLower().Split(seperators);
-				if (map.sqlString.Equals(nameVector[0])) 
+				if (map.sqlString.Equals(nameVector[0]) ||
+					(nameVector.Length > 1 && map.sqlString.Equals(nameVector[0] + " " + nameVector[1]))) 
 				{
 					return map.aseDbType;
 				}
@@ -715,7 +768,7 @@ namespace Sybase.Data.AseClient
 		{
 			if ((_options & AseBulkCopyOptions.UseInternalTransaction) != 0 ) 
 			{
-				if (_batchSize != 0 && (numOfRows + 1) % _batchSize == 0) 
+				if (_batchSize != 0 && numOfRows % _batchSize == 0) 
 				{
 					_transaction.Commit();
 					_transaction = null;
