@@ -275,7 +275,16 @@ namespace Sybase.Data.AseClient
                     {
                         BulkOperation();
                     }
-                    BulkInsert(row.ItemArray, _colMaps, _types);
+                    object[] rowValues = new object[_colMaps.Length];
+                    for (int i = 0; i < _colMaps.Length; i++)
+                    {
+                        rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
+                    }
+                    if (_colMaps.Length == 0)
+                    {
+                        rowValues = row.ItemArray;
+                    }
+                    BulkInsert(rowValues, _colMaps, _types);
                     currentRow++;
                     if (_batchSize != 0 && currentRow >= _batchSize)
                     {
