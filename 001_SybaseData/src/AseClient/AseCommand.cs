@@ -360,9 +360,10 @@ namespace Sybase.Data.AseClient
         /***get database location from sql text***/
         private string GetLocation()
         {
-            // The text is split on single spaces and the second word is taken as the table
-            // location. For "insert tbl values(...)" that gives "tbl", and for "delete from tbl"
-            // it gives "from". Tabs, newlines and repeated spaces shift the words.
+            // The text is split on single spaces and the word after "into" or "from" is taken as
+            // the table location, or the second word when neither appears or the statement is an
+            // update. For "insert tbl values(...)" and "delete from tbl" that gives "tbl". Tabs,
+            // newlines and repeated spaces shift the words.
             string[] strArr = null;
             string str = @" ";
             char[] splitter = { ' ' };
@@ -376,6 +377,14 @@ namespace Sybase.Data.AseClient
             if (strArr != null && strArr.Length >= 2)
             {
                 str = strArr[1];
+                for (int k = 0; k < strArr.Length - 1 && string.Compare(strArr[0], "update", true) != 0; k++)
+                {
+                    if (string.Compare(strArr[k], "into", true) == 0 || string.Compare(strArr[k], "from", true) == 0)
+                    {
+                        str = strArr[k + 1];
+                        break;
+                    }
+                }
             }
 
             return str;
@@ -391,9 +400,11 @@ namespace Sybase.Data.AseClient
             string sql = "use ";
             sql += Catalog;
 
-            AseCommand cmd = new AseCommand(sql, Connection);
-            cmd.CommandType = CommandType.Text;
-            cmd.ExecuteNonQuery();
+            using (AseCommand cmd = new AseCommand(sql, Connection))
+            {
+                cmd.CommandType = CommandType.Text;
+                cmd.ExecuteNonQuery();
+            }
 
         }
 
@@ -407,13 +418,18 @@ namespace Sybase.Data.AseClient
             strArr = tmpStr.Split(splitter);
 
             // The three-part form catalog.owner.table fills all three values. Two-part names such
-            // as "owner.table" fall into the else branch, so the whole string, dot included,
-            // becomes the table name under "dbo" in the connection's database.
+            // as "owner.table" fill the owner and table in the connection's database.
             if (strArr != null && strArr.Length >= 3)
             {
                 Catalog = strArr[0];
                 DBO = strArr[1];
                 TableName = strArr[2];
+            }
+            else if (strArr != null && strArr.Length == 2)
+            {
+                Catalog = this.Connection.Database;
+                DBO = strArr[0];
+                TableName = strArr[1];
             }
             else
             {
@@ -467,12 +483,14 @@ namespace Sybase.Data.AseClient
                 GetData(ref TableName, ref Catalog, ref DBO, Location);
 
                 // When the target table sits in another database, the connection is switched with
-                // "use" before GetSchema runs and switched back after the loop. If an exception is
-                // thrown between the two switches, the connection stays on the other database.
+                // "use" before GetSchema runs and switched back after the loop, even when an
+                // exception is thrown between the two switches.
                 if (conntctionDB.CompareTo(Catalog) != 0)
                 {
                     SetCatalog(Catalog);
                 }
+                try
+                {
 
                 foreach (AseParameter param in Parameters)
                 {
@@ -515,9 +533,13 @@ namespace Sybase.Data.AseClient
                     }
 
                 }
-                if (conntctionDB.CompareTo(Catalog) != 0)
+                }
+                finally
                 {
-                    SetCatalog(conntctionDB);
+                    if (conntctionDB.CompareTo(Catalog) != 0)
+                    {
+                        SetCatalog(conntctionDB);
+                    }
                 }
             }
         }
@@ -668,21 +690,24 @@ namespace Sybase.Data.AseClient
             return xReader;
         }
         /// <summary>
-        /// ExecuteScalar and ExecuteXmlReader skip CheckStartOpt, so they are not blocked by a
-        /// pending asynchronous call.
+        /// ExecuteXmlReader skips CheckStartOpt, so it is not blocked by a pending asynchronous
+        /// call.
         /// </summary>
         public override object ExecuteScalar()
         {
+            CheckStartOpt();
             return oldCommand.ExecuteScalar();
         }
         /// <summary>
         /// This executes the whole command just to read one column type name. The reader it opens
-        /// is never closed here, and Read's result is ignored.
+        /// is closed before returning, and Read's result is ignored.
         /// </summary>
         public string GetDataTypeName(int colindex)
         {
             AseDataReader dataReader = null;
             dataReader = this.ExecuteReader();
+            try
+            {
             dataReader.Read();
             // A column index equal to the field count is not rejected here, even though valid
             // indexes stop at field count minus one.
@@ -692,6 +717,11 @@ namespace Sybase.Data.AseClient
             }
             string TypeName = dataReader.GetDataTypeName(colindex);
             return TypeName;
+            }
+            finally
+            {
+                dataReader.Close();
+            }
         }
         public XmlReader ExecuteXmlReader()
         {
@@ -759,8 +789,9 @@ namespace Sybase.Data.AseClient
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            // This path passes straight to the inner command and is not checked against a pending
-            // asynchronous call.
+            // This path is checked against a pending asynchronous call and then passes to the
+            // inner command.
+            CheckStartOpt();
             return oldCommand.ExecuteReader(behavior);
         }
 
@@ -812,12 +843,14 @@ namespace Sybase.Data.AseClient
         {
 
 
-            CommandForm form = new CommandForm();
+            using (CommandForm form = new CommandForm())
+            {
             // A value that is not a string throws InvalidCastException here.
             form.CommandText = (string)value;
             form.ShowDialog();
             string retStr = form.CommandText;
             return retStr;
+            }
         }
     }
 }
