@@ -78,10 +78,16 @@ namespace Sybase.Data.AseClient
 			AseConnection[] connections = new AseConnection[min];
 			// Opens connections until min are open or the pool already holds min, then closes them
 			// so they go back to the pool.
-			for (int count = 0; count < min && pool.Size < min; count++)
+			try
 			{
-				connections[count] = new AseConnection(connectionString);
-				connections[count].Open();
+				for (int count = 0; count < min && pool.Size < min; count++)
+				{
+					connections[count] = new AseConnection(connectionString);
+					connections[count].Open();
+				}
+			}
+			catch (Exception)
+			{
 			}
 			for (int count = 0; count < min; count++)
 			{
@@ -187,10 +193,19 @@ namespace Sybase.Data.AseClient
 
 			// A new connection is opened when pooling is off, or when no pooled one was usable and
 			// Size is below MaximumSize.
-			if (!this._pooling || (!gotNewImpl && this.Size < this.MaximumSize))
+			// A connection disposed in the loop above is not handed out.
+			if (!gotNewImpl)
+				impl = null;
+			bool openNew;
+			lock (this)
+			{
+				openNew = !this._pooling || (!gotNewImpl && this._count < this.MaximumSize);
+				if (openNew)
+					_count++;
+			}
+			if (openNew)
 			{
 				impl = new AseConnectionImpl(_connectionString);
-				_count++;
 				try
 				{
 					impl.RealConnection = conn;
@@ -278,14 +293,17 @@ namespace Sybase.Data.AseClient
 
 			// _lossRecorded makes sure each connection lowers _count only once, and the count
 			// never goes below zero.
-			if (!impl._lossRecorded)
+			lock (this)
 			{
-				this._count--;
-				if (this._count < 0)
+				if (!impl._lossRecorded)
 				{
-					this._count = 0;
+					this._count--;
+					if (this._count < 0)
+					{
+						this._count = 0;
+					}
+					impl._lossRecorded = true;
 				}
-				impl._lossRecorded = true;
 			}
 
 			return removed;
