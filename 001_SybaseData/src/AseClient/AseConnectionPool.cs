@@ -103,8 +103,15 @@ namespace Sybase.Data.AseClient
 			// opened and stops at the first null slot.
 			for (int i = 0; i < num && pool.Size < num; i++)
 			{
-				conns[i] = new AseConnection(cs);
-				conns[i].Open();
+				try
+				{
+					conns[i] = new AseConnection(cs);
+					conns[i].Open();
+				}
+				catch (Exception)
+				{
+					break;
+				}
 			}
 
 			for (int i = 0; i < num; i++)
@@ -173,6 +180,7 @@ namespace Sybase.Data.AseClient
 						if (impl._badConnection)
 						{
 							impl.Dispose();
+							impl = null;
 						}
 						else
 						{
@@ -193,6 +201,7 @@ namespace Sybase.Data.AseClient
 									else
 									{
 										impl.Dispose();
+										impl = null;
 									}
 								}
 								else
@@ -224,10 +233,18 @@ namespace Sybase.Data.AseClient
 			// A new connection is opened when pooling is off, or when no idle one was usable and
 			// Size is below MaximumSize. With a maximum of 100 and Size at 100, none is opened,
 			// impl stays null and the pool-full error is thrown.
-			if (!this._pooling || (!goodCnAlloc && Size < MaximumSize))
+			bool openNew = false;
+			lock (this)
 			{
-				impl = new AseConnectionImpl(this._connectionString);
-				this._count++;
+				if (!this._pooling || (!goodCnAlloc && Size < MaximumSize))
+				{
+					impl = new AseConnectionImpl(this._connectionString);
+					this._count++;
+					openNew = true;
+				}
+			}
+			if (openNew)
+			{
 				try 
 				{
 					impl.RealConnection = conn;
@@ -295,8 +312,8 @@ namespace Sybase.Data.AseClient
 					lock (this) 
 					{
 						this._pool.Add(impl);
+						impl.ConnTimerEnabled = true;
 					}
-					impl.ConnTimerEnabled = true;
 				}
 				else
 				{
