@@ -72,7 +72,7 @@ namespace Sybase.Data.AseClient
         /// <summary>
         /// The base class is disposed first and the inner reader second.
         /// </summary>
-        internal void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
             // The null check matters when the inner constructor threw. The finalizer still runs on

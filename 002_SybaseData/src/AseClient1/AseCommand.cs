@@ -187,7 +187,7 @@ namespace Sybase.Data.AseClient1
 			// then the handle is freed against the still-known connection handle.
 			if (connectionClosing && _dataReader != null)
 			{
-				_dataReader.Dispose(false);
+				_dataReader.oldReader.Dispose(false);
 				_dataReader = null;
 
 				Unmanaged.CloseCommand (_connection.ConnectionHandle, _cmdHandle);
@@ -270,7 +270,7 @@ namespace Sybase.Data.AseClient1
 			{
 				if(_dataReader != null)
 				{
-					_dataReader.Dispose(false);
+					_dataReader.oldReader.Dispose(false);
 					_dataReader = null;
 				}
 				if (_cmdHandle != IntPtr.Zero)
