@@ -310,8 +310,8 @@ namespace Sybase.Data.AseClient
 		}
 
 		/// <summary>
-		/// Every parameter whose name matches has its Value set to the DbParameter object itself;
-		/// the list entry is not replaced. When nothing matches, the call does nothing without any
+		/// The first parameter whose name matches is replaced in the list by the DbParameter.
+		/// When nothing matches, the call does nothing without any
 		/// error.
 		/// </summary>
 		protected override void SetParameter(string parameterName, DbParameter value)
@@ -322,13 +322,16 @@ namespace Sybase.Data.AseClient
 			{
 				AseParameter param = (AseParameter) enumerator.Current;
 				if(param.ParameterName == parameterName)
-					param.Value = value;
+				{
+					oldParameterCollection[i] = (AseParameter)value;
+					return;
+				}
 				i++;
 			}
 		}
 		/// <summary>
-		/// As with the name overload, this matches on ParameterIndex, and every matching parameter
-		/// gets the DbParameter as its Value.
+		/// As with the name overload, this matches on ParameterIndex, and the first matching parameter
+		/// is replaced in the list by the DbParameter.
 		/// </summary>
 		protected override void SetParameter(int index, DbParameter value)
 		{
@@ -338,7 +341,10 @@ namespace Sybase.Data.AseClient
 			{
 				AseParameter param = (AseParameter) enumerator.Current;
 				if(param.ParameterIndex == index)
-					param.Value = value;
+				{
+					oldParameterCollection[i] = (AseParameter)value;
+					return;
+				}
 				i++;
 			}
 		}
