@@ -390,7 +390,7 @@ namespace Sybase.Data.AseClient
                 case TdsTypesDefines.TDS_DATETIMN:
                     return (m_dataLength > 0) ? m_dataLength : 8;
                 case TdsTypesDefines.TDS_FLTN:
-                    return m_dataLength;
+                    return (m_dataLength > 0) ? m_dataLength : ((m_length > 0) ? m_length : 8);
                 // For example, a varchar with m_length 40 gives 40; with m_length -1 it gives 255.
                 case TdsTypesDefines.TDS_VARBINARY:
                 case TdsTypesDefines.TDS_VARCHAR:
