@@ -28,9 +28,12 @@ namespace Sybase.Data.AseClient
 
 			// Any result other than OK returns the original value, so cancelling keeps the old
 			// connection string.
-			if (form.ShowDialog() == DialogResult.OK)
+			DialogResult result = form.ShowDialog();
+			string connectionString = form.ConnectionString;
+			form.Dispose();
+			if (result == DialogResult.OK)
 			{
-				return form.ConnectionString;
+				return connectionString;
 			}
 			else
 				return value;
