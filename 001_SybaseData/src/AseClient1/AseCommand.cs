@@ -815,23 +815,30 @@ namespace Sybase.Data.AseClient1
 		internal XmlReader ExecuteXmlReader()
 		{
 			Sybase.Data.AseClient.AseDataReader r = this.ExecuteReader();
-			r.Read();
-			if (r.oldReader._fieldCount > 1)
+			try
 			{
-				throw new Sybase.Data.AseClient.AseException(Sybase.Data.AseClient.DriverMsgNumber.ERR_INVALID_RESULTSET, ThisCommand.Connection);
+				r.Read();
+				if (r.oldReader._fieldCount > 1)
+				{
+					throw new Sybase.Data.AseClient.AseException(Sybase.Data.AseClient.DriverMsgNumber.ERR_INVALID_RESULTSET, ThisCommand.Connection);
+				}
+				string type = r.GetDataTypeName(0);
+				// Type names are compared case-insensitively. Character and text columns are both read
+				// as one string, and any other type throws ERR_SQL_TYPE.
+				if ((string.Compare(type, "varchar", true) == 0) || (string.Compare(type, "char", true) == 0) || (string.Compare(type, "nvarchar", true) == 0) || (string.Compare(type, "nchar", true) == 0))
+				{
+					return new XmlTextReader(new StringReader(r.GetString(0)));
+				}
+				if ((string.Compare(type, "text", true) == 0) || (string.Compare(type, "unitext", true) == 0))
+				{
+					return new XmlTextReader(new StringReader(r.GetString(0)));
+				}
+				throw new Sybase.Data.AseClient.AseException(Sybase.Data.AseClient.DriverMsgNumber.ERR_SQL_TYPE, ThisCommand.Connection);
 			}
-			string type = r.GetDataTypeName(0);
-			// Type names are compared case-insensitively. Character and text columns are both read
-			// as one string, and any other type throws ERR_SQL_TYPE.
-			if ((string.Compare(type, "varchar", true) == 0) || (string.Compare(type, "char", true) == 0) || (string.Compare(type, "nvarchar", true) == 0) || (string.Compare(type, "nchar", true) == 0))
+			finally
 			{
-				return new XmlTextReader(new StringReader(r.GetString(0)));
+				r.Close();
 			}
-			if ((string.Compare(type, "text", true) == 0) || (string.Compare(type, "unitext", true) == 0))
-			{
-				return new XmlTextReader(new StringReader(r.GetString(0)));
-			}
-			throw new Sybase.Data.AseClient.AseException(Sybase.Data.AseClient.DriverMsgNumber.ERR_SQL_TYPE, ThisCommand.Connection);
 		}
 
 		#endregion Public Methods
