@@ -278,6 +278,10 @@ namespace Sybase.Data.AseClient1
 				}
 			}
 			catch (Exception) {} // Swallow any registry error
+			finally
+			{
+				locMachRegKey.Close();
+			}
 		}
 
 		/// <summary>
@@ -682,7 +686,7 @@ namespace Sybase.Data.AseClient1
 
 				// The sort order is looked up only when the session does not already carry one, so
 				// a pooled session skips the extra query.
-				if (_impl != null && _impl.SortOrder == 0)
+				if (_impl != null)
 				{
 					SetCaseSensitive();
 				}
