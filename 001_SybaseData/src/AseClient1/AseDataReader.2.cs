@@ -517,7 +517,7 @@ namespace Sybase.Data.AseClient1
 			if (_readibleColInx != null) {
 				idx = _readibleColInx[index];
 			}
-			CTypes cType = RetrieveFieldType(idx);
+			CTypes cType = RetrieveFieldType(index);
 			Type typ = CTypeMap.GetTypeFromCType(cType);
 			if (_trace) {OnTraceExitEvent("GetFieldType", typ);}
 			return typ;
@@ -1497,6 +1497,7 @@ namespace Sybase.Data.AseClient1
 						_inputStream.SetCurrentPos(curPos_end);
 					} else { //re-read PDU
 						rc = _inputStream.LoadPdu(false);
+						CheckResult(rc);
 					}
 					if (hasNext != 1) {
 						ResetBufferedInfo_Perform(false);
