@@ -131,6 +131,7 @@ namespace Sybase.Data.AseClient1
 				throw new ArgumentException("index != p.ParameterIndex", "index");
 			if (p.ParameterIndex < 0) p.ParameterIndex = index;
 			base.Insert(index, p);
+			UpdateIndexes();
 		}
 		
 		public void Remove (AseParameter p)
