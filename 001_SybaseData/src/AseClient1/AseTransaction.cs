@@ -36,9 +36,9 @@ namespace Sybase.Data.AseClient1
 
         private void Dispose(bool disposing)
         {
-            // Disposing twice throws instead of returning quietly.
+            // Disposing twice returns quietly.
             if (disposed)
-                throw new ObjectDisposedException("AseConnection");
+                return;
             if (_conn != null)
             {
                 // A live transaction is rolled back only on an explicit Dispose, never from the
@@ -157,11 +157,10 @@ namespace Sybase.Data.AseClient1
             // This runs only after CheckResult succeeds. If the commit fails, _conn stays set, so
             // Rollback or Dispose can still end the transaction.
             Connection.TransactionComplete();
-            // Once _conn is cleared, any later Commit or Rollback throws ERR_INTERNAL_ERROR.
-            _conn = null;
-
             if (_trace)
                 OnTraceExitEvent("Commit", null);
+            // Once _conn is cleared, any later Commit or Rollback throws ERR_INTERNAL_ERROR.
+            _conn = null;
         }
 
         /// <summary>
