@@ -26,13 +26,14 @@ namespace Sybase.Data.AseClient
 				short length = this._inputstream.ReadShort();
 				this._id = this._inputstream.ReadShort();
 				short name_length = 0;
-				// Starts at 2 because the two bytes of the id are counted in length; each further
-				// byte read is a name-length prefix.
+				// Starts at 2 because the two bytes of the id are counted in length; each pass
+				// reads a one-byte name-length prefix followed by the name.
 				for (short i = 2; i < length; i++) {
 					name_length  = this._inputstream.ReadByte();
 					if (name_length  > 0) {
 						this._name  = this._inputstream.ReadString(name_length );
 					}
+					i += name_length;
 				}
 			}
 		}
