@@ -76,11 +76,11 @@ namespace Sybase.Data.AseClient
                 new SQLStrAseEnuMap("image",AseDbType.Image),
                 new SQLStrAseEnuMap("real",AseDbType.Real),
                 
-                new SQLStrAseEnuMap("smallMoney",AseDbType.SmallMoney),
+                new SQLStrAseEnuMap("smallmoney",AseDbType.SmallMoney),
                 new SQLStrAseEnuMap("smalldatetime",AseDbType.SmallDateTime),
                 new SQLStrAseEnuMap("bigdatetime",AseDbType.DateTime),
                 new SQLStrAseEnuMap("text",AseDbType.Text),
-                new SQLStrAseEnuMap("unixtext",AseDbType.Unitext),
+                new SQLStrAseEnuMap("unitext",AseDbType.Unitext),
                 new SQLStrAseEnuMap("timestamp",AseDbType.TimeStamp),
                 new SQLStrAseEnuMap("varbinary",AseDbType.VarBinary),
         };
@@ -95,13 +95,13 @@ namespace Sybase.Data.AseClient
 
             AseDbType rt=AseDbType.NVarChar;
             char[] delimiters = new char[] { ' ' };
-            // Matching uses the lower-cased first space-separated word of the type name. A name
+            // Matching uses the lower-cased whole type name or its first space-separated word. A name
             // with no entry in the table throws ArgumentOutOfRangeException.
             string[] ss = sqlName.ToLower().Split(delimiters);
 
             foreach (SQLStrAseEnuMap map in Name2TypeMap)
             {
-                if (map.sqlString.Equals(ss[0]))
+                if (map.sqlString.Equals(ss[0]) || map.sqlString.Equals(sqlName.ToLower()))
                 {
                     rt = map.aseDbType;
                     return rt;
@@ -294,7 +294,7 @@ namespace Sybase.Data.AseClient
             int numOfFailureAttempts = 0;
             System.DateTime startTime = System.DateTime.Now;
 
-            if (rows != null)
+            if (rows != null && rows.Length > 0)
             {
                 _bulkLoad = GetBulkProperty();
                 // Schema lookup and the insert command come from the first row's table, so all
@@ -313,21 +313,31 @@ namespace Sybase.Data.AseClient
                 }
                 else
                 {
-                    for (int i = 0; i < rows.Length; ++i)
+                    try
                     {
-                        if (InsertRow(rows[i], tmpTO))
+                        for (int i = 0; i < rows.Length; ++i)
                         {
-                            isAbort = true;
-                            break;
-                        }
+                            if (InsertRow(rows[i], tmpTO))
+                            {
+                                isAbort = true;
+                                break;
+                            }
 
-                        // The budget is measured from the start of the whole call, so
-                        // BulkCopyTimeout bounds the total copy, not each row.
-                        tmpTO  = ReCalculateTimeout(startTime);
-                        numOfFailureAttempts++;
-                    } //for
-                    //set transaction status
-                    finanlizeTran(isAbort);
+                            // The budget is measured from the start of the whole call, so
+                            // BulkCopyTimeout bounds the total copy, not each row.
+                            tmpTO  = ReCalculateTimeout(startTime);
+                            numOfFailureAttempts++;
+                        } //for
+                        //set transaction status
+                        finanlizeTran(isAbort);
+                    }
+                    finally
+                    {
+                        if ((_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity)
+                        {
+                            SetIdentity(false);
+                        }
+                    }
                 }//else
             }//if
         }
@@ -360,17 +370,27 @@ namespace Sybase.Data.AseClient
             }
             else
             {
-                while (enmerator.MoveNext())
+                try
                 {
-                    if (InsertRow((DataRow)(enmerator.Current), tmpTO))
+                    while (enmerator.MoveNext())
                     {
-                        isAbort = true;
-                        break;
-                    }
+                        if (InsertRow((DataRow)(enmerator.Current), tmpTO))
+                        {
+                            isAbort = true;
+                            break;
+                        }
 
-                    tmpTO = ReCalculateTimeout(startTime);
-                    numOfFailureAttempts++;
-                } //while
+                        tmpTO = ReCalculateTimeout(startTime);
+                        numOfFailureAttempts++;
+                    } //while
+                }
+                finally
+                {
+                    if ((_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity)
+                    {
+                        SetIdentity(false);
+                    }
+                }
             }
             //set transaction status
             if(numOfFailureAttempts > 0)
@@ -453,12 +473,14 @@ namespace Sybase.Data.AseClient
             string tablename = _schema.Rows[0]["TABLE_NAME"] as string;
 
             string sqlstring = "set identity_insert " + dbname + "." + dbownwer + "." + tablename + " " + tmp;
-            AseCommand cmd = _conn.CreateCommand();
-            cmd.CommandText = sqlstring;
-            cmd.CommandTimeout = _timeout;
-            cmd.Transaction = _transaction;
-            cmd.CommandType = System.Data.CommandType.Text;
-            cmd.ExecuteNonQuery();
+            using (AseCommand cmd = _conn.CreateCommand())
+            {
+                cmd.CommandText = sqlstring;
+                cmd.CommandTimeout = _timeout;
+                cmd.Transaction = _transaction;
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.ExecuteNonQuery();
+            }
         }
 
 
@@ -528,23 +550,33 @@ namespace Sybase.Data.AseClient
             }
             else
             {
-                while (enmerator.MoveNext())
+                try
                 {
-                    // Rows in any other state are skipped and count toward neither NotifyAfter nor
-                    // the batch boundaries.
-                    if (((DataRow)(enmerator.Current)).RowState == rowState)
+                    while (enmerator.MoveNext())
                     {
-                        //insert into table(cols...) values(?,?,?...) where RowState = X
-                        //this means we only care about the row that has specified RowState--X
-                        if (InsertRow((DataRow)(enmerator.Current), tmpTO))
+                        // Rows in any other state are skipped and count toward neither NotifyAfter nor
+                        // the batch boundaries.
+                        if (((DataRow)(enmerator.Current)).RowState == rowState)
                         {
-                            isAbort = true;
-                            break;
-                        }
-                        tmpTO = ReCalculateTimeout(startTime);
-                        numOfFailureAttempts++;
-                    } //if
-                } //while
+                            //insert into table(cols...) values(?,?,?...) where RowState = X
+                            //this means we only care about the row that has specified RowState--X
+                            if (InsertRow((DataRow)(enmerator.Current), tmpTO))
+                            {
+                                isAbort = true;
+                                break;
+                            }
+                            tmpTO = ReCalculateTimeout(startTime);
+                            numOfFailureAttempts++;
+                        } //if
+                    } //while
+                }
+                finally
+                {
+                    if ((_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity)
+                    {
+                        SetIdentity(false);
+                    }
+                }
             }
             //set transaction status
             if (numOfFailureAttempts > 0)
@@ -573,6 +605,10 @@ namespace Sybase.Data.AseClient
 
         private bool InsertRow(DataRow curRow, int tmpTO)
         {
+            if (curRow.RowState == DataRowState.Deleted)
+            {
+                return false;
+            }
             object[] rowValues = curRow.ItemArray;
 
             return InsertRow(rowValues, tmpTO);
@@ -604,18 +640,31 @@ namespace Sybase.Data.AseClient
             //set timeout...
             _insertCmd.CommandTimeout = tmpTO;
             _insertCmd.Transaction = _transaction;
-            _insertCmd.ExecuteNonQuery(); //do insertion...
+            try
+            {
+                _insertCmd.ExecuteNonQuery(); //do insertion...
+            }
+            catch
+            {
+                if ((_options & AseBulkCopyOptions.UseInternalTransaction) != 0 && _transaction != null)
+                {
+                    _transaction.Rollback();
+                    _transaction = null;
+                }
+                throw;
+            }
             _numOfRowCopied++;
             // The handler runs on exact multiples of NotifyAfter, e.g. NotifyAfter 50 fires at 50,
-            // 100 and 150. Abort rolls back only when a transaction is open. checkstatus runs
+            // 100 and 150. Abort stops the copy and rolls back an open transaction. checkstatus runs
             // afterwards so that a handler which closed this object stops the copy.
             if (_notifyAfter != 0 && _numOfRowCopied % _notifyAfter == 0 && AseRowsCopied != null)
             {
                 AseRowsCopiedEventArgs parameter = new AseRowsCopiedEventArgs(_numOfRowCopied);
                 AseRowsCopied(this, parameter);
-                if ((parameter.Abort) && (_transaction != null))
+                if (parameter.Abort)
                 {
-                    _transaction.Rollback();
+                    if (_transaction != null)
+                        _transaction.Rollback();
                     isAbort = true;
                 }
                 checkstatus();
@@ -647,6 +696,15 @@ namespace Sybase.Data.AseClient
             return tmpTO;
         }
 
+        private string QualifiedTableName()
+        {
+            if (_tableQualifier == null || _tableQualifier == _conn.Database)
+            {
+                return _tableOwner == null ? _tableName : _tableOwner + "." + _tableName;
+            }
+            return _tableQualifier + "." + _tableOwner + "." + _tableName;
+        }
+
         private void CloseConnection()
         {
             // Only a connection this object opened from a connection string is closed; a
@@ -671,8 +729,12 @@ namespace Sybase.Data.AseClient
             }
 
             //1.get sql
-            string sql = "insert into " + _tableName + " (";
+            string sql = "insert into " + QualifiedTableName() + " (";
 
+            if (_insertCmd != null)
+            {
+                _insertCmd.Dispose();
+            }
             _insertCmd = new AseCommand();
             _insertCmd.Connection = _conn;
 
@@ -707,6 +769,11 @@ namespace Sybase.Data.AseClient
 
             sql = sql + ")" + sqlAfter + ")";
             _insertCmd.CommandText = sql;            
+
+            if ((_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity)
+            {
+                SetIdentity(true);
+            }
         }
 
         /// <summary>
@@ -721,8 +788,12 @@ namespace Sybase.Data.AseClient
             }
 
             //1.get sql
-            string sql = "insert into " + _tableName + " (";
+            string sql = "insert into " + QualifiedTableName() + " (";
 
+            if (_insertCmd != null)
+            {
+                _insertCmd.Dispose();
+            }
             _insertCmd = new AseCommand();
             _insertCmd.Connection = _conn;
 
