@@ -192,6 +192,8 @@ namespace Sybase.Data.AseClient
                 while (e.MoveNext())
                 {
                     DataRow row = (System.Data.DataRow)e.Current;
+                    if (row.RowState == DataRowState.Deleted)
+                        continue;
 
                     if (rowsCopied == 0)
                     {
@@ -263,7 +265,17 @@ namespace Sybase.Data.AseClient
                             BulkOperation();
                         }
 
-                        BulkInsert(row.ItemArray, _colMaps, _types);
+                        object[] rowValues = new object[_colMaps.Length];
+
+                        for (int i = 0; i < _colMaps.Length; i++)
+                        {
+                            rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
+                        }
+
+                        if (_colMaps.Length == 0)
+                            rowValues = row.ItemArray;
+
+                        BulkInsert(rowValues, _colMaps, _types);
 
                         rowsCopied++;
 
@@ -364,6 +376,8 @@ namespace Sybase.Data.AseClient
 
                 for (int i = 0; i < _rows.Length; i++)
                 {
+                    if (_rows[i].RowState == DataRowState.Deleted)
+                        continue;
 
                     if (rowsCopied == 0)
                     {
