@@ -148,9 +148,9 @@ namespace Sybase.Data.AseClient
 
 		public override int GetHashCode()  
 		{
-			// Uses reference hashing, so mappings that Equals calls equal can hash differently and
-			// hash-based lookups may not find them.
-			return base.GetHashCode();
+			// Equals matches on ordinal or on name, and both are settable, so no field-based hash
+			// stays consistent with it; a single shared value keeps equal mappings together.
+			return 0;
 		}
 
         private bool isEqual(string str1, string str2)
