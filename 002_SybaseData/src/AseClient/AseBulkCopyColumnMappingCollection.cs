@@ -82,8 +82,9 @@ namespace Sybase.Data.AseClient
 
 	protected override void OnValidate(Object value) 
 	{
-		// Requires the exact type; a null value would throw NullReferenceException here rather
-		// than ArgumentException.
+		// Requires the exact type; a null value is rejected by the base class with
+		// ArgumentNullException.
+		base.OnValidate(value);
 		if (value.GetType() != typeof(AseBulkCopyColumnMapping)) 
 		{
 			throw new ArgumentException("value must be of type AseBulkCopyColumnMapping", 
