@@ -44,7 +44,7 @@ namespace Sybase.Data.AseClient
 	   {
 	      AseClientPermission p; 
 		  // Unrestricted grants every connection right; otherwise the permission starts with none,
-		  // and only AllowBlankPassword is set from the attribute.
+		  // and the attribute's connection string and key restrictions are added to it.
 		  if (Unrestricted)
 		  {
 			  p = new AseClientPermission(PermissionState.Unrestricted);
@@ -52,6 +52,7 @@ namespace Sybase.Data.AseClient
 		  else
 		  {
 			  p = new AseClientPermission(PermissionState.None);
+			  p.Add(this.ConnectionString, this.KeyRestrictions, this.KeyRestrictionBehavior);
 		  }
 
 		  // AllowBlankPassword is copied in both branches, so an unrestricted attribute still
