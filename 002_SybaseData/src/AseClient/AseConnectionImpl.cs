@@ -293,9 +293,10 @@ namespace Sybase.Data.AseClient
 			StringBuilder database = new StringBuilder(512);
 			int res = Unmanaged.GetDatabase(this.ConnectionHandle, database, database.Capacity);
 			CheckResult(res, false);
+			string databaseName = database.ToString();
 			if (RealConnection != null)
-				this.RealConnection.OldConnection._database = database.ToString();
-			return RealConnection.OldConnection._database;
+				this.RealConnection.OldConnection._database = databaseName;
+			return databaseName;
 		}
 
 		internal void Open()
@@ -574,7 +575,17 @@ namespace Sybase.Data.AseClient
 
 			int res = Unmanaged.BeginTransaction(this.ConnectionHandle);
 			if(this._state == System.Data.ConnectionState.Open )
-				CheckResult(res, false);
+			{
+				try
+				{
+					CheckResult(res, false);
+				}
+				catch
+				{
+					this._inTransaction = null;
+					throw;
+				}
+			}
 
 			return _inTransaction;
 		}
