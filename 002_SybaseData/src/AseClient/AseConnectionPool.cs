@@ -80,10 +80,17 @@ namespace Sybase.Data.AseClient
 
 			// Stops early once the pool already holds minSize sessions; the second loop closes the
 			// opened ones so they return to the pool.
-			for (int i = 0; i < minSize && pool.Size < minSize; i++)
+			try
 			{
-				conns[i] = new AseConnection(connString);
-				conns[i].Open();
+				for (int i = 0; i < minSize && pool.Size < minSize; i++)
+				{
+					AseConnection opened = new AseConnection(connString);
+					opened.Open();
+					conns[i] = opened;
+				}
+			}
+			catch (Exception)
+			{
 			}
 
 			for (int i = 0; i < minSize; i++)
@@ -184,12 +191,22 @@ namespace Sybase.Data.AseClient
 				}
 			}
 
+			// A session disposed in the loop above is not handed out.
+			if (!found)
+				impl = null;
+
 			// New sessions are created only below MaximumSize; when pooling is off, a new one is
 			// always created.
-			if ((!this._pooling) || ((!found) && (this.Size < this.MaximumSize)))
+			bool create;
+			lock (this)
+			{
+				create = (!this._pooling) || ((!found) && (this._count < this.MaximumSize));
+				if (create)
+					this._count++;
+			}
+			if (create)
 			{
 				impl = new AseConnectionImpl(this._connectionString);
-				this._count++;
 				try
 				{
 					impl.RealConnection = conn;
@@ -248,8 +265,8 @@ namespace Sybase.Data.AseClient
 					lock (this)
 					{
 						this._pool.Add(impl);
+						impl.ConnTimerEnabled = true;
 					}
-					impl.ConnTimerEnabled = true;
 					return;
 				}
 			}
@@ -268,15 +285,15 @@ namespace Sybase.Data.AseClient
 					impl.ConnTimerEnabled = false;
 					removed = true;
 				}
-			}
-			// Guards against lowering the count twice when both Close and the idle timer report
-			// the same session.
-			if (!impl._lossRecorded)
-			{
-				this._count--;
-				if (this._count < 0)
-					this._count = 0;
-				impl._lossRecorded = true;
+				// Guards against lowering the count twice when both Close and the idle timer report
+				// the same session.
+				if (!impl._lossRecorded)
+				{
+					this._count--;
+					if (this._count < 0)
+						this._count = 0;
+					impl._lossRecorded = true;
+				}
 			}
 			return removed;
 		}
