@@ -311,10 +311,9 @@ namespace Sybase.Data.AseClient
 			_itemList.Insert(index, parameter);
 			parameter.Command = _command;
 
-			// After an insert in the middle, Count - 1 is the last position, not the index where
-			// the parameter was placed.
+			// A parameter without an index gets the position where it was placed.
 			if (parameter.ParameterIndex == -1)
-				parameter.ParameterIndex = Count - 1;
+				parameter.ParameterIndex = index;
 		}
 
         /// <summary>
@@ -422,9 +421,9 @@ namespace Sybase.Data.AseClient
 
             AseParameter param = (AseParameter)parameter;
             // An unnamed parameter gets a name from its position, such as "@p3" for index 3; an
-            // append passes -1 and so becomes "@p-1".
+            // append passes -1 and so uses the position it will take, which is Count.
             if (param.ParameterName == null || param.ParameterName.Length == 0)
-                param.ParameterName = "@p" + index;
+                param.ParameterName = "@p" + (index == -1 ? Count : index);
 
             // The name is read at [0] after the step above, so it is never empty here. The '@' is
             // added only when the name equals the source column.
