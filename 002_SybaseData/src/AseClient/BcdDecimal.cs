@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using System.Globalization;
 
 namespace Sybase.Data.AseClient
 {
@@ -215,7 +216,7 @@ namespace Sybase.Data.AseClient
 			// An empty text converts to zero rather than failing in Convert.
 			if (s.Length > 0)
       {
-				return System.Convert.ToSingle(s);
+				return System.Convert.ToSingle(s, CultureInfo.InvariantCulture);
       }
       else
       {
@@ -233,7 +234,7 @@ namespace Sybase.Data.AseClient
       string s = b.ToString();
       if(s.Length > 0)
       {
-				return System.Convert.ToDouble( s );
+				return System.Convert.ToDouble( s, CultureInfo.InvariantCulture );
 			}
       else
       {
@@ -304,6 +305,10 @@ namespace Sybase.Data.AseClient
          c = str[i]; 
          if (c <= '9' && c >= '0') 
          { 
+            if (idgitcount >= MAXLENGTH)
+            {
+               throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW, null);
+            }
             value[idgitcount] = (byte) DigitFromChar(c); 
             
             total_digit ++;
@@ -331,6 +336,10 @@ namespace Sybase.Data.AseClient
             c = str[index]; 
             if (c <= '9' && c >= '0') 
             {
+               if (idgitcount >= MAXLENGTH)
+               {
+                  throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW, null);
+               }
                value[idgitcount] = (byte) DigitFromChar(c);
                
                total_digit++; 
