@@ -997,7 +997,11 @@ namespace Sybase.Data.AseClient
 						break;
 
 					case TdsTypesDefines.TDS_BIGDATETIMEN:
-						_columnInfo._typeName = "bigtimename";
+						_columnInfo._typeName = "bigdatetime";
+						break;
+
+					case TdsTypesDefines.TDS_BIGTIMEN:
+						_columnInfo._typeName = "bigtime";
 						break;
 
 					case TdsTypesDefines.TDS_DATETIMN:
