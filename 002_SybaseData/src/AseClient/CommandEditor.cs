@@ -26,9 +26,10 @@ namespace Sybase.Data.AseClient
 			CommandForm form = new CommandForm();
 			// The value is cast to string, so a non-string value throws here.
 			form.CommandText = (string)value;
-			form.ShowDialog();
-			// The dialog result is ignored; the form's text is returned either way.
-			string returnValue = form.CommandText;
+			DialogResult result = form.ShowDialog();
+			// The form's text is returned unless the dialog was cancelled.
+			object returnValue = result != DialogResult.Cancel ? form.CommandText : value;
+			form.Dispose();
 			return returnValue;
 		}
 	}
