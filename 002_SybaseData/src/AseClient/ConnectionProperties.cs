@@ -203,7 +203,7 @@ namespace Sybase.Data.AseClient
                         {
                             // Blanks after '=' are skipped by moving equalIndex itself, so every
                             // later offset counts from the last blank rather than from the '='.
-                            while (Char.IsWhiteSpace(value[equalIndex + 1]))
+                            while (equalIndex + 2 < value.Length && Char.IsWhiteSpace(value[equalIndex + 1]))
                                 ++equalIndex;
                             // A value opened by a single quote, double quote or '{' runs to the
                             // matching closer ('}' for '{') and may then hold ';' and '='; any
@@ -341,6 +341,7 @@ namespace Sybase.Data.AseClient
                     // The flag is set when any password alias was present, even with an empty
                     // value.
                     string passName = GetUsedPropName(_passwordNames);
+                    _isPassword = false;
                     if (passName != null)
                     {
                         _isPassword = true;
@@ -417,7 +418,17 @@ namespace Sybase.Data.AseClient
                     int equalIndex = value.IndexOf('=', startIdx);
                     if (equalIndex < 0)
                         break;
-                    int semiIndex = value.IndexOf(';', equalIndex);
+                    int valIndex = equalIndex + 1;
+                    while (valIndex < value.Length && Char.IsWhiteSpace(value[valIndex]))
+                        ++valIndex;
+                    int closeIndex = equalIndex;
+                    if (valIndex < value.Length && (value[valIndex] == '\'' || value[valIndex] == '"' || value[valIndex] == '{'))
+                    {
+                        closeIndex = value.IndexOf(value[valIndex] == '{' ? '}' : value[valIndex], valIndex + 1);
+                        if (closeIndex < 0)
+                            closeIndex = value.Length;
+                    }
+                    int semiIndex = value.IndexOf(';', closeIndex);
 
                     string name = value.Substring(startIdx, equalIndex - startIdx);
 
