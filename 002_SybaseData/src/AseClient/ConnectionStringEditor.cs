@@ -40,8 +40,10 @@ namespace Sybase.Data.AseClient
 			if (zForm.ShowDialog() == DialogResult.OK)
 			{
 				string zResult = zForm.ConnectionString;
+				zForm.Dispose();
 				return zResult;
 			}
+			zForm.Dispose();
 			return value;
 		}
 
