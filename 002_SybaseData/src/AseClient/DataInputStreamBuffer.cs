@@ -851,7 +851,15 @@ namespace Sybase.Data.AseClient
             {
                 blobData = new byte[bytesRead];
                 res = Unmanaged.RS_GetBlobBytes(blobReader, 0, blobData, 0, (uint)bytesRead, out outputLength);
-                CheckResult(res);
+                try
+                {
+                    CheckResult(res);
+                }
+                catch
+                {
+                    Unmanaged.RS_CloseStreamReader(blobReader);
+                    throw;
+                }
             }
 
             // The close result is not checked, so a failure there does not throw.
@@ -882,7 +890,15 @@ namespace Sybase.Data.AseClient
             {
                 blobData = new char[bytesRead];
                 res = Unmanaged.RS_GetBlobChars(blobReader, 0, blobData, 0, (uint)bytesRead, out outputLength);
-                CheckResult(res);
+                try
+                {
+                    CheckResult(res);
+                }
+                catch
+                {
+                    Unmanaged.RS_CloseStreamReader(blobReader);
+                    throw;
+                }
                 // The array may be longer than the characters filled. Callers must honor
                 // actualLength.
                 actualLength = Convert.ToInt32(outputLength);
