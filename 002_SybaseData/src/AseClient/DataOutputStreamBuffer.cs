@@ -268,7 +268,7 @@ namespace Sybase.Data.AseClient
         private int GetNumDays(DateTime argument)
         {
             DateTime argument_offset = new DateTime(1900,1,1);
-            TimeSpan ts = argument - argument_offset;
+            TimeSpan ts = argument.Date - argument_offset;
             int numdays = ts.Days;
             return numdays;
         }
