@@ -962,10 +962,10 @@ namespace Sybase.Data.AseClient{
 			// reference is kept, so Rollback can still be called.
 			CheckResult (res);
 			Connection.TransactionComplete();
-			// From here on Connection returns null, and a second Commit or Rollback throws.
-			this._conn = null;
 			if (_trace)
 				OnTraceExitEvent ("Commit", null);
+			// From here on Connection returns null, and a second Commit or Rollback throws.
+			this._conn = null;
 		}
 
 		public void Dispose()
@@ -973,8 +973,6 @@ namespace Sybase.Data.AseClient{
 			if (_trace)
 				this.OnTraceEnterEvent("Dispose", null);
 
-			// If this throws because the object was already disposed, SuppressFinalize below is
-			// skipped.
 			this.Dispose(true);
 			System.GC.SuppressFinalize(this);
 
@@ -983,13 +981,13 @@ namespace Sybase.Data.AseClient{
 		}
 
 		/// <summary>
-		/// A second call throws ObjectDisposedException instead of returning. After Commit or
-		/// Rollback the connection reference is null, so disposing then only marks the object.
+		/// A second call returns quietly. After Commit or Rollback the connection reference is
+		/// null, so disposing then only marks the object.
 		/// </summary>
 		public void Dispose(bool disposing)
 		{
 			if (disposed)
-				throw new System.ObjectDisposedException("AseConnection");
+				return;
 
 			if (_conn != null) {
 				if (disposing)
