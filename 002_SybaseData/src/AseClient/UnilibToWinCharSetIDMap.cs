@@ -35,7 +35,7 @@ namespace Sybase.Data.AseClient
 									new UnilibToWinCharSetIDMap(936, 936),      /* gbk */
 									new UnilibToWinCharSetIDMap(34, 950),        /* cp950 */
 									new UnilibToWinCharSetIDMap(950, 950),       /* cbig5 */
-									new UnilibToWinCharSetIDMap(9, 11643),       /* koi8 */
+									new UnilibToWinCharSetIDMap(9, 20866),       /* koi8 */
 									new UnilibToWinCharSetIDMap(860, 860),       /* cp860 */
 									new UnilibToWinCharSetIDMap(863, 863),       /* cp863 */
 									new UnilibToWinCharSetIDMap(28591, 28591),   /* iso88591 */
