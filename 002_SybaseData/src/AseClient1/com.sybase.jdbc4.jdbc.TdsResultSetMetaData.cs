@@ -265,6 +265,10 @@ namespace Sybase.Data.AseClient1
             catch (Exception)
             {
             }
+            finally
+            {
+                rk.Close();
+            }
         }
 
         private static void CheckVersion()
@@ -346,7 +350,7 @@ namespace Sybase.Data.AseClient1
                     var iis_user = new System.Security.Principal.NTAccount("IIS_IUSRS");
                     var iis_user_id = (System.Security.Principal.SecurityIdentifier)iis_user.Translate(typeof(System.Security.Principal.SecurityIdentifier));
                     var iis_rule = new System.Security.AccessControl.FileSystemAccessRule(iis_user_id,
-                         System.Security.AccessControl.FileSystemRights.FullControl,
+                         System.Security.AccessControl.FileSystemRights.ReadAndExecute,
                          System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit,
                          System.Security.AccessControl.PropagationFlags.None,
                          System.Security.AccessControl.AccessControlType.Allow);
@@ -1003,10 +1007,10 @@ namespace Sybase.Data.AseClient1
                 return;
             }
 
-            // The sort order is looked up from the server only when neither this object nor the
-            // pooled implementation has one cached. The result is then stored on the
+            // The sort order is looked up from the server whenever the pooled implementation
+            // has none cached. The result is then stored on the
             // implementation so reuse from the pool skips the query.
-            if (_sortOrder == 0 && _impl.SortOrder == 0)
+            if (_impl.SortOrder == 0)
             {
                 _sortOrder = GetSortOrder();
                 _impl.SortOrder = _sortOrder;
