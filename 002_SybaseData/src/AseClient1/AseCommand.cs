@@ -815,18 +815,25 @@ namespace Sybase.Data.AseClient1
 		internal XmlReader ExecuteXmlReader()
 		{
 			Sybase.Data.AseClient.AseDataReader dataReader = ExecuteReader();
-			// Only the first row is used, and more than one column is rejected. Character and text
-			// columns are accepted; any other type raises ERR_SQL_TYPE.
-			dataReader.Read();
-			if(dataReader.oldReader._fieldCount > 1)
-				throw new AseException (DriverMsgNumber.ERR_INVALID_RESULTSET, ThisCommand.Connection);
-			string typeName = dataReader.GetDataTypeName(0);
-			if(String.Compare(typeName, "varchar", true) == 0 || String.Compare(typeName,"char", true) == 0 || String.Compare(typeName, "nvarchar", true) == 0 || String.Compare(typeName, "nchar", true) == 0 )
-				return CreateXmlReader(dataReader.GetString(0));
-			else if(String.Compare(typeName, "text", true) == 0 || String.Compare(typeName, "unitext", true) == 0) 
-				return CreateXmlReader(dataReader.GetString(0));
-			else
-				throw new AseException(DriverMsgNumber.ERR_SQL_TYPE, ThisCommand.Connection);
+			try
+			{
+				// Only the first row is used, and more than one column is rejected. Character and text
+				// columns are accepted; any other type raises ERR_SQL_TYPE.
+				dataReader.Read();
+				if(dataReader.oldReader._fieldCount > 1)
+					throw new AseException (DriverMsgNumber.ERR_INVALID_RESULTSET, ThisCommand.Connection);
+				string typeName = dataReader.GetDataTypeName(0);
+				if(String.Compare(typeName, "varchar", true) == 0 || String.Compare(typeName,"char", true) == 0 || String.Compare(typeName, "nvarchar", true) == 0 || String.Compare(typeName, "nchar", true) == 0 )
+					return CreateXmlReader(dataReader.GetString(0));
+				else if(String.Compare(typeName, "text", true) == 0 || String.Compare(typeName, "unitext", true) == 0) 
+					return CreateXmlReader(dataReader.GetString(0));
+				else
+					throw new AseException(DriverMsgNumber.ERR_SQL_TYPE, ThisCommand.Connection);
+			}
+			finally
+			{
+				dataReader.Close();
+			}
 		}
 
 		private static XmlReader CreateXmlReader (string xml)
