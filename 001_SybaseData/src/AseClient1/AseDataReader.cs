@@ -1104,7 +1104,7 @@ namespace Sybase.Data.AseClient1
             {
                 inx = this._readibleColInx[index];
             }
-            CTypes cType = this.RetrieveFieldType(inx);
+            CTypes cType = this.RetrieveFieldType(index);
             
             Type clrType = CTypeMap.GetTypeFromCType(cType);
 
@@ -2950,6 +2950,7 @@ namespace Sybase.Data.AseClient1
                     {
                         //need to load more data from cursor
                         retCode = _inputStream.LoadPdu(false);
+                        CheckResult(retCode);
                     }
                     // With no more rows, the buffered row and the ordinal map are cleared.
                     if (hasMoreRow != 1)
