@@ -131,6 +131,10 @@ namespace Sybase.Data.AseClient.Tests
             rows.Columns.Add("created", typeof(DateTime));
             rows.Rows.Add(10, "ten", 1.25m, new DateTime(2020, 1, 2));
             rows.Rows.Add(11, DBNull.Value, -2.5m, DBNull.Value);
+            // A deleted row has no values to copy and is left out.
+            DataRow deleted = rows.Rows.Add(12, "twelve", 0m, DBNull.Value);
+            deleted.AcceptChanges();
+            deleted.Delete();
             using (AseBulkCopy bulk = new AseBulkCopy(_connection, options, null))
             {
                 bulk.DestinationTableName = _table;
