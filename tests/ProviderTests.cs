@@ -131,8 +131,10 @@ namespace Sybase.Data.AseClient.Tests
             rows.Columns.Add("created", typeof(DateTime));
             rows.Rows.Add(10, "ten", 1.25m, new DateTime(2020, 1, 2));
             rows.Rows.Add(11, DBNull.Value, -2.5m, DBNull.Value);
+            // A time before 1900 keeps its day.
+            rows.Rows.Add(12, "twelve", 0m, new DateTime(1899, 12, 31, 18, 0, 0));
             // A deleted row has no values to copy and is left out.
-            DataRow deleted = rows.Rows.Add(12, "twelve", 0m, DBNull.Value);
+            DataRow deleted = rows.Rows.Add(13, "thirteen", 0m, DBNull.Value);
             deleted.AcceptChanges();
             deleted.Delete();
             using (AseBulkCopy bulk = new AseBulkCopy(_connection, options, null))
@@ -142,7 +144,8 @@ namespace Sybase.Data.AseClient.Tests
             }
             Assert.Equal("ten", Scalar("select name from " + _table + " where id = 10"));
             Assert.Equal(-2.5m, Scalar("select amount from " + _table + " where id = 11"));
-            Assert.Equal(4, Convert.ToInt32(Scalar("select count(*) from " + _table)));
+            Assert.Equal(new DateTime(1899, 12, 31, 18, 0, 0), Scalar("select created from " + _table + " where id = 12"));
+            Assert.Equal(5, Convert.ToInt32(Scalar("select count(*) from " + _table)));
         }
 
         [Fact]
