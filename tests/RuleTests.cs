@@ -17,6 +17,17 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal("-123.46", AseDecimal.Round(value, 2).ToString());
             Assert.Equal("-123.45", AseDecimal.Truncate(value, 2).ToString());
             Assert.Equal(-123.456m, Convert.ToDecimal(value.ToDouble()));
+            // The point stays the decimal point under a culture that writes a comma.
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(-123.456m, Convert.ToDecimal(value.ToDouble()));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
             Assert.Throws<AseException>(() => AseDecimal.Round(value, -1));
         }
 
