@@ -76,6 +76,14 @@ namespace Sybase.Data.AseClient.Tests
                 Assert.Equal(1, command.ExecuteNonQuery());
             }
             Assert.Equal("it's three", Scalar("select name from " + _table + " where id = 3"));
+            // Parameters without a name are named by their position.
+            using (AseCommand command = new AseCommand("insert into " + _table + " (id, name) values (@p0, @p1)", _connection))
+            {
+                command.Parameters.Add(new AseParameter()).Value = 4;
+                command.Parameters.Add(new AseParameter()).Value = "four";
+                Assert.Equal(1, command.ExecuteNonQuery());
+            }
+            Assert.Equal("four", Scalar("select name from " + _table + " where id = 4"));
         }
 
         [Fact]
