@@ -157,6 +157,23 @@ namespace Sybase.Data.AseClient.Tests
         }
 
         [Fact]
+        public void BulkCopyRollsBackItsInternalTransactionWhenARowFails()
+        {
+            DataTable rows = new DataTable();
+            rows.Columns.Add("id", typeof(int));
+            rows.Rows.Add(20);
+            rows.Rows.Add(1);
+            using (AseBulkCopy bulk = new AseBulkCopy(_connection, AseBulkCopyOptions.UseInternalTransaction, null))
+            {
+                bulk.DestinationTableName = _table;
+                Assert.Throws<AseException>(() => bulk.WriteToServer(rows));
+            }
+            // The row before the failing one is undone, and the connection takes a new transaction.
+            _connection.BeginTransaction().Commit();
+            Assert.Equal(0, Convert.ToInt32(Scalar("select count(*) from " + _table + " where id = 20")));
+        }
+
+        [Fact]
         public void DataAdapterFillsAndUpdates()
         {
             AseDataAdapter adapter = new AseDataAdapter();
