@@ -486,8 +486,9 @@ namespace Sybase.Data.AseClient
 		}
 
 		/// <summary>
-		/// Returns a single space when the text has fewer than three space-separated words. Runs of
-		/// several spaces yield empty entries, which shift the word positions.
+		/// Returns the word after the first "into" or "from", else the third space-separated word,
+		/// else a single space. Runs of several spaces yield empty entries, which shift the word
+		/// positions.
 		/// </summary>
 		private string GetLocation()
 		{
@@ -498,6 +499,14 @@ namespace Sybase.Data.AseClient
 			sep = this.CommandText.Split(new char[]{' '});
 			if (sep != null && sep.Length >= 3)
 				Location = sep[2];				
+			for (int i = 0; i < sep.Length - 1; i++)
+			{
+				if (string.Compare(sep[i], "into", true) == 0 || string.Compare(sep[i], "from", true) == 0)
+				{
+					Location = sep[i + 1];
+					break;
+				}
+			}
 			return Location;
 		}
 
@@ -509,9 +518,11 @@ namespace Sybase.Data.AseClient
 		{
 			string s = "use ";
 			s = s + Catalog;
-			AseCommand dbCmd = new AseCommand(s,this.Connection);
-			dbCmd.CommandType = CommandType.Text; 
-			dbCmd.ExecuteNonQuery();
+			using (AseCommand dbCmd = new AseCommand(s,this.Connection))
+			{
+				dbCmd.CommandType = CommandType.Text; 
+				dbCmd.ExecuteNonQuery();
+			}
 		}
 
 		/// <summary>
@@ -567,7 +578,7 @@ namespace Sybase.Data.AseClient
 			// lookup and its extra round trips.
 			if (CommandType == CommandType.Text && IsNullParameter())
 			{
-				// The table is taken as the third space-separated word of the command text. For
+				// The table is taken as the word after "into" or "from" in the command text. For
 				// "insert into db.dbo.T values (...)" that word is "db.dbo.T".
 				string Location = GetLocation();
 				string TableName = "";
@@ -590,45 +601,50 @@ namespace Sybase.Data.AseClient
 				if (oldCatalog.CompareTo(Catalog) != 0)
 					SetCatalog(Catalog);
 
-				// The restriction order for the "Columns" schema collection is table, owner,
-				// catalog. The fourth slot stays null, so the query matches all column names.
-				restri[0] = TableName;
-				restri[1] = DBO;
-				restri[2] = Catalog;
-
-				// The schema is fetched only on the first call. Later calls reuse the cached
-				// table, even if CommandText has changed since.
-				if (this.schema == null)
-					this.schema = Connection.GetSchema("Columns", restri);
-
-				int columnOrd = schema.Columns["COLUMN_NAME"].Ordinal;
-				int typeOrd = schema.Columns ["DATA_TYPE"].Ordinal;
-
-				foreach(AseParameter param in Parameters)
+				try
 				{
-					if (param.parameterValue == null || param.parameterValue == DBNull.Value)
+					// The restriction order for the "Columns" schema collection is table, owner,
+					// catalog. The fourth slot stays null, so the query matches all column names.
+					restri[0] = TableName;
+					restri[1] = DBO;
+					restri[2] = Catalog;
+
+					// The schema is fetched only on the first call. Later calls reuse the cached
+					// table, even if CommandText has changed since.
+					if (this.schema == null)
+						this.schema = Connection.GetSchema("Columns", restri);
+
+					int columnOrd = schema.Columns["COLUMN_NAME"].Ordinal;
+					int typeOrd = schema.Columns ["DATA_TYPE"].Ordinal;
+
+					foreach(AseParameter param in Parameters)
 					{
-						// SourceColumn takes precedence. Without it, the first character of the
-						// parameter name is dropped, so "@price" is matched against column
-						// "price".
-						string name ="";
-						if (param.SourceColumn != null)
-							name = param.SourceColumn;
-						else 
-							name = param.ParameterName.Substring(1);
-						foreach(DataRow row in schema.Rows)
+						if (param.parameterValue == null || param.parameterValue == DBNull.Value)
 						{
-							// Every matching row sets the type, so the last match wins. A
-							// parameter with no matching column keeps its current AseDbType.
-							if (row.ItemArray[columnOrd].Equals(name))
-								param.AseDbType = StringToAseDbTypeMap.GetAseDbTypeFromString((string)row.ItemArray[typeOrd]);
+							// SourceColumn takes precedence. Without it, the first character of the
+							// parameter name is dropped, so "@price" is matched against column
+							// "price".
+							string name ="";
+							if (param.SourceColumn != null)
+								name = param.SourceColumn;
+							else 
+								name = param.ParameterName.Substring(1);
+							foreach(DataRow row in schema.Rows)
+							{
+								// Every matching row sets the type, so the last match wins. A
+								// parameter with no matching column keeps its current AseDbType.
+								if (row.ItemArray[columnOrd].Equals(name))
+									param.AseDbType = StringToAseDbTypeMap.GetAseDbTypeFromString((string)row.ItemArray[typeOrd]);
+							}
 						}
 					}
 				}
-				// The original database is restored only on a normal return. If the schema lookup
-				// throws, the connection stays on the switched catalog.
-				if (oldCatalog.CompareTo(Catalog) != 0)
-					SetCatalog(oldCatalog);
+				finally
+				{
+					// The original database is restored also when the schema lookup throws.
+					if (oldCatalog.CompareTo(Catalog) != 0)
+						SetCatalog(oldCatalog);
+				}
 			}
 		}
 
@@ -740,6 +756,7 @@ namespace Sybase.Data.AseClient
 
 		public IAsyncResult BeginExecuteReader(CommandBehavior behavior, AsyncCallback callback, object asyncState)
         {
+			CheckStartOpt();
 			this._readerDelegate = new ExecuteReaderDelegate(oldCommand.ExecuteReader);
 			this._asynResult = this._readerDelegate.BeginInvoke(behavior, callback, asyncState);
 			return _asynResult;
@@ -815,7 +832,7 @@ namespace Sybase.Data.AseClient
         /// </returns>
         public override object ExecuteScalar() 
 		{
-			// Unlike the other execute methods, this does not call CheckStartOpt.
+			CheckStartOpt();
 			return this.oldCommand.ExecuteScalar();
 		}
 
@@ -826,17 +843,23 @@ namespace Sybase.Data.AseClient
         /// <param name="colindex">int is the zero- based index</param>
         public string GetDataTypeName(int colindex)
         {
-            // Executes the whole command to read one column's type name. The reader is left open
-            // after the call returns.
+            // Executes the whole command to read one column's type name. The reader is closed
+            // before the call returns.
             AseDataReader myReader = this.ExecuteReader();
-            
-            myReader.Read();
-            // colindex is zero-based. The check compares it against _fieldCount before
-            // GetDataTypeName reads that column.
-            if(myReader.oldReader._fieldCount < colindex)
-                throw new AseException(DriverMsgNumber.ERR_COLUMN_METADATA, Connection);
-            string fieldType = myReader.GetDataTypeName(colindex);
-			return fieldType;
+            try
+            {
+                myReader.Read();
+                // colindex is zero-based. The check compares it against _fieldCount before
+                // GetDataTypeName reads that column.
+                if(myReader.oldReader._fieldCount < colindex)
+                    throw new AseException(DriverMsgNumber.ERR_COLUMN_METADATA, Connection);
+                string fieldType = myReader.GetDataTypeName(colindex);
+                return fieldType;
+            }
+            finally
+            {
+                myReader.Close();
+            }
         }
 
         /// <summary>
@@ -933,10 +956,11 @@ namespace Sybase.Data.AseClient
 		}
 
 		/// <summary>
-		/// DbCommand.ExecuteReader routes here and skips the CheckStartOpt guard.
+		/// DbCommand.ExecuteReader routes here.
 		/// </summary>
 		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
 		{
+			CheckStartOpt();
 			return oldCommand.ExecuteReader(behavior);
 		}
 
