@@ -174,6 +174,23 @@ namespace Sybase.Data.AseClient.Tests
         }
 
         [Fact]
+        public void BulkCopyStopsWhenTheProgressHandlerAborts()
+        {
+            DataTable rows = new DataTable();
+            rows.Columns.Add("id", typeof(int));
+            rows.Rows.Add(30);
+            rows.Rows.Add(31);
+            using (AseBulkCopy bulk = new AseBulkCopy(_connection, AseBulkCopyOptions.Default, null))
+            {
+                bulk.DestinationTableName = _table;
+                bulk.NotifyAfter = 1;
+                bulk.AseRowsCopied += (sender, e) => e.Abort = true;
+                bulk.WriteToServer(rows);
+            }
+            Assert.Equal(30, Convert.ToInt32(Scalar("select max(id) from " + _table)));
+        }
+
+        [Fact]
         public void DataAdapterFillsAndUpdates()
         {
             AseDataAdapter adapter = new AseDataAdapter();
