@@ -157,29 +157,22 @@ namespace Sybase.Data.AseClient.Tests
         }
 
         [Fact]
-        public void BulkCopyRollsBackItsInternalTransactionWhenARowFails()
+        public void BulkCopyStopsOnAbortAndRollsBackAFailedCopy()
         {
             DataTable rows = new DataTable();
             rows.Columns.Add("id", typeof(int));
             rows.Rows.Add(20);
             rows.Rows.Add(1);
+            // A failing row rolls back the internal transaction: the row before it is undone, and
+            // the connection takes a new transaction.
             using (AseBulkCopy bulk = new AseBulkCopy(_connection, AseBulkCopyOptions.UseInternalTransaction, null))
             {
                 bulk.DestinationTableName = _table;
                 Assert.Throws<AseException>(() => bulk.WriteToServer(rows));
             }
-            // The row before the failing one is undone, and the connection takes a new transaction.
             _connection.BeginTransaction().Commit();
             Assert.Equal(0, Convert.ToInt32(Scalar("select count(*) from " + _table + " where id = 20")));
-        }
-
-        [Fact]
-        public void BulkCopyStopsWhenTheProgressHandlerAborts()
-        {
-            DataTable rows = new DataTable();
-            rows.Columns.Add("id", typeof(int));
-            rows.Rows.Add(30);
-            rows.Rows.Add(31);
+            // A progress handler that sets Abort stops a copy that has no transaction.
             using (AseBulkCopy bulk = new AseBulkCopy(_connection, AseBulkCopyOptions.Default, null))
             {
                 bulk.DestinationTableName = _table;
@@ -187,7 +180,7 @@ namespace Sybase.Data.AseClient.Tests
                 bulk.AseRowsCopied += (sender, e) => e.Abort = true;
                 bulk.WriteToServer(rows);
             }
-            Assert.Equal(30, Convert.ToInt32(Scalar("select max(id) from " + _table)));
+            Assert.Equal(20, Convert.ToInt32(Scalar("select max(id) from " + _table)));
         }
 
         [Fact]
