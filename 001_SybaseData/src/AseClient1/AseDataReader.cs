@@ -225,14 +225,14 @@ namespace Sybase.Data.AseClient1
             //Try to process the resultset
             int hasMsg;
             int ursSize;
-            int historyPos, lastPos;
+            int newCurPos, lastPos;
             byte rmtType;
             // Fetches the first result set. hasMsg says whether more results may follow, ursSize
             // and lastPos size the stream buffer, and rmtType is the format token that tells
             // SetupMetaData how to read metadata.
             int retCode = Unmanaged.CMD_PerformGetResultSet(
                 _command.CommandHandle, out _ursHandle, out hasMsg,
-                out ursSize, out historyPos, out lastPos, out rmtType);
+                out ursSize, out newCurPos, out lastPos, out rmtType);
 
             // Throws for error codes; informational codes raise the connection's info event and
             // execution continues.
@@ -1223,18 +1223,18 @@ namespace Sybase.Data.AseClient1
             // For a 10-byte value with dataIndex 4 and length 8, 4 + 8 = 12 >= 10, so size is 6
             // and bytes 4 to 9 land at buffer[bufferIndex] onward.
             long size = length;
-            if ((int)length + dataIndex >= count)
+            if (length + dataIndex >= count)
             {
                 size = count - dataIndex;
             }
 
-            long bufferI = dataIndex;
-            long j = bufferIndex;
+            long srcIndex = dataIndex;
+            long destIndex = bufferIndex;
             for (long i = 0; i < size; i++)
             {
-                buffer[j] = bytes[bufferI];
-                j++;
-                bufferI++;
+                buffer[destIndex] = bytes[srcIndex];
+                destIndex++;
+                srcIndex++;
             }
 
             if (_trace == true)
@@ -1292,7 +1292,7 @@ namespace Sybase.Data.AseClient1
             // Same clipping as GetBytes. For "hello" (5 chars) with dataIndex 2 and length 10, 10
             // + 2 >= 5, so 5 - 2 = 3 chars are copied.
             long nResultChars = length;
-            if ((int)length + dataIndex >= nMaximumChars)
+            if (length + dataIndex >= nMaximumChars)
             {
                 nResultChars = nMaximumChars - dataIndex;
             }
@@ -2180,11 +2180,11 @@ namespace Sybase.Data.AseClient1
             // _isClosed and the schema cache.
             ResetResultState();
 
-            bool needLoadPdu = true;
+            bool staysInLoadedPdu = true;
 
-            int hasNext = 1;
+            int isSamePdu = 1;
             byte rmtType = 0;
-            int historyPos = 0;
+            int newCurPos = 0;
             // Without a live command handle, hasMsg stays 0 and the method reports that no result
             // follows.
             if (_command != null && _command.CommandHandle != IntPtr.Zero)
@@ -2192,15 +2192,15 @@ namespace Sybase.Data.AseClient1
 
                 int retCode = Unmanaged.CMD_PerformGetNextResultSet(
                     _command.CommandHandle, out _ursHandle, out hasMsg,
-                    out historyPos, out hasNext, out rmtType);
+                    out newCurPos, out isSamePdu, out rmtType);
 
                 CheckResult(retCode);
 
-                // When hasNext is 0, a fresh PDU is loaded for the new result; otherwise the
-                // stream is moved to historyPos inside the buffered data.
-                if (hasNext == 0)
+                // When isSamePdu is 0, a fresh PDU is loaded for the new result; otherwise the
+                // stream is moved to newCurPos inside the buffered data.
+                if (isSamePdu == 0)
                 {
-                    needLoadPdu = false;
+                    staysInLoadedPdu = false;
                 }
             }
 
@@ -2227,7 +2227,7 @@ namespace Sybase.Data.AseClient1
             {
                 _inputStream.SetResultSetHandle(_ursHandle);
 
-                if (needLoadPdu == false)
+                if (staysInLoadedPdu == false)
                 {
                     //First try to directly load the pdu
                     int retCode = _inputStream.LoadPdu(false);
@@ -2235,7 +2235,7 @@ namespace Sybase.Data.AseClient1
                 }
                 else
                 {
-                    _inputStream.SetCurrentPos(historyPos);
+                    _inputStream.SetCurrentPos(newCurPos);
                 }
 
                 // Metadata is read for the new format token only after the stream has been
@@ -2406,11 +2406,11 @@ namespace Sybase.Data.AseClient1
                     throw new AseException(DriverMsgNumber.ERR_RESULTSET_NULL, _command.Connection);
                 }
 
-                DataTable schemaTable = new DataTable("Table");
+                DataTable table = new DataTable("Table");
                 int i;
                 for (i = 0; i < _fieldCount; i++)
                 {
-                    DataColumn column = schemaTable.Columns.Add(GetName(i));
+                    DataColumn column = table.Columns.Add(GetName(i));
                     column.DataType = GetFieldType(i);
                 }
 
@@ -2419,10 +2419,10 @@ namespace Sybase.Data.AseClient1
                 {
                     GetValues(data);
                     // Rows.Add copies the values, so one array is reused for every row.
-                    schemaTable.Rows.Add(data);
+                    table.Rows.Add(data);
                 }
 
-                list = new DataView(schemaTable);
+                list = new DataView(table);
             }
 
             if (_trace == true)
@@ -2505,10 +2505,10 @@ namespace Sybase.Data.AseClient1
                     if (col._columnInfo._type == TdsTypesDefines.TDS_BLOB)
                     {
                         col._columnInfo._blobSerializeType = _inputStream.ReadByte();
-                        short shortClassName = _inputStream.ReadShort();
-                        if (shortClassName != 0)
+                        short classNameLength = _inputStream.ReadShort();
+                        if (classNameLength != 0)
                         {
-                            _inputStream.ReadBytes(shortClassName);
+                            _inputStream.ReadBytes(classNameLength);
                             col._columnInfo._className = null;
                         }
                         col._columnInfo._dataLengthSize = 4;
@@ -2799,10 +2799,10 @@ namespace Sybase.Data.AseClient1
                     if (col._columnInfo._type == TdsTypesDefines.TDS_BLOB)
                     {
                         col._columnInfo._blobSerializeType = _inputStream.ReadByte();
-                        short shortClassName = _inputStream.ReadShort();
-                        if (shortClassName != 0)
+                        short classNameLength = _inputStream.ReadShort();
+                        if (classNameLength != 0)
                         {
-                            _inputStream.ReadBytes(shortClassName);
+                            _inputStream.ReadBytes(classNameLength);
                             col._columnInfo._className = null;
                         }
                         col._columnInfo._dataLengthSize = 4;
@@ -2879,7 +2879,7 @@ namespace Sybase.Data.AseClient1
             int hasMoreRow;
             if (isNeedInit)
             {
-                int historyPos, streamEndPos;
+                int newCurPos, isSamePdu;
 
                 int currentPos = _inputStream.GetCurrentPos();
 
@@ -2887,17 +2887,17 @@ namespace Sybase.Data.AseClient1
                 // buffered data reaches the end of the stream.
                 int retCode = Unmanaged.RS_InitHasNext(
                     _ursHandle, out hasMoreRow,
-                    currentPos, out historyPos,
-                    out streamEndPos
+                    currentPos, out newCurPos,
+                    out isSamePdu
                     );
 
                 CheckResult(retCode);
 
-                _inputStream.SetCurrentPos(historyPos);
+                _inputStream.SetCurrentPos(newCurPos);
 
                 // When the buffer does not reach the end of the stream, more data is loaded before
                 // rows are parsed.
-                if (streamEndPos != 1)
+                if (isSamePdu != 1)
                 {
                     //need to load more data from cursor
                     retCode = _inputStream.LoadPdu(false);
@@ -2914,37 +2914,36 @@ namespace Sybase.Data.AseClient1
             }
             else
             {
-                int needLoad, historyPos;
-                byte[] tmpBuf = new byte[1];
-                byte[] row = tmpBuf;
+                int isSamePdu, newCurPos;
+                byte[] token = new byte[1];
                 // Reads the token that should introduce the next row.
-                _inputStream.ReadBufferBytes(row, 1);
+                _inputStream.ReadBufferBytes(token, 1);
 
                 // A token other than the current format's row token ends this run of rows. The
                 // unmanaged layer then decides whether more rows exist and where reading resumes.
                 if ((_currentRowManager.GetRowType() == TdsTypesDefines.TDS_ROWFMT2 &&
-                        row[0] != (byte)TdsTypesDefines.TDS_ROW)
+                        token[0] != (byte)TdsTypesDefines.TDS_ROW)
                     ||
                         (_currentRowManager.GetRowType() == TdsTypesDefines.TDS_ALTFMT &&
-                        row[0] != (byte)TdsTypesDefines.TDS_ALTROW))
+                        token[0] != (byte)TdsTypesDefines.TDS_ALTROW))
                 {
                     //if need to load pdu
 
                     int currentPos = _inputStream.GetCurrentPos();
                     int retCode = Unmanaged.RS_EndHasNext(
                         _ursHandle, out hasMoreRow, currentPos,
-                        row[0], _numOfRowsFetched, out needLoad,
-                        out historyPos);
+                        token[0], _numOfRowsFetched, out isSamePdu,
+                        out newCurPos);
                     CheckResult(retCode);
 
                     // The fetched-row count has been handed over, so counting starts again.
                     _numOfRowsFetched = 0;
 
-                    // A needLoad of 1 repositions within the buffered data; otherwise the next PDU
+                    // An isSamePdu of 1 repositions within the buffered data; otherwise the next PDU
                     // is loaded.
-                    if (needLoad == 1)
+                    if (isSamePdu == 1)
                     {
-                        _inputStream.SetCurrentPos(historyPos);
+                        _inputStream.SetCurrentPos(newCurPos);
                     }
                     else
                     {
