@@ -92,7 +92,7 @@ namespace Sybase.Data.AseClient
 						break;
 				}
 				// The generated command's parameters take their values from the row being updated.
-				foreach (AseParameter parameter in ((AseCommand)e.Command).Parameters)
+				foreach (AseParameter parameter in e.Command.Parameters)
 				{
 					if (!string.IsNullOrEmpty(parameter.SourceColumn))
 					{

@@ -308,16 +308,16 @@ static char *proc_call(const char *sql)
 {
 	static const char *space = " \t\r\n";
 	sql += strspn(sql, space);
-	size_t name = 0;
-	while (ident_char((unsigned char)sql[name]))
-		name++;
-	if (name == 0 || (sql[0] >= '0' && sql[0] <= '9') || (sql[name] && sql[name] != ' ' && sql[name] != '\t'))
+	size_t name_len = 0;
+	while (ident_char((unsigned char)sql[name_len]))
+		name_len++;
+	if (name_len == 0 || (sql[0] >= '0' && sql[0] <= '9') || (sql[name_len] && sql[name_len] != ' ' && sql[name_len] != '\t'))
 		return NULL;
 	char *out = malloc(strlen(sql) * 3 + 16), *dots;
-	sprintf(out, "CALL %.*s(", (int)name, sql);
+	sprintf(out, "CALL %.*s(", (int)name_len, sql);
 	if ((dots = strstr(out, "..")) != NULL)   /* db..name: the owner is left out */
 		memmove(dots, dots + 1, strlen(dots));
-	const char *p = sql + name;
+	const char *p = sql + name_len;
 	while (*p) {
 		p += strspn(p, space);
 		const char *start = p;

@@ -314,7 +314,7 @@ namespace Sybase.Data.AseClient
         /// <returns>The name of the specified column.</returns>
         public override String GetName(int index)
         {
-            String second;
+            String message;
             try
             {
                 // 判断是否从executeNonQuery()中进入。过程参数个数可能大于返回的结果集列数
@@ -331,8 +331,8 @@ namespace Sybase.Data.AseClient
             {
                 // Every exception from the lookup, including a null _rowManager, is rethrown as
                 // IndexOutOfRangeException so callers see one failure type for a bad column.
-                second = string.Format("Column referenced by index ({0}) does not exist", index.ToString());
-                throw new IndexOutOfRangeException(second);
+                message = string.Format("Column referenced by index ({0}) does not exist", index.ToString());
+                throw new IndexOutOfRangeException(message);
             }
             // This is reached only when neither name list is set. The caller then gets null rather
             // than an exception.
@@ -358,8 +358,7 @@ namespace Sybase.Data.AseClient
         public override DataTable GetSchemaTable()
         {
             // The schema table is whatever the inner reader builds. It is passed on unchanged.
-            DataTable dataTable = oldReader.GetSchemaTable();
-            return dataTable;
+            return oldReader.GetSchemaTable();
         }
 
         /// <summary>
@@ -422,7 +421,7 @@ namespace Sybase.Data.AseClient
         /// <returns>true if the column contains non-existent or missing values; otherwise false.</returns>
         public override Boolean IsDBNull(Int32 ordinal)
         {
-            String second;
+            String message;
             try
             {
                 if (oldReader._readibleColInx != null)
@@ -443,8 +442,8 @@ namespace Sybase.Data.AseClient
                 // Any failure in the lookup above surfaces as IndexOutOfRangeException, the same
                 // type and message GetName uses. This covers a bad ordinal and a missing map
                 // entry.
-                second = string.Format("Column referenced by index ({0}) does not exist", ordinal.ToString());
-                throw new IndexOutOfRangeException(second);
+                message = string.Format("Column referenced by index ({0}) does not exist", ordinal.ToString());
+                throw new IndexOutOfRangeException(message);
             }
         }
 
@@ -519,8 +518,7 @@ namespace Sybase.Data.AseClient
             {
                 // The name is resolved to an ordinal first, so the name indexer follows both
                 // GetOrdinal's and GetValue's failure rules.
-                Object result = GetValue(GetOrdinal(name));
-                return result;
+                return GetValue(GetOrdinal(name));
             }
         }
 
@@ -532,8 +530,7 @@ namespace Sybase.Data.AseClient
             get
             {
                 // This is the same as calling GetValue, and a bad index fails the same way.
-                Object result = GetValue(index);
-                return result;
+                return GetValue(index);
             }
         }
 

@@ -171,7 +171,7 @@ namespace Sybase.Data.AseClient
 						// The rebuilt error is stored in the list, so later reads of the same
 						// index take it from errorList instead of the native handle.
 						errorList.Insert(index, e);
-						error = errorList[(int)index];
+						error = errorList[index];
 					}
 				}
 				return (AseError)error;

@@ -99,16 +99,16 @@ namespace Sybase.Data.AseClient
 		/// There is no return code here. The only result is whatever ppError receives.
 		/// </summary>
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
-		internal static extern void GetDSError(IntPtr ppDsmgr, out IntPtr ppError);
+		internal static extern void GetDSError(IntPtr pDsmgr, out IntPtr ppError);
 
 
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
-		internal static extern int DestroyDSMgr(IntPtr pConnection);
+		internal static extern int DestroyDSMgr(IntPtr pDsmgr);
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
-		internal static extern int GetNumOfLDAPServers(IntPtr pConnection, out Int32 size);
+		internal static extern int GetNumOfLDAPServers(IntPtr pDsmgr, out Int32 size);
 
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
-		internal static extern int GetNumOfLDAPProperties(IntPtr pConnection, string srvName, out int size);
+		internal static extern int GetNumOfLDAPProperties(IntPtr pDsmgr, string srvName, out int size);
 
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
 		internal static extern int GetTdsErrorsCountFromConnection(IntPtr pConnection);
@@ -139,7 +139,7 @@ namespace Sybase.Data.AseClient
 		internal static extern int GetIweFromMsgNumber(out IntPtr ppIweHandle, DriverMsgNumber msgNum, [MarshalAs(UnmanagedType.LPWStr)] string language);
 		
 		[DllImport(UnmanagedDLL, EntryPoint="DestroyIWE", CharSet=CharSet.Unicode)]
-		internal static extern int DestroyIwe(IntPtr ppIweHandle);		
+		internal static extern int DestroyIwe(IntPtr pIweHandle);		
 	
 		[DllImport(UnmanagedDLL, EntryPoint="BeginTransactionFromConnection", CharSet=CharSet.Unicode)]
 		internal static extern int BeginTransaction(IntPtr pConnectionHandle);
@@ -226,7 +226,7 @@ namespace Sybase.Data.AseClient
 			out int currPos, out int occupied, out ulong unitLength);
 
 		[DllImport(UnmanagedDLL, CharSet=CharSet.Unicode)]
-		internal static extern int RS_CloseStreamReader(IntPtr pResultSet);
+		internal static extern int RS_CloseStreamReader(IntPtr pStrRdr);
 
 		/// <summary>
 		/// The offsets and lengths are unsigned. dataIndex is the position inside the value,

@@ -486,27 +486,27 @@ namespace Sybase.Data.AseClient1
 						}
 
 						// determine data types
-						AseDbType sadbtype = AseDbType.Unsupported;
+						AseDbType aseDbType = AseDbType.Unsupported;
 						if (!reader.IsDBNull(6)) 
 						{
-							sadbtype = StringToAseDbTypeMap.GetAseDbTypeFromString(reader.GetString(6));
+							aseDbType = StringToAseDbTypeMap.GetAseDbTypeFromString(reader.GetString(6));
 						}
 
 						// When the type name can't be mapped, the numeric type code is cast
 						// straight to AseDbType.
-						if (sadbtype == AseDbType.Unsupported) 
+						if (aseDbType == AseDbType.Unsupported) 
 						{
-							sadbtype = (AseDbType)reader.GetInt16(16);
+							aseDbType = (AseDbType)reader.GetInt16(16);
 						}
 
 						// Real parameters are widened to Double.
-						if (sadbtype == AseDbType.Real)
+						if (aseDbType == AseDbType.Real)
 						{
-							sadbtype = AseDbType.Double;
+							aseDbType = AseDbType.Double;
 						}
 
 						// create parameter
-						spparm = new AseParameter(parmName, sadbtype, size,
+						spparm = new AseParameter(parmName, aseDbType, size,
 							nullable, prec, scale);
 						// return parameter
 						if (first) 
@@ -813,19 +813,19 @@ namespace Sybase.Data.AseClient1
 
 			string selopt = "'R'";
 			string select = String.Format("sp_special_columns  {0}, NULL, NULL, {1}", tablename,selopt);
-			using (Sybase.Data.AseClient.AseCommand spHelpIndexCmd = new Sybase.Data.AseClient.AseCommand( select, _adapter.SelectCommand.Connection ) ) 
+			using (Sybase.Data.AseClient.AseCommand specialColumnsCmd = new Sybase.Data.AseClient.AseCommand( select, _adapter.SelectCommand.Connection ) ) 
 			{
 				try 
 				{
 					bool closenow=false;
 
-					if( spHelpIndexCmd.Connection.State == ConnectionState.Closed ) 
+					if( specialColumnsCmd.Connection.State == ConnectionState.Closed ) 
 					{
-						spHelpIndexCmd.Connection.Open();
+						specialColumnsCmd.Connection.Open();
 						closenow = true;
 					}
 	
-					Sybase.Data.AseClient.AseDataReader reader = spHelpIndexCmd.ExecuteReader();
+					Sybase.Data.AseClient.AseDataReader reader = specialColumnsCmd.ExecuteReader();
 				
 					while (reader.Read()) 
 					{
@@ -840,7 +840,7 @@ namespace Sybase.Data.AseClient1
 						_keyColumns.Add(col);
 					}
 					if( closenow )
-						spHelpIndexCmd.Connection.Close();
+						specialColumnsCmd.Connection.Close();
 				}
 				catch (Exception e ) 
 				{
@@ -890,7 +890,7 @@ namespace Sybase.Data.AseClient1
 			// When the schema carries no catalog, it is taken from a three-part name after FROM in
 			// the select text.
 			if( catalogname.Length == 0 )
-				catalogname = ParseString( _adapter.SelectCommand.CommandText );
+				catalogname = ParseCatalogName( _adapter.SelectCommand.CommandText );
 			
 			return catalogname;
 		}
@@ -899,7 +899,7 @@ namespace Sybase.Data.AseClient1
 		/// Returns the first part of a db.owner.table token after "from" (case-insensitive), or
 		/// null otherwise.
 		/// </summary>
-		private string ParseString(string select) 
+		private string ParseCatalogName(string select) 
 		{
 			string[] spl = select.Split(new char[] {' '});
 			int fromIndex = -1, i;
