@@ -10,9 +10,9 @@ namespace Sybase.Data.AseClient
 		private AseCommand _command;
 		internal DataOutputStreamBuffer _OutBfr;
 		private static int BOUNDARY = 0x0ff;
-		private static int TDS_IMAGE = 34;
-		private static int TDS_TEXT = 35;
-		private static int TDS_UNITEXT = 0xaE;
+		private static int TDS_IMAGE = (int)TdsTypesDefines.TDS_IMAGE;
+		private static int TDS_TEXT = (int)TdsTypesDefines.TDS_TEXT;
+		private static int TDS_UNITEXT = (int)TdsTypesDefines.TDS_UNITEXT;
 		private bool _SendBit;
 		private int _SendBitCnt;
 
@@ -89,7 +89,7 @@ namespace Sybase.Data.AseClient
 				// Null variable-length values take no bytes; their position is carried only by the
 				// offset table.
 				if((data[i].fixedData == false) && data[i].Data != null && 
-					(object)data[i].Data != DBNull.Value ) //null fields having variable data type are NOT written
+					data[i].Data != DBNull.Value ) //null fields having variable data type are NOT written
 				{
 					AseDbType dbtype = data[i].cType;
 
@@ -120,16 +120,14 @@ namespace Sybase.Data.AseClient
 					// fit in a byte.
 					for(int c1 = arr.Count -1;c1>=0;c1--)
 					{
-						int test = (int) arr[c1];
-						byte res = (byte) test;
-						_OutBfr.WriteByte((byte) res);
+						int offset = (int) arr[c1];
+						_OutBfr.WriteByte((byte) offset);
 					}
 				}
 				for(int c = arrOffset.Count -1;c>=0;c--)
 				{
-					long test = (long) arrOffset[c];
-					byte res = (byte) test;
-					_OutBfr.WriteByte((byte) res);
+					long offset = (long) arrOffset[c];
+					_OutBfr.WriteByte((byte) offset);
 				}
 			}
 		}
@@ -142,9 +140,8 @@ namespace Sybase.Data.AseClient
 				// above 16 bits.
 				for(int c = arr.Count -1;c>=0;c--)
 				{
-					long test = (long) arr[c];
-					short res = (short) test;
-					_OutBfr.WriteShort((short) res);
+					long offset = (long) arr[c];
+					_OutBfr.WriteShort((short) offset);
 				}
 			}
 		}
@@ -171,7 +168,7 @@ namespace Sybase.Data.AseClient
 			int c1 = 0;
 			for(int i = 0; i < ColumnCount;i++)
 			{
-				if(data[i].Data != null && (object)data[i].Data != DBNull.Value 
+				if(data[i].Data != null && data[i].Data != DBNull.Value 
 					&& c1 < arrText.Count)
 				{
 					if(data[i].cType == AseDbType.Image || data[i].cType == AseDbType.Unitext
@@ -254,7 +251,7 @@ namespace Sybase.Data.AseClient
 		private int WriteFixedColumns(AseBulkData[] data, int ColumnCount, double[] Bits, int bytesForBits)
 		{
 			int retValue = 0;
-			long remainigBits;
+			long padLength;
 			for(int i = 0; i < ColumnCount;i++)
 			{
 				if(data[i].fixedData) //write only when column is having fixed data type
@@ -271,10 +268,10 @@ namespace Sybase.Data.AseClient
 								retValue = WriteTdsBcpCol(data[i]);
 								// A Char value of 3 bytes in a column of 10 is followed by 7
 								// spaces to reach the fixed width; an empty value is sent as one space.
-								remainigBits = data[i].columnlen - Math.Max(data[i].len, 1);
-								if(remainigBits > 0)
+								padLength = data[i].columnlen - Math.Max(data[i].len, 1);
+								if(padLength > 0)
 								{
-									for(int c = 0; c< remainigBits;c++)
+									for(int c = 0; c< padLength;c++)
 									{
 										this._OutBfr.WriteByte((byte)0x20);
 									}
@@ -286,12 +283,12 @@ namespace Sybase.Data.AseClient
 								this.SetLength(data[i]);
 							
 								retValue = WriteTdsBcpCol(data[i]);
-								remainigBits = data[i].columnlen - data[i].len;
-								if(remainigBits > 0)
+								padLength = data[i].columnlen - data[i].len;
+								if(padLength > 0)
 								{
 									// Each padding step writes a two-byte UTF-16 space, so an odd
 									// remainder is rounded up by one byte.
-									for(int c = 0; c< remainigBits;c += 2)
+									for(int c = 0; c< padLength;c += 2)
 									{
 										this._OutBfr.WriteByte(0x20);
 										this._OutBfr.WriteByte(0x00);
@@ -305,15 +302,15 @@ namespace Sybase.Data.AseClient
 								this.SetLength(data[i]);
 							
 								retValue = WriteTdsBcpCol(data[i]);
-								remainigBits = data[i].columnlen - data[i].len;
-								if(remainigBits > 0)
+								padLength = data[i].columnlen - data[i].len;
+								if(padLength > 0)
 								{
-									byte[] t = new byte[remainigBits];
-									for(int c = 0; c< remainigBits;c++)
+									byte[] t = new byte[padLength];
+									for(int c = 0; c< padLength;c++)
 									{
 										t[c] = 0;
 									}
-									this._OutBfr.WriteBytes(t, remainigBits);
+									this._OutBfr.WriteBytes(t, padLength);
 								}
 						
 								break;
@@ -379,7 +376,7 @@ namespace Sybase.Data.AseClient
 			int TdsLen = 0;
 			// Variable columns filter nulls before calling, so a null here means a fixed column
 			// got no value.
-			if(data.Data == null || (object)data.Data == DBNull.Value )
+			if(data.Data == null || data.Data == DBNull.Value )
 			{	
 				throw new ArgumentNullException(data.columnName, "Could not write data because of null value to Tds. Check column mappings and schema defintion.");	
 			

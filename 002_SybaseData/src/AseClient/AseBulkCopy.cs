@@ -93,7 +93,6 @@ namespace Sybase.Data.AseClient
             if(sqlName == null)
                 throw new ArgumentNullException();
 
-            AseDbType rt=AseDbType.NVarChar;
             char[] delimiters = new char[] { ' ' };
             // Matching uses the lower-cased whole type name or its first space-separated word. A name
             // with no entry in the table throws ArgumentOutOfRangeException.
@@ -103,8 +102,7 @@ namespace Sybase.Data.AseClient
             {
                 if (map.sqlString.Equals(ss[0]) || map.sqlString.Equals(sqlName.ToLower()))
                 {
-                    rt = map.aseDbType;
-                    return rt;
+                    return map.aseDbType;
                 }
             }
             throw new ArgumentOutOfRangeException();
@@ -290,8 +288,8 @@ namespace Sybase.Data.AseClient
             checkvalidcharset();
             checkstatus();
             bool isAbort = false;
-            int tmpTO = _timeout;
-            int numOfFailureAttempts = 0;
+            int remainingTimeout = _timeout;
+            int numOfRowsInserted = 0;
             System.DateTime startTime = System.DateTime.Now;
 
             if (rows != null && rows.Length > 0)
@@ -317,7 +315,7 @@ namespace Sybase.Data.AseClient
                     {
                         for (int i = 0; i < rows.Length; ++i)
                         {
-                            if (InsertRow(rows[i], tmpTO))
+                            if (InsertRow(rows[i], remainingTimeout))
                             {
                                 isAbort = true;
                                 break;
@@ -325,8 +323,8 @@ namespace Sybase.Data.AseClient
 
                             // The budget is measured from the start of the whole call, so
                             // BulkCopyTimeout bounds the total copy, not each row.
-                            tmpTO  = ReCalculateTimeout(startTime);
-                            numOfFailureAttempts++;
+                            remainingTimeout  = ReCalculateTimeout(startTime);
+                            numOfRowsInserted++;
                         } //for
                         //set transaction status
                         finanlizeTran(isAbort);
@@ -350,13 +348,13 @@ namespace Sybase.Data.AseClient
             checkvalidcharset();
             checkstatus();
             bool isAbort = false;
-            int tmpTO = _timeout;
+            int remainingTimeout = _timeout;
             System.DateTime startTime = System.DateTime.Now;
 
             DataRowCollection rows = table.Rows;
             IEnumerator enmerator = rows.GetEnumerator();
 
-            int numOfFailureAttempts = _numOfRowCopied = 0;
+            int numOfRowsInserted = _numOfRowCopied = 0;
 
             _bulkLoad = GetBulkProperty();
             PrepareMetaInfo(table);
@@ -374,14 +372,14 @@ namespace Sybase.Data.AseClient
                 {
                     while (enmerator.MoveNext())
                     {
-                        if (InsertRow((DataRow)(enmerator.Current), tmpTO))
+                        if (InsertRow((DataRow)(enmerator.Current), remainingTimeout))
                         {
                             isAbort = true;
                             break;
                         }
 
-                        tmpTO = ReCalculateTimeout(startTime);
-                        numOfFailureAttempts++;
+                        remainingTimeout = ReCalculateTimeout(startTime);
+                        numOfRowsInserted++;
                     } //while
                 }
                 finally
@@ -393,7 +391,7 @@ namespace Sybase.Data.AseClient
                 }
             }
             //set transaction status
-            if(numOfFailureAttempts > 0)
+            if(numOfRowsInserted > 0)
                 finanlizeTran(isAbort);
         }
 
@@ -405,7 +403,7 @@ namespace Sybase.Data.AseClient
             checkvalidcharset();
             checkstatus();
             bool isAbort = false;
-            int tmpTO = _timeout;
+            int remainingTimeout = _timeout;
             System.DateTime startTime = System.DateTime.Now;
 
             // There is no client DataTable here, so the server schema is loaded directly and the
@@ -431,21 +429,21 @@ namespace Sybase.Data.AseClient
                     int numOfColCopied = readerSchema.Rows.Count;
                     object[] vals = new object[numOfColCopied];
 
-                    int numOfFailureAttempts = _numOfRowCopied = 0;
+                    int numOfRowsInserted = _numOfRowCopied = 0;
                     while (reader.Read())
                     {
                         //read all cols in current row
                         reader.GetValues(vals);
-                        if (InsertRow(vals, tmpTO))
+                        if (InsertRow(vals, remainingTimeout))
                         {
                             isAbort = true;
                             break;
                         }
-                        tmpTO = ReCalculateTimeout(startTime);
-                        numOfFailureAttempts++;
+                        remainingTimeout = ReCalculateTimeout(startTime);
+                        numOfRowsInserted++;
                     }
                     //set transaction status
-                    if (numOfFailureAttempts > 0)
+                    if (numOfRowsInserted > 0)
                         finanlizeTran(isAbort);
                 }
                 finally
@@ -531,13 +529,13 @@ namespace Sybase.Data.AseClient
             checkvalidcharset();
             checkstatus();
             bool isAbort = false;
-            int tmpTO = _timeout;
+            int remainingTimeout = _timeout;
             System.DateTime startTime = System.DateTime.Now;
 
             DataRowCollection rows = table.Rows;
             IEnumerator enmerator = rows.GetEnumerator();
 
-            int numOfFailureAttempts = _numOfRowCopied = 0;
+            int numOfRowsInserted = _numOfRowCopied = 0;
 
             _bulkLoad = GetBulkProperty();
             PrepareMetaInfo(table);
@@ -560,13 +558,13 @@ namespace Sybase.Data.AseClient
                         {
                             //insert into table(cols...) values(?,?,?...) where RowState = X
                             //this means we only care about the row that has specified RowState--X
-                            if (InsertRow((DataRow)(enmerator.Current), tmpTO))
+                            if (InsertRow((DataRow)(enmerator.Current), remainingTimeout))
                             {
                                 isAbort = true;
                                 break;
                             }
-                            tmpTO = ReCalculateTimeout(startTime);
-                            numOfFailureAttempts++;
+                            remainingTimeout = ReCalculateTimeout(startTime);
+                            numOfRowsInserted++;
                         } //if
                     } //while
                 }
@@ -579,7 +577,7 @@ namespace Sybase.Data.AseClient
                 }
             }
             //set transaction status
-            if (numOfFailureAttempts > 0)
+            if (numOfRowsInserted > 0)
                 finanlizeTran(isAbort);
         }
 
@@ -603,7 +601,7 @@ namespace Sybase.Data.AseClient
             return isAbort;
         }
 
-        private bool InsertRow(DataRow curRow, int tmpTO)
+        private bool InsertRow(DataRow curRow, int remainingTimeout)
         {
             if (curRow.RowState == DataRowState.Deleted)
             {
@@ -611,10 +609,10 @@ namespace Sybase.Data.AseClient
             }
             object[] rowValues = curRow.ItemArray;
 
-            return InsertRow(rowValues, tmpTO);
+            return InsertRow(rowValues, remainingTimeout);
         }
 
-        private bool InsertRow(object[] rowValues, int tmpTO)
+        private bool InsertRow(object[] rowValues, int remainingTimeout)
         {
             //start internal transaction for each batchSize rows...
             bool isAbort = false;
@@ -624,7 +622,7 @@ namespace Sybase.Data.AseClient
             // A BulkCopyTimeout of 0 means no limit. When a limit is set and the remaining budget
             // has reached 0, fail here rather than hand 0 to the command, which ADO.NET reads as
             // no limit.
-            if (_timeout != 0 && tmpTO == 0)
+            if (_timeout != 0 && remainingTimeout == 0)
             {
                 throw new AseException(DriverMsgNumber.ERR_COMMAND_TIMEOUT, _conn);
             }
@@ -638,7 +636,7 @@ namespace Sybase.Data.AseClient
             }
 
             //set timeout...
-            _insertCmd.CommandTimeout = tmpTO;
+            _insertCmd.CommandTimeout = remainingTimeout;
             _insertCmd.Transaction = _transaction;
             try
             {
@@ -680,20 +678,20 @@ namespace Sybase.Data.AseClient
 
         private int ReCalculateTimeout(System.DateTime startTime)
         {
-            int tmpTO = 0;
+            int remainingTimeout = 0;
             if (_timeout != 0 )
             {
                 System.TimeSpan span = System.DateTime.Now.Subtract(startTime);
                 // Remaining seconds are the timeout minus the elapsed time rounded to the nearest
                 // second. With a 30 s timeout and 12.6 s elapsed, (12600 + 500) / 1000 truncates
                 // to 13, leaving 17. A negative result ends the copy with a timeout error.
-                tmpTO = _timeout - (int)(((span.TotalMilliseconds + 500) / 1000));
-                if (tmpTO < 0)
+                remainingTimeout = _timeout - (int)(((span.TotalMilliseconds + 500) / 1000));
+                if (remainingTimeout < 0)
                 {
                     throw new AseException(DriverMsgNumber.ERR_COMMAND_TIMEOUT, _conn);
                 }
             }
-            return tmpTO;
+            return remainingTimeout;
         }
 
         private string QualifiedTableName()
@@ -746,7 +744,7 @@ namespace Sybase.Data.AseClient
             {
                 string clientColName = col.ColumnName; //from client side...
                 int clientColInx = col.Ordinal;//from client side...
-                DataRow curCol = GetDBColName(clientColName, clientColInx);
+                DataRow curCol = GetDestinationSchemaRow(clientColName, clientColInx);
                 //for sql string generation...
                 string dbColName = (string)curCol["COLUMN_NAME"]; 
 
@@ -803,7 +801,7 @@ namespace Sybase.Data.AseClient
             {
                 string clientColName = (string)col["ColumnName"]; //from client side...
                 int clientColInx = (int)col["ColumnOrdinal"];//from client side...
-                DataRow curCol = GetDBColName(clientColName, clientColInx);
+                DataRow curCol = GetDestinationSchemaRow(clientColName, clientColInx);
                 //for sql string generation...
                 string dbColName = (string)curCol["COLUMN_NAME"];
 
@@ -840,7 +838,7 @@ namespace Sybase.Data.AseClient
         /// means unset. Otherwise it is resolved by exact name match. The resolved name or ordinal
         /// is written back into the mapping object, and the matching schema row is returned.
         /// </summary>
-        private DataRow GetDBColName(string clientColName, int clientColInx)
+        private DataRow GetDestinationSchemaRow(string clientColName, int clientColInx)
         {
             AseBulkCopyColumnMapping matchMap = new AseBulkCopyColumnMapping();
             matchMap.SourceColumn = clientColName;

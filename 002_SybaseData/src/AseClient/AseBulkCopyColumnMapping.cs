@@ -69,20 +69,20 @@ namespace Sybase.Data.AseClient
 	public sealed class AseBulkCopyColumnMapping
 	{
 		private string  _sourceName;
-		private string  _dbTableName;
+		private string  _destinationName;
 		private int _sourceInx = -1;
-		private int _dbTableInx = -1;
+		private int _destinationInx = -1;
 
 		public int DestinationOrdinal
 		{
 			get
 			{
-				return (_dbTableInx);
+				return (_destinationInx);
 			}
 
 			set 
 			{
-				this._dbTableInx = value;
+				this._destinationInx = value;
 			}
 
 		}
@@ -103,11 +103,11 @@ namespace Sybase.Data.AseClient
 		{
 			get
 			{
-				return (_dbTableName);
+				return (_destinationName);
 			}
 			set
 			{
-				this._dbTableName = value;
+				this._destinationName = value;
 			}
 
 		}
@@ -176,7 +176,7 @@ namespace Sybase.Data.AseClient
 		public AseBulkCopyColumnMapping(int sourceInx, int dbInx)
 		{
 			_sourceInx = sourceInx;
-			_dbTableInx = dbInx;
+			_destinationInx = dbInx;
 
 		}
 
@@ -186,7 +186,7 @@ namespace Sybase.Data.AseClient
 		public AseBulkCopyColumnMapping(string sourceName, string dbName)
 		{
 			_sourceName = sourceName;
-			_dbTableName =  dbName;
+			_destinationName =  dbName;
 
 		}
 

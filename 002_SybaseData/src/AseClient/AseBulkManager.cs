@@ -479,11 +479,11 @@ namespace Sybase.Data.AseClient
              }
             return varlen;
         }
-		private int FindOrdinal(string colnmd)
+		private int FindOrdinal(string columnName)
         {
-            if(_Index.ContainsKey(colnmd))
+            if(_Index.ContainsKey(columnName))
             {
-                return (int)_Index[colnmd];
+                return (int)_Index[columnName];
             }                
             return -1;
         }
@@ -531,7 +531,7 @@ namespace Sybase.Data.AseClient
         private void  SetVarData()
         { 
             long varlen= 0 ;
-            object _TheObj = null;
+            object value = null;
             for (int i = 0; i < _ColumnsCount; i++)
             {                 
                 if (!_TdsBulkData[i].fixedData)
@@ -539,11 +539,11 @@ namespace Sybase.Data.AseClient
                     // Every variable column counts, null or not, because offsets are recorded for
                     // each one.
                     _numberofVarcol++;
-                    _TheObj = _TdsBulkData[i].Data;
+                    value = _TdsBulkData[i].Data;
                     // _endnulls ends up as the number of trailing null variable columns, because
                     // any non-null value resets it. It is tracked only once SetLastColumn(true)
                     // has been called.
-                    if (_TheObj == System.DBNull.Value || _TheObj == null)
+                    if (value == System.DBNull.Value || value == null)
                     {
                         if(_lastcolumn)
                         {
@@ -556,7 +556,7 @@ namespace Sybase.Data.AseClient
                         {
                             _endnulls = 0;
                         }
-                        varlen = GetVarLen(i, _TheObj);
+                        varlen = GetVarLen(i, value);
                     }
                     if(_LockScheme == DOL)
                     {
@@ -1070,14 +1070,14 @@ namespace Sybase.Data.AseClient
         internal int PrepareSendBulk(object[] arrayValues, AseBulkCopyColumnMapping[] colMaps, Type[] types)
         {           
             int result = 0;
-            int _lastcolLen=0;
+            int varColCountDOL=0;
             try
             {   
                 InitBulkData(arrayValues,colMaps,types);
                 if (_lastcolumn)
                 {
                     // DOL receives the count of variable columns excluding trailing nulls.
-                    _lastcolLen = _numberofVarcol - _endnulls;
+                    varColCountDOL = _numberofVarcol - _endnulls;
                 }
                 if(!checkValidData())
                 {
@@ -1089,7 +1089,7 @@ namespace Sybase.Data.AseClient
                 }
                 else
                 {
-                    result = _bulk.SendDOL(_TdsBulkData, _ColumnsCount, _totalFixedLen,_lastcolLen ,_totalVarLen,_endnulls,_ArrayOffsetsForColumns,_ArrayOfTotalBytesForTextandImage,_BitV,_bytesForBits);
+                    result = _bulk.SendDOL(_TdsBulkData, _ColumnsCount, _totalFixedLen,varColCountDOL ,_totalVarLen,_endnulls,_ArrayOffsetsForColumns,_ArrayOfTotalBytesForTextandImage,_BitV,_bytesForBits);
                 }
             }
             catch (AseException ae)

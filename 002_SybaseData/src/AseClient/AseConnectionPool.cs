@@ -11,7 +11,7 @@ namespace Sybase.Data.AseClient
 	/// </summary>
 	public class AseConnectionPool
 	{
-		private ConnectionProperties _connectionString;
+		private ConnectionProperties _connectionProperties;
 		private string _database;
 		private int _count = 0;
 		private System.Data.IsolationLevel _isolationLevel = System.Data.IsolationLevel.Unspecified;
@@ -23,12 +23,12 @@ namespace Sybase.Data.AseClient
 
 		internal AseConnectionPool(ConnectionProperties connectionProperties)
 		{
-			_connectionString = connectionProperties;
+			_connectionProperties = connectionProperties;
 
 			// Minimum Pool Size
 
-			String minPoolSize = _connectionString.GetValue(ConnectionProperties._minPoolSizeParametersNames);
-			String maxPoolSize = _connectionString.GetValue(ConnectionProperties._maxPoolSizeParametersNames);
+			String minPoolSize = _connectionProperties.GetValue(ConnectionProperties._minPoolSizeParametersNames);
+			String maxPoolSize = _connectionProperties.GetValue(ConnectionProperties._maxPoolSizeParametersNames);
 			// Values that are not numbers throw FormatException here; min and max are not checked
 			// against each other.
 			if (minPoolSize != null)
@@ -38,7 +38,7 @@ namespace Sybase.Data.AseClient
 
 			// Pooling
 
-			String pooling = _connectionString.GetValue(ConnectionProperties._poolingParametersNames);
+			String pooling = _connectionProperties.GetValue(ConnectionProperties._poolingParametersNames);
 			if (pooling != null)
 			{
 				pooling = pooling.ToLower();
@@ -50,7 +50,7 @@ namespace Sybase.Data.AseClient
 
 			bool primeConnectionPools = false;
 
-			String primeConnectionPoolsStr = _connectionString.GetValue(ConnectionProperties._primeConnectionPools);
+			String primeConnectionPoolsStr = _connectionProperties.GetValue(ConnectionProperties._primeConnectionPools);
 			if (primeConnectionPoolsStr != null)
 			{
 				primeConnectionPoolsStr = primeConnectionPoolsStr.ToLower();
@@ -73,7 +73,7 @@ namespace Sybase.Data.AseClient
 		private static void PrimeConnections(object poolObj)
 		{
 			AseConnectionPool pool = (AseConnectionPool)poolObj;
-			String connString = pool._connectionString.FullString;
+			String connString = pool._connectionProperties.FullString;
 			int minSize = pool._min;
 
 			AseConnection[] conns = new AseConnection[minSize];
@@ -206,7 +206,7 @@ namespace Sybase.Data.AseClient
 			}
 			if (create)
 			{
-				impl = new AseConnectionImpl(this._connectionString);
+				impl = new AseConnectionImpl(this._connectionProperties);
 				try
 				{
 					impl.RealConnection = conn;

@@ -415,8 +415,8 @@ namespace Sybase.Data.AseClient
 
             // A parameter that is already in the collection is refused when it is placed at a
             // different position. Index -1 means an append, which skips this check.
-            int count = IndexOf(parameter);
-            if (count != -1 && index != -1 && count != index)
+            int existingIndex = IndexOf(parameter);
+            if (existingIndex != -1 && index != -1 && existingIndex != index)
                 throwAseException(DriverMsgNumber.ERR_INVALID_PARAM);
 
             AseParameter param = (AseParameter)parameter;
