@@ -149,25 +149,25 @@ namespace Sybase.Data.AseClient
 			_length			= 0;
 			_bcdValue		= null;
 
-			decimal	value2;
+			decimal	magnitude;
 			if (value < 0)
 			{
 				_sign	= 0x01;
-				value2	= Decimal.Negate(value);
+				magnitude	= Decimal.Negate(value);
 			}
 			else
 			{
 				_sign	= 0x00;
-				value2	= value;
+				magnitude	= value;
 			}
 			_precision	= 0;
 			_scale		= 0;
 
-			int[] bits = Decimal.GetBits(value2);
+			int[] bits = Decimal.GetBits(magnitude);
 
 			// Bits 16 to 23 of the flags word hold the scale of a System.Decimal.
 			_scale = (byte)((bits[3] & 0xFF0000) >> 16);
-			_precision = ComputePrecision(value2);
+			_precision = ComputePrecision(magnitude);
 			if (_precision > MAXPRECISION)
 			{
 				throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW);
@@ -177,11 +177,11 @@ namespace Sybase.Data.AseClient
 			System.Int64 intermediateResult	= 0;
 			// The magnitude is written as 16 base-256 bytes, lowest byte first. Example: 300 gives
 			// bytes 44 and 1.
-			for(int iBit = 0; iBit < MAXLENGTH / 2; iBit++)
+			for(int iByte = 0; iByte < MAXLENGTH / 2; iByte++)
 			{
-				intermediateResult	= (System.Int64)(value2 % 256);
-				_value[iBit]		= (byte)intermediateResult;
-				value2				= Decimal.Truncate(value2 / 256);
+				intermediateResult	= (System.Int64)(magnitude % 256);
+				_value[iByte]		= (byte)intermediateResult;
+				magnitude				= Decimal.Truncate(magnitude / 256);
 			}
 		}
 		#endregion // Constructors
@@ -421,8 +421,7 @@ namespace Sybase.Data.AseClient
 		public AseDecimal ToAseDecimal(int outputPrecision, int outputScale)
 		{
 			BcdDecimal output = ToBcdDecimal(outputPrecision, outputScale, MathFunctions.NUME_TRUNCATE);
-			AseDecimal myOutput = output.ToAseDecimal();
-			return myOutput;
+			return output.ToAseDecimal();
 		}
 
 		public override string ToString()
@@ -576,7 +575,7 @@ namespace Sybase.Data.AseClient
 		{
 			int				digit;
 			int				mydigit;
-			int				length;
+			int				prevRemainder;
 			int				resultLength;
 			int				remainder		= 0;
 			short			i				= 0;
@@ -636,10 +635,10 @@ namespace Sybase.Data.AseClient
 				resultLength = 0;
 				while(j < inputPrecision)
 				{
-					length	= remainder;
+					prevRemainder	= remainder;
 					digit	= decimalMantissa [j];
-					remainder = BcdMatrix.pmat[length, digit].remainder;
-					mydigit	= BcdMatrix.pmat[length, digit].result;
+					remainder = BcdMatrix.pmat[prevRemainder, digit].remainder;
+					mydigit	= BcdMatrix.pmat[prevRemainder, digit].result;
 					if(resultLength != 0 || mydigit != 0)
 					{
 						decimalMantissa[resultLength] = (Byte)(mydigit);
@@ -669,7 +668,7 @@ namespace Sybase.Data.AseClient
 				/**************************************************************
 				* Value should loose trailing digits
 				***************************************************************/
-				Byte[]	tempValue = new Byte[(Int32)(NUME_MAXPREC + 1)];
+				Byte[]	tempValue = new Byte[NUME_MAXPREC + 1];
 
 				sizeToMove = (short)(-sizeToMove);
 				int resvalue_i = 0, origValue_i = 0;	
@@ -746,7 +745,7 @@ namespace Sybase.Data.AseClient
 
 				}
 
-				Byte[]	tempValue = new Byte[(Int32)(NUME_MAXPREC + 1)];
+				Byte[]	tempValue = new Byte[NUME_MAXPREC + 1];
 
 				int resvalue_i = 0;
 
@@ -818,7 +817,7 @@ namespace Sybase.Data.AseClient
 		{
 			if (roundPos > 0 && targetPos > 0)
 			{
-				byte retValue = originalValue[roundPos - 1];
+				byte digit = originalValue[roundPos - 1];
 				switch (mathFunction)
 				{
 					case MathFunctions.NUME_ROUND:
@@ -826,21 +825,21 @@ namespace Sybase.Data.AseClient
 							&& (originalValue[roundPos] <= 9))
 						{
 							// Rounding up happens only when the next digit is 5 to 9.
-							retValue = (retValue <= 9) ? (byte)(retValue + 1) : retValue;
+							digit = (digit <= 9) ? (byte)(digit + 1) : digit;
 						}
 						break;
 					case MathFunctions.NUME_FLOOR:
-						retValue++;
+						digit++;
 						break;
 					default:
 						break;
 				}
 
-				targetValue[targetPos] = (retValue == 10) 
+				targetValue[targetPos] = (digit == 10) 
 					? (Byte)0	// handle case we have to push it up to next value (ie:5.9 --> 6.0)
-					: retValue;
+					: digit;
 
-				if (retValue == 10)
+				if (digit == 10)
 				{
 					// When the carry reaches the first digit, a 1 is written one slot to the left,
 					// and the recursion stops.
@@ -901,9 +900,7 @@ namespace Sybase.Data.AseClient
 				throw new AseException(DriverMsgNumber.ERR_INVALID_NUMERIC);
 			}
 
-			int length = _prectolen[(Int32)precision];
-
-			return length;
+			return _prectolen[precision];
 		}
 
 		private static int		ComputePrecisionFromLength(int length)
@@ -915,8 +912,7 @@ namespace Sybase.Data.AseClient
 
 			// The table starts at NUME_MINLEN, so the smallest length maps to index 0. Lengths
 			// below 2 index out of range.
-			int	prec = _lentoprec[(Int32)(length - NUME_MINLEN)];
-			return prec;
+			return _lentoprec[length - NUME_MINLEN];
 		}
 
 
@@ -991,9 +987,9 @@ namespace Sybase.Data.AseClient
 			if (a._sign < b._sign)
 				return true;
 
-			CompareValue isGreater = Compare(a, b);
-			isEqual = ((isGreater == CompareValue.NUME_EQUAL) ||
-				(isGreater == CompareValue.NUME_GREATER)) ? true : false;
+			CompareValue comparison = Compare(a, b);
+			isEqual = ((comparison == CompareValue.NUME_EQUAL) ||
+				(comparison == CompareValue.NUME_GREATER)) ? true : false;
 
 			return isEqual;
 		}
@@ -1016,10 +1012,10 @@ namespace Sybase.Data.AseClient
 			if (a._sign < b._sign)
 				return false;
 
-			CompareValue isLess = Compare(a, b);
+			CompareValue comparison = Compare(a, b);
 
-			isEqual = ((isLess == CompareValue.NUME_EQUAL) ||
-				(isLess == CompareValue.NUME_SMALLER)) ? true : false;
+			isEqual = ((comparison == CompareValue.NUME_EQUAL) ||
+				(comparison == CompareValue.NUME_SMALLER)) ? true : false;
 
 			return isEqual;
 		}
@@ -1042,8 +1038,8 @@ namespace Sybase.Data.AseClient
 			if (a._sign < b._sign)
 				return false;
 
-			CompareValue isLess = Compare(a, b);
-			if (isLess != CompareValue.NUME_SMALLER)
+			CompareValue comparison = Compare(a, b);
+			if (comparison != CompareValue.NUME_SMALLER)
 				return false;
 
 			return true;
@@ -1067,8 +1063,8 @@ namespace Sybase.Data.AseClient
 			if (a._sign < b._sign)
 				return true;
 
-			CompareValue isGreater = Compare(a, b);
-			if (isGreater != CompareValue.NUME_GREATER)
+			CompareValue comparison = Compare(a, b);
+			if (comparison != CompareValue.NUME_GREATER)
 				return false;
 
 			return true;
@@ -1092,8 +1088,8 @@ namespace Sybase.Data.AseClient
 			if (a._sign != b._sign)
 				return false;
 
-			CompareValue isGreater = Compare(a, b);
-			isEqual = (isGreater == CompareValue.NUME_EQUAL) ? true : false;
+			CompareValue comparison = Compare(a, b);
+			isEqual = (comparison == CompareValue.NUME_EQUAL) ? true : false;
 			return isEqual;
 		}
 
@@ -1194,7 +1190,7 @@ namespace Sybase.Data.AseClient
 					if (elem1._value[i + diffLen] != elem2._value[j])
 					{
 						cmpResult	= 
-							(CompareValue)((elem1._value[i + diffLen] > elem2._value[j]) ? 1 : -1);
+							(elem1._value[i + diffLen] > elem2._value[j]) ? CompareValue.NUME_GREATER : CompareValue.NUME_SMALLER;
 						// Here elem1 is second, so the digit result is reversed to be from first's
 						// point of view.
 						if (first._length <= second._length)
