@@ -38,7 +38,7 @@ namespace Sybase.Data.AseClient
             {
 
                 string columnName = reader.GetName(i);
-                int columnOrdinal = (int)reader.GetOrdinal(columnName);
+                int columnOrdinal = reader.GetOrdinal(columnName);
                 _colMaps[i] = new AseBulkCopyColumnMapping();
                 _colMaps[i].SourceColumn = columnName;
                 _colMaps[i].SourceOrdinal = columnOrdinal;
@@ -87,7 +87,7 @@ namespace Sybase.Data.AseClient
             _types = new Type[bulkCopy._columnsMap.Count];
             IEnumerator e;
 
-            e = (IEnumerator)bulkCopy._columnsMap.GetEnumerator();
+            e = bulkCopy._columnsMap.GetEnumerator();
             for (int i = 0; i < bulkCopy._columnsMap.Count; i++)
             {
                 _colMaps[i] = new AseBulkCopyColumnMapping();
@@ -96,11 +96,11 @@ namespace Sybase.Data.AseClient
 
                 for (int j = 0; j < columns.Count; j++)
                 {
-                    if (((AseBulkCopyColumnMapping)colMap).SourceColumn == columns[j].ColumnName)
+                    if (colMap.SourceColumn == columns[j].ColumnName)
                     {
                         _colMaps[i].SourceColumn = columns[j].ColumnName;
                         _colMaps[i].SourceOrdinal = columns[j].Ordinal;
-                        _colMaps[i].DestinationColumn = ((AseBulkCopyColumnMapping)colMap).DestinationColumn;
+                        _colMaps[i].DestinationColumn = colMap.DestinationColumn;
                         _types[i] = columns[j].DataType;
                         break;
                     }
@@ -169,11 +169,11 @@ namespace Sybase.Data.AseClient
             if (_bulkCopy == null)
                 return true;
 
-            bool rollOk = _bulkCopy.CheckRollback(_numOfRowCopied);
-            if (!rollOk)
+            bool isAborted = _bulkCopy.CheckRollback(_numOfRowCopied);
+            if (!isAborted)
                 endInternalTranForBulk();
 
-            return rollOk;
+            return isAborted;
         }
 
         /**
@@ -182,8 +182,7 @@ namespace Sybase.Data.AseClient
         internal void RunInsertsRowsCollection()
         {
 
-            DataRowCollection rowsCollection = (DataRowCollection)_table.Rows;
-            IEnumerator e = (IEnumerator)rowsCollection.GetEnumerator();
+            IEnumerator e = _table.Rows.GetEnumerator();
             int rowsCopied = 0;
 
             try
@@ -246,8 +245,7 @@ namespace Sybase.Data.AseClient
         internal void RunInsertsRowsCollectionAndRowState()
         {
 
-            DataRowCollection Rows = (DataRowCollection)_table.Rows;
-            IEnumerator e = (IEnumerator)Rows.GetEnumerator();
+            IEnumerator e = _table.Rows.GetEnumerator();
             int rowsCopied = 0;
 
             try
@@ -653,22 +651,22 @@ namespace Sybase.Data.AseClient
             AseCommand metaData = new AseCommand();
             metaData.Connection = _conn;
 
-            metaData.CommandText = (string)_catalogName + ".." + "sp_drv_bcpmetadata" + " " + _tableName + ","
+            metaData.CommandText = _catalogName + ".." + "sp_drv_bcpmetadata" + " " + _tableName + ","
             + _schemaName + "," + _catalogName;
 
             //Data to gather
-            Boolean IsUnique = false;
+            Boolean isIdentity = false;
             TdsTypesDefines TDSType = TdsTypesDefines.TDS_UNDEFINED;
             SqlTypesDefines SQLType = SqlTypesDefines.SQL_UNKNOWN_TYPE;
             AseDbType DbType = AseDbType.Unsupported;
             int ColSize = 0;
             TdsUserTypes userType = TdsUserTypes.UNICHAR;
             int ColOn = 0;
-            Boolean IsNullable = false, IsdefaultValue = false;
+            Boolean IsNullable = false, isDataOnlyLocked = false;
             int Precision = 0, Scale = 0;
             object value;
 
-            string valueString = "";
+            string columnName = "";
             string valueConvertString = "";
             int DateTimeLen;
 
@@ -683,7 +681,7 @@ namespace Sybase.Data.AseClient
                 while (reader.Read())
                 {
 
-                    valueString = reader.GetString(1);
+                    columnName = reader.GetString(1);
 
                     TDSType = (TdsTypesDefines)reader.GetInt32(2);
 
@@ -712,11 +710,11 @@ namespace Sybase.Data.AseClient
                             valueConvertString = valueConvertString.Substring(valueConvertString.LastIndexOf("as") + 3);
                     }
 
-                    IsUnique = reader.GetBoolean(9);
-                    if (IsUnique == true && (_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity)
-                        IsUnique = true;
+                    isIdentity = reader.GetBoolean(9);
+                    if (isIdentity == true && (_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity)
+                        isIdentity = true;
                     else
-                        IsUnique = false;
+                        isIdentity = false;
 
                     SQLType = TdsToAseDBType(TDSType, ColSize, userType, IsNullable, out DateTimeLen);
 
@@ -741,11 +739,11 @@ namespace Sybase.Data.AseClient
 
                     DbType = (AseDbType)SQLType;
 
-                    IsdefaultValue = reader.GetBoolean(10);
+                    isDataOnlyLocked = reader.GetBoolean(10);
 
                     //Send Metadataa in here inside Send Columns Format
-                    _AseBulkManager.InitFmtData(DbType, IsNullable, IsUnique, ColSize, Precision, Scale, ColOn,
-                        valueConvertString, DateTimeLen, valueString);
+                    _AseBulkManager.InitFmtData(DbType, IsNullable, isIdentity, ColSize, Precision, Scale, ColOn,
+                        valueConvertString, DateTimeLen, columnName);
                     valueConvertString = "";
                     ColOn++;
 
@@ -758,7 +756,7 @@ namespace Sybase.Data.AseClient
             if (val)
                 _AseBulkManager.SetLastColumn(val);
 
-            _AseBulkManager.SetLockSchema(IsdefaultValue == false ? 0 : 1);
+            _AseBulkManager.SetLockSchema(isDataOnlyLocked == false ? 0 : 1);
             _AseBulkManager.SetBytesForBits();
         }
 

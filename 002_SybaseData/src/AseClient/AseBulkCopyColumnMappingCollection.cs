@@ -27,7 +27,7 @@ namespace Sybase.Data.AseClient
 	/// <summary>
 	/// Adds a new AseBulkCopyColumnMapping to the collection of column mappings.
 	/// </summary>
-	/// <param name="value">The new AseBulkColumnMapping to add.</param>
+	/// <param name="value">The new AseBulkCopyColumnMapping to add.</param>
 	public int Add(AseBulkCopyColumnMapping value) 
 	{
 		return List.Add(value);

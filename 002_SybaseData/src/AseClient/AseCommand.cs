@@ -853,8 +853,7 @@ namespace Sybase.Data.AseClient
                 // GetDataTypeName reads that column.
                 if(myReader.oldReader._fieldCount < colindex)
                     throw new AseException(DriverMsgNumber.ERR_COLUMN_METADATA, Connection);
-                string fieldType = myReader.GetDataTypeName(colindex);
-                return fieldType;
+                return myReader.GetDataTypeName(colindex);
             }
             finally
             {
@@ -943,8 +942,7 @@ namespace Sybase.Data.AseClient
 		/// </summary>
 		protected override DbParameter CreateDbParameter()
 		{
-			AseParameter parm = new AseParameter();
-			return parm;
+			return new AseParameter();
 		}
 		#endregion
 
