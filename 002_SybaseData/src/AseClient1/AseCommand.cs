@@ -359,22 +359,22 @@ namespace Sybase.Data.AseClient1
 				if(updatedStr.Length > 0 && updatedStr [0] == '[')
 				{
 					string val;
-					int startLen = 1;
-					int lstLen = updatedStr.IndexOf ("].[", startLen);
-					while (startLen < updatedStr.Length && lstLen > 0) 
+					int partStart = 1;
+					int partEnd = updatedStr.IndexOf ("].[", partStart);
+					while (partStart < updatedStr.Length && partEnd > 0) 
 					{
-						val = updatedStr.Substring (startLen, lstLen-startLen).Trim().Replace("]]", "]");			
+						val = updatedStr.Substring (partStart, partEnd-partStart).Trim().Replace("]]", "]");			
 						if (_commandText == null)
 							_commandText = val;
 						else
 							_commandText += "." + val;
-						startLen = lstLen + 3; 
-						lstLen = updatedStr.IndexOf ("].[", startLen);
+						partStart = partEnd + 3; 
+						partEnd = updatedStr.IndexOf ("].[", partStart);
 					}
-					lstLen = updatedStr.LastIndexOf(']');
-					if (startLen < updatedStr.Length && lstLen > startLen) 
+					partEnd = updatedStr.LastIndexOf(']');
+					if (partStart < updatedStr.Length && partEnd > partStart) 
 					{
-						val = updatedStr.Substring (startLen, lstLen-startLen).Trim().Replace("]]", "]");	
+						val = updatedStr.Substring (partStart, partEnd-partStart).Trim().Replace("]]", "]");	
 						if (_commandText == null)
 							_commandText = val;
 						else
@@ -1027,7 +1027,7 @@ namespace Sybase.Data.AseClient1
 					// param validation.
 					if (this.Parameters.ParameterMode == AseParameterMode.Name)
 					{
-						numParams = (int)this.Parameters.Count;
+						numParams = this.Parameters.Count;
 						if (!_connection.oldConnection._validateNumOfParams)
 							numParamsValidated = numParams;
 					}
@@ -1049,7 +1049,7 @@ namespace Sybase.Data.AseClient1
 					}
 					break;
 				case CommandType.StoredProcedure:
-					numParams = (int)this.Parameters.Count;
+					numParams = this.Parameters.Count;
 					// Stored procedures use the plain CreateCommand, so SchemaOnly handling
 					// (schema connection and rewritten text) applies only to text commands.
 					if (_cmdHandle == IntPtr.Zero)
@@ -1121,7 +1121,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.SmallInt )  )
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.SmallInt;
 						System.Int16 val = (System.Int16)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1134,7 +1134,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.Integer)  )
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.Integer;
 						System.Int32 val = (System.Int32)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1145,7 +1145,7 @@ namespace Sybase.Data.AseClient1
 					}
 					else if (parameter.parameterValue is System.Double)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.Double;
 						System.Double val = (System.Double)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1156,7 +1156,7 @@ namespace Sybase.Data.AseClient1
 					}
 					else if (parameter.parameterValue is System.String)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.VarChar;
 						
 						if (parameter.AseDbType == AseDbType.DateTime || parameter.AseDbType == AseDbType.SmallDateTime || parameter.AseDbType == AseDbType.DateTime || parameter.AseDbType == AseDbType.Date || parameter.AseDbType == AseDbType.Time)
@@ -1190,7 +1190,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.BigInt))
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.BigInt;
 						System.Int64 val = (System.Int64)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1203,7 +1203,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.UnsignedSmallInt))
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.UnsignedSmallInt;
 						System.UInt16 val = (System.UInt16)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1216,7 +1216,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.UnsignedInt))
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.UnsignedInt;
 						System.UInt32 val = (System.UInt32)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1229,7 +1229,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.UnsignedBigInt))
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.UnsignedBigInt;
 						System.UInt64 val = (System.UInt64)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1240,7 +1240,7 @@ namespace Sybase.Data.AseClient1
 					}
 					else if (parameter.parameterValue is System.Boolean)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.Bit;
 						System.Boolean boolVal = (System.Boolean)parameter.parameterValue;
 						// Booleans go to the native layer as Int32 0 or 1.
@@ -1255,7 +1255,7 @@ namespace Sybase.Data.AseClient1
 					}
 					else if (parameter.parameterValue is System.Single)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.Real;
 						System.Single val = (System.Single)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1268,7 +1268,7 @@ namespace Sybase.Data.AseClient1
 						(parameter.parameterValue is System.Enum && 
 							parameter.AseDbType == AseDbType.TinyInt)  )
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.TinyInt;
 						System.Byte val = (System.Byte)parameter.parameterValue;
 						if (mode == AseParameterMode.Name)
@@ -1279,21 +1279,21 @@ namespace Sybase.Data.AseClient1
 					}
 					else if (parameter.parameterValue is System.Decimal)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.Numeric;
 						MTNumeric val = new MTNumeric ((System.Decimal)parameter.parameterValue, parameter.Precision, parameter.Scale, (parameter.AseDbType == AseDbType.Numeric ? AseDbType.Numeric : AseDbType.Decimal));
 						DoBindNumeric (parameter, mode, val, false);
 					}
 					else if (parameter.parameterValue is AseDecimal)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.Numeric;
 						MTNumeric val = new MTNumeric ((AseDecimal)parameter.parameterValue, parameter.Precision, parameter.Scale);
 						DoBindNumeric (parameter, mode, val, false);
 					}
 					else if (parameter.parameterValue is System.DateTime)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.DateTime;
 						MTTimeStamp val = new MTTimeStamp ((System.DateTime)parameter.parameterValue);
 						if (parameter.AseDbType == AseDbType.DateTime) {
@@ -1314,7 +1314,7 @@ namespace Sybase.Data.AseClient1
 					}
 					else if (parameter.parameterValue is System.Char)
 					{
-						if (parameter.AseDbType == 0)
+						if (parameter.AseDbType == AseDbType.Unsupported)
 							parameter.AseDbType = AseDbType.VarChar;
 						char cval = (char)parameter.parameterValue;
 						// A single char is bound as a one-character string with size 1.
@@ -1377,11 +1377,10 @@ namespace Sybase.Data.AseClient1
 				{
 					// null value or parameter.Direction == ParameterDirection.Output
 					
-					// bug 21720 & 21670
 					// a output type only parameter was being set as a VarChar with no length
 					// CSQLDA then assumed Length 255
 					// CSQLDA fails whenever we use VarChar with no length
-					if(parameter.AseDbType == 0)
+					if(parameter.AseDbType == AseDbType.Unsupported)
 					{
 						ThisCommand.ParseCommandText();
 					}
@@ -1411,10 +1410,9 @@ namespace Sybase.Data.AseClient1
 						parameter.AseDbType == AseDbType.Money ||
 						parameter.AseDbType == AseDbType.SmallMoney)
 					{
-						//bug 22261
 						//passing a precision of 0(as set by default for the money types) causes the drived to set a precision of 18. We dont want that
 						//so forcing it to 1 to make the driver do the right thing.
-						byte paramPrecision = (parameter.Precision == (int)0) && (isNull == 1) && (parameter.Direction == ParameterDirection.Input) ? (byte)0x01 : parameter.Precision;
+						byte paramPrecision = (parameter.Precision == 0) && (isNull == 1) && (parameter.Direction == ParameterDirection.Input) ? (byte)0x01 : parameter.Precision;
 						MTNumeric val = new MTNumeric (paramPrecision, parameter.Scale);
 						DoBindNumeric (parameter, mode, val, true);
 					}
@@ -1461,7 +1459,7 @@ namespace Sybase.Data.AseClient1
 						// Image outputs and nulls are bound as VarBinary of size 1. Text and
 						// Unitext below do the same with VarChar and UniVarChar, and the Size is
 						// overwritten on the parameter.
-						parameter.Size = 1;	// bug #32183
+						parameter.Size = 1;
 						if (mode == AseParameterMode.Name)
 						{
 							err = Unmanaged.CMD_BindBinaryOutputParameter (_cmdHandle, parameter.ParameterName, 

@@ -293,13 +293,13 @@ namespace Sybase.Data.AseClient1
             int intManagedRevNumber, intActualRevNumber;
             // Each side needs at least three dot-separated parts, and the third must parse as an
             // integer; otherwise indexing or int.Parse throws instead of an AseException.
-            if (strVersionParts[0].CompareTo(strActualVersionParts[0].ToString()) != 0)
+            if (strVersionParts[0].CompareTo(strActualVersionParts[0]) != 0)
             {
                 throw new AseException("Major Version Mismatch - sybdrvado20.dll. Expecting major version '" + strVersionParts[0] +
                                                 "'. Loaded version " + strActualVersionParts[0] + ".");
             }
 
-            if (strVersionParts[1].CompareTo(strActualVersionParts[1].ToString()) != 0)
+            if (strVersionParts[1].CompareTo(strActualVersionParts[1]) != 0)
             {
                 throw new AseException("Minor Version Mismatch - sybdrvado20.dll. Expecting minor version '" + strVersionParts[1] +
                                                 "'. Loaded version " + strActualVersionParts[1] + ".");
@@ -319,30 +319,30 @@ namespace Sybase.Data.AseClient1
 
         private static void LoadLibraries()
         {
-            var _int_size = IntPtr.Size * 8;
+            var pointerBits = IntPtr.Size * 8;
 
-            var dir_name = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
+            var assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
             var temp_dir_name = System.IO.Path.GetTempPath();
             // The cache folder name holds the assembly name, the pointer width and the assembly
             // version. This keeps 32-bit and 64-bit processes, and different driver versions, from
             // sharing extracted native files. For example: "<temp>\<assembly>.64bits.<version>".
-            var cache_dir_name = System.IO.Path.Combine(temp_dir_name, dir_name + "." + _int_size.ToString() + "bits." + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
-            var dir_was_created = false;
+            var cache_dir_name = System.IO.Path.Combine(temp_dir_name, assemblyName + "." + pointerBits.ToString() + "bits." + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
+            var ruleModified = false;
             // Access rules are added only when this process creates the folder. A folder that
             // already exists keeps whatever ACL it has.
             if (!System.IO.Directory.Exists(cache_dir_name))
             {
                 System.IO.Directory.CreateDirectory(cache_dir_name);
-                var _dir_info = System.IO.Directory.GetAccessControl(cache_dir_name);
+                var security = System.IO.Directory.GetAccessControl(cache_dir_name);
 
-                var every_one = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null);
-                var new_rule = new System.Security.AccessControl.FileSystemAccessRule(every_one,
+                var administratorsSid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid, null);
+                var new_rule = new System.Security.AccessControl.FileSystemAccessRule(administratorsSid,
                      System.Security.AccessControl.FileSystemRights.FullControl,
                      System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit,
                      System.Security.AccessControl.PropagationFlags.None,
                      System.Security.AccessControl.AccessControlType.Allow);
-                _dir_info.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Add, new_rule, out dir_was_created);
-                System.IO.Directory.SetAccessControl(cache_dir_name, _dir_info);
+                security.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Add, new_rule, out ruleModified);
+                System.IO.Directory.SetAccessControl(cache_dir_name, security);
 
                 // added access for iis
                 try
@@ -354,8 +354,8 @@ namespace Sybase.Data.AseClient1
                          System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit,
                          System.Security.AccessControl.PropagationFlags.None,
                          System.Security.AccessControl.AccessControlType.Allow);
-                    _dir_info.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Add, iis_rule, out dir_was_created);
-                    System.IO.Directory.SetAccessControl(cache_dir_name, _dir_info);
+                    security.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Add, iis_rule, out ruleModified);
+                    System.IO.Directory.SetAccessControl(cache_dir_name, security);
                 }
                 catch (Exception)
                 {
@@ -365,13 +365,13 @@ namespace Sybase.Data.AseClient1
             // Order matters: the runtime libraries are loaded first so the crypto and driver DLLs
             // that follow can resolve against them. The resources saved but not loaded here are
             // only written to the folder for later use by the loaded libraries.
-            SaveAndLoadLibrary(cache_dir_name, "msvcr110.dll", _int_size);
-            SaveAndLoadLibrary(cache_dir_name, "msvcp110.dll", _int_size);
-            SaveResource(cache_dir_name, "slcryptokernel.dll", _int_size);
-            SaveResource(cache_dir_name, "slcryptokernel.dll.sha256", _int_size);
-            SaveResource(cache_dir_name, "sapssfs.dll", _int_size);
-            SaveAndLoadLibrary(cache_dir_name, "sapcrypto.dll", _int_size);
-            SaveAndLoadLibrary(cache_dir_name, "sybdrvado20.dll", _int_size);
+            SaveAndLoadLibrary(cache_dir_name, "msvcr110.dll", pointerBits);
+            SaveAndLoadLibrary(cache_dir_name, "msvcp110.dll", pointerBits);
+            SaveResource(cache_dir_name, "slcryptokernel.dll", pointerBits);
+            SaveResource(cache_dir_name, "slcryptokernel.dll.sha256", pointerBits);
+            SaveResource(cache_dir_name, "sapssfs.dll", pointerBits);
+            SaveAndLoadLibrary(cache_dir_name, "sapcrypto.dll", pointerBits);
+            SaveAndLoadLibrary(cache_dir_name, "sybdrvado20.dll", pointerBits);
         }
 
         private static byte[] ReadResource(string resource_name, int bits)
@@ -691,7 +691,7 @@ namespace Sybase.Data.AseClient1
         }
         #region Implementation of IDbConnection
 
-        [System.ComponentModel.DefaultValueAttribute(15)]
+        [System.ComponentModel.DefaultValueAttribute(DefaultTimeout)]
         public int ConnectionTimeout
         {
             get
@@ -1356,12 +1356,12 @@ namespace Sybase.Data.AseClient1
                 throw new ObjectDisposedException(GetType().Name);
             }
 
-            Sybase.Data.AseClient.AseCommand tmp;
+            Sybase.Data.AseClient.AseCommand command;
 
-            tmp = new Sybase.Data.AseClient.AseCommand();
-            tmp.Connection = this.ThisConnection;
+            command = new Sybase.Data.AseClient.AseCommand();
+            command.Connection = this.ThisConnection;
             // The new command records the open generation of this connection.
-            tmp._connCount = _connCount;
+            command._connCount = _connCount;
             // Command encryption is turned on only when the property parses to exactly 1; a
             // non-numeric value throws here.
             string commEn = _connectionString.GetValue(ConnectionProperties._encryptCmd);
@@ -1370,11 +1370,11 @@ namespace Sybase.Data.AseClient1
                 int enc = int.Parse(commEn);
                 if (enc == 1)
                 {
-                    tmp.CommandEncryption = true;
+                    command.CommandEncryption = true;
                 }
             }
 
-            return (tmp);
+            return (command);
         }
 
         #endregion // Implementation of IDbConnection
@@ -1387,26 +1387,26 @@ namespace Sybase.Data.AseClient1
         {
             get
             {
-                int bRet = 0;
+                int result = 0;
                 try
                 {
                     using (Sybase.Data.AseClient.AseCommand command = new Sybase.Data.AseClient.AseCommand("select 42", this.ThisConnection))
                     {
-                        bRet = (int)(command.ExecuteScalar());
+                        result = (int)(command.ExecuteScalar());
                     }
                 }
                 catch (AseException e1)
                 {
                     string temp = e1.Message;
-                    bRet = -1;
+                    result = -1;
                 }
                 catch (Exception e2)
                 {
                     string temp = e2.Message;
-                    bRet = -2;
+                    result = -2;
                 }
 
-                return bRet == 42;
+                return result == 42;
             }
         }
 
