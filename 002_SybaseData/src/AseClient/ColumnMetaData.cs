@@ -349,7 +349,7 @@ namespace Sybase.Data.AseClient
 				case TdsTypesDefines.TDS_VARBINARY:
 					// A length of -1 means none has been read yet; any length read from the
 					// stream, including 0, is returned as is.
-					if(_columnInfo._length != -1)
+					if(_columnInfo._length != UninitializedNumericField)
 						{
 							return _columnInfo._length;
 						}  
@@ -361,13 +361,13 @@ namespace Sybase.Data.AseClient
 
 				case TdsTypesDefines.TDS_DECN:
 				case TdsTypesDefines.TDS_NUMN:
-					if(_columnInfo._length != -1)
+					if(_columnInfo._length != UninitializedNumericField)
 					{
 						return _columnInfo._length;
 					}
 					// Fallback byte length used for decimal and numeric columns whose length has
 					// not been read.
-					return 33;
+					return AseDecimal.MAXLENGTH;
 
 				case TdsTypesDefines.TDS_IMAGE:
 				case TdsTypesDefines.TDS_TEXT:
@@ -377,7 +377,7 @@ namespace Sybase.Data.AseClient
 
 				case TdsTypesDefines.TDS_LONGCHAR:
 				case TdsTypesDefines.TDS_LONGBINARY:
-					if(_columnInfo._length != -1)
+					if(_columnInfo._length != UninitializedNumericField)
 						{
 							return _columnInfo._length;
 						}
@@ -1174,7 +1174,7 @@ namespace Sybase.Data.AseClient
 			if ((
 				(_columnInfo._type == TdsTypesDefines.TDS_VARBINARY || _columnInfo._type == TdsTypesDefines.TDS_BINARY) 
 				&& _columnInfo._userType == 80)
-				|| (m_status & 4) == 4)
+				|| (m_status & (int)TdsTypesDefines.TDS_ROW_VERSION) != 0)
 			{
 				returnObj = true;
 			}
@@ -1188,7 +1188,7 @@ namespace Sybase.Data.AseClient
 		{
 			bool returnObj = false;
 			
-			if ((m_status & 64) == 64)
+			if ((m_status & (int)TdsTypesDefines.TDS_ROW_IDENTITY) != 0)
 			{
 				returnObj = true;
 			}
@@ -1256,7 +1256,7 @@ namespace Sybase.Data.AseClient
 		{
 			bool returnObj = false;
 			
-			if ((m_status & 2) == 2)
+			if ((m_status & (int)TdsTypesDefines.TDS_ROW_KEY) != 0)
 			{
 				returnObj = true;
 			}
@@ -1290,7 +1290,7 @@ namespace Sybase.Data.AseClient
 		{
 			bool returnObj = false;
 			
-			if ((m_status & 64) == 64)
+			if ((m_status & (int)TdsTypesDefines.TDS_ROW_IDENTITY) != 0)
 			{
 				returnObj = true;
 			}
@@ -1317,7 +1317,7 @@ namespace Sybase.Data.AseClient
 				{
 					returnObj = false;
 				}
-				else if ((m_status & 16) == 16)
+				else if ((m_status & (int)TdsTypesDefines.TDS_ROW_UPDATABLE) != 0)
 				{
 					returnObj = true;
 				}
@@ -1350,7 +1350,7 @@ namespace Sybase.Data.AseClient
 		{
 			bool returnObj = false;
 			
-			if ((m_status & 32) == 32)
+			if ((m_status & (int)TdsTypesDefines.TDS_ROW_NULLALLOWED) != 0)
 			{
 				returnObj = true;
 			}

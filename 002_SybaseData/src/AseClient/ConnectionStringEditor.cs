@@ -28,22 +28,22 @@ namespace Sybase.Data.AseClient
 		{
 			// A new form is built on every click, so no dialog state carries over from an earlier
 			// edit.
-			ConnectionStringForm zForm = new ConnectionStringForm();
+			ConnectionStringForm form = new ConnectionStringForm();
 			if (value != null)
 			{
 				// A non-string value becomes null through the as cast, so the form then opens
 				// without a preset string.
-				zForm.ConnectionString = value as string;
+				form.ConnectionString = value as string;
 			}
 			// Cancelling or closing the dialog returns the incoming value unchanged, so the
 			// property is left as it was.
-			if (zForm.ShowDialog() == DialogResult.OK)
+			if (form.ShowDialog() == DialogResult.OK)
 			{
-				string zResult = zForm.ConnectionString;
-				zForm.Dispose();
-				return zResult;
+				string connectionString = form.ConnectionString;
+				form.Dispose();
+				return connectionString;
 			}
-			zForm.Dispose();
+			form.Dispose();
 			return value;
 		}
 

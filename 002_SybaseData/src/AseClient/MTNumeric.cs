@@ -45,7 +45,7 @@ namespace Sybase.Data.AseClient
         internal MTNumeric(decimal decval, int usePrecision, int useScale, AseDbType aseDbType)
         {
             decimal decOut;
-            bool hasPeriod = false;
+            bool isBelowOne = false;
             bool sign_neg = false;
 
             bool isMoney = (aseDbType == AseDbType.Money || aseDbType == AseDbType.SmallMoney);
@@ -64,7 +64,7 @@ namespace Sybase.Data.AseClient
 
             if (decOut < (decimal)1)
             {
-                hasPeriod = true;
+                isBelowOne = true;
             }
 
             scale = 0;
@@ -95,7 +95,7 @@ namespace Sybase.Data.AseClient
             }
 
             #region Calculate the precision
-            if (hasPeriod)
+            if (isBelowOne)
             {
                 // Below 1, the precision equals the scale, with a minimum of 1.
                 this.precision = this.scale;
@@ -129,8 +129,8 @@ namespace Sybase.Data.AseClient
                 this.precision++;
             }
 
-            // 38 is the maximum number of digits this layout accepts.
-            if (this.precision > 38)
+            // AseDecimal.MAXPRECISION (38) is the maximum number of digits this layout accepts.
+            if (this.precision > AseDecimal.MAXPRECISION)
             {
                 throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW, (AseConnection)null);
             }

@@ -107,7 +107,7 @@ namespace Sybase.Data.AseClient
                     }
                     // Bit 0 of the column status marks a hidden column. Hidden columns stay in
                     // _cols but are left out of the visible count.
-                    if ((_cols[i].m_status & 1) == 1)
+                    if ((_cols[i].m_status & (int)TdsTypesDefines.TDS_ROW_HIDDEN) != 0)
                     {
                         _cols[i].m_isHidden = true;
                     }

@@ -118,8 +118,8 @@ namespace Sybase.Data.AseClient
                     case '_':
                     // The escape character must escape itself too, or "a~%" would be read as a
                     // literal '%' preceded by 'a'.
-                    case '~':
-                        stringBuilder.Append('~');
+                    case LikeEscapeChar:
+                        stringBuilder.Append(LikeEscapeChar);
                         usedEscapeChar = true;
                         break;
                 }
@@ -398,53 +398,53 @@ namespace Sybase.Data.AseClient
                         // A null Unicode facet counts as Unicode, so such strings map to the nchar
                         // or nvarchar family with the 4000 limit.
                         bool isUnicode = facets["Unicode"].Value == null || (bool)facets["Unicode"].Value;
-                        bool isFixedLength2 = facets["FixedLength"].Value != null && (bool)facets["FixedLength"].Value;
-                        Facet facet2 = facets["MaxLength"];
-                        bool isUnbounded = facet2.IsUnbounded || facet2.Value == null || (int)facet2.Value > ((!isUnicode) ? SybaseProviderManifest.varcharMaxSize : SybaseProviderManifest.nvarcharMaxSize);
-                        int maxLength = isUnbounded ? ((!isUnicode) ? SybaseProviderManifest.varcharMaxSize : SybaseProviderManifest.nvarcharMaxSize) : ((int)facet2.Value);
-                        TypeUsage result2;
+                        bool isFixedLength = facets["FixedLength"].Value != null && (bool)facets["FixedLength"].Value;
+                        Facet facet = facets["MaxLength"];
+                        bool isUnbounded = facet.IsUnbounded || facet.Value == null || (int)facet.Value > ((!isUnicode) ? SybaseProviderManifest.varcharMaxSize : SybaseProviderManifest.nvarcharMaxSize);
+                        int maxLength = isUnbounded ? ((!isUnicode) ? SybaseProviderManifest.varcharMaxSize : SybaseProviderManifest.nvarcharMaxSize) : ((int)facet.Value);
+                        TypeUsage result;
                         if (isUnicode)
                         {
-                            if (isFixedLength2)
+                            if (isFixedLength)
                             {
-                                result2 = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["nchar"], true, true, maxLength);
+                                result = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["nchar"], true, true, maxLength);
                             }
                             else
                             {
-                                result2 = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["nvarchar"], true, false, maxLength);
+                                result = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["nvarchar"], true, false, maxLength);
                             }
                         }
-                        else if (isFixedLength2)
+                        else if (isFixedLength)
                         {
-                            result2 = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["char"], false, true, maxLength);
+                            result = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["char"], false, true, maxLength);
                         }
                         else
                         {
-                            result2 = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["varchar"], false, false, maxLength);
+                            result = TypeUsage.CreateStringTypeUsage(StoreTypeNameToStorePrimitiveType["varchar"], false, false, maxLength);
                         }
-                        return result2;
+                        return result;
                     }
                 // DateTime precision chooses the column: 0 maps to smalldatetime, 1 to 3 map to
                 // datetime, and anything above 3 maps to bigdatetime. Without a precision facet
                 // the default is 3, which gives datetime.
                 case PrimitiveTypeKind.DateTime:
                     {
-                        byte precision2;
-                        if (!SybaseProviderManifest.TypeHelpers.TryGetPrecision(edmType, out precision2))
+                        byte dateTimePrecision;
+                        if (!SybaseProviderManifest.TypeHelpers.TryGetPrecision(edmType, out dateTimePrecision))
                         {
-                            precision2 = 3;
+                            dateTimePrecision = 3;
                         }
-                        if (precision2 == 0)
+                        if (dateTimePrecision == 0)
                         {
                             return TypeUsage.CreateDateTimeTypeUsage(StoreTypeNameToStorePrimitiveType["smalldatetime"], new byte?(0));
                         }
-                        if (precision2 <= 3)
+                        if (dateTimePrecision <= 3)
                         {
                             return TypeUsage.CreateDateTimeTypeUsage(StoreTypeNameToStorePrimitiveType["datetime"], new byte?(3));
                         }
                         // Together with the two checks above, this covers every byte value, so the
                         // final return below is never reached.
-                        if (precision2 > 3)
+                        if (dateTimePrecision > 3)
                         {
                             return TypeUsage.CreateDateTimeTypeUsage(StoreTypeNameToStorePrimitiveType["bigdatetime"], new byte?(7));
                         }
@@ -452,14 +452,14 @@ namespace Sybase.Data.AseClient
                     }
                 case PrimitiveTypeKind.Time:
                     {
-                        byte precision3;
-                        if (!SybaseProviderManifest.TypeHelpers.TryGetPrecision(edmType, out precision3))
+                        byte timePrecision;
+                        if (!SybaseProviderManifest.TypeHelpers.TryGetPrecision(edmType, out timePrecision))
                         {
-                            precision3 = 3;
+                            timePrecision = 3;
                         }
                         // Time precision above 3 needs bigtime. Otherwise, including when
                         // precision is absent, time(3) is used.
-                        if (precision3 > 3)
+                        if (timePrecision > 3)
                         {
                             return TypeUsage.CreateTimeTypeUsage(StoreTypeNameToStorePrimitiveType["bigtime"], new byte?(7));
                         }

@@ -34,8 +34,7 @@ namespace Sybase.Data.AseClient
             // SQL generation and parameter setup happen once here. The resulting command is the
             // prototype for the definition.
             DbCommand prototype = this.CreateCommand(manifest, commandTree);
-            DbCommandDefinition result = this.CreateCommandDefinition(prototype);
-            return result;
+            return this.CreateCommandDefinition(prototype);
         }
 
         /// <summary>
@@ -72,19 +71,19 @@ namespace Sybase.Data.AseClient
             }
             foreach (KeyValuePair<string, TypeUsage> keyValuePair in commandTree.Parameters)
             {
-                AseParameter value;
+                AseParameter aseParameter;
                 FunctionParameter functionParameter;
                 // For function trees, the function's own parameter metadata supplies the name,
                 // type and direction. Other parameters default to input only.
                 if (edmFunction != null && edmFunction.Parameters.TryGetValue(keyValuePair.Key, false, out functionParameter))
                 {
-                    value = CreateAseParameter(functionParameter.Name, functionParameter.TypeUsage, functionParameter.Mode, DBNull.Value);
+                    aseParameter = CreateAseParameter(functionParameter.Name, functionParameter.TypeUsage, functionParameter.Mode, DBNull.Value);
                 }
                 else
                 {
-                    value = CreateAseParameter(keyValuePair.Key, keyValuePair.Value, ParameterMode.In, DBNull.Value);
+                    aseParameter = CreateAseParameter(keyValuePair.Key, keyValuePair.Value, ParameterMode.In, DBNull.Value);
                 }
-                aseCommand.Parameters.Add(value);
+                aseCommand.Parameters.Add(aseParameter);
             }
             // Parameters produced during SQL generation are accepted only for insert, update and
             // delete trees. Any other tree that produces them throws.
@@ -135,15 +134,15 @@ namespace Sybase.Data.AseClient
                 StoreVersion storeVersion = StoreVersionUtils.GetStoreVersion(aseConnection);
                 if (storeVersion == StoreVersion.Ase16)
                 {
-                    result = "16.";
+                    result = SybaseProviderManifest.TokenAse16;
                 }
                 else if (storeVersion == StoreVersion.Ase15)
                 {
-                    result = "15.";
+                    result = SybaseProviderManifest.TokenAse15;
                 }
                 else if (storeVersion == StoreVersion.Ase12)
                 {
-                    result = "12.";
+                    result = SybaseProviderManifest.TokenAse12;
                 }
                 else
                 {
