@@ -117,7 +117,7 @@ namespace Sybase.Data.AseClient
 		/// </summary>
 		internal AseDecimal ToAseDecimal()
 		{
-			short bydevalue = 0;
+			short digitIndex = 0;
 			short count = 0; 
 			int num = 0; 
 			short ichr = 0;
@@ -129,7 +129,7 @@ namespace Sybase.Data.AseClient
 			//Answer, result
 			AseDecimal dec = new AseDecimal(_precision, _scale);
 			dec._sign = this._sign;
-			byte[] placeholder = dec._value;
+			byte[] resultBytes = dec._value;
 
 			//PackedDecimal, ppd
 			byte[] intdec = _value;
@@ -143,9 +143,9 @@ namespace Sybase.Data.AseClient
 			num = length;
 
 			// Skips leading zero digits; num ends as the count of significant digits.
-			for(bydevalue = 0; bydevalue < num2 - 1; bydevalue++)
+			for(digitIndex = 0; digitIndex < num2 - 1; digitIndex++)
 			{
-			if ((int)intdec[bydevalue] != 0)
+			if ((int)intdec[digitIndex] != 0)
 				break;
 			else
 				num--;
@@ -153,10 +153,10 @@ namespace Sybase.Data.AseClient
      
 			// Moves the significant digits to the front of aseintdec so the division loop starts
 			// at index 0.
-			for(short index = 0; bydevalue < num2 - 1; index++)
+			for(short index = 0; digitIndex < num2 - 1; index++)
 			{
-			aseintdec[index] = intdec[bydevalue];
-			bydevalue++;
+			aseintdec[index] = intdec[digitIndex];
+			digitIndex++;
 			}
 
 			int numBytes = dec._length;
@@ -192,11 +192,11 @@ namespace Sybase.Data.AseClient
 				// from byte numBytes-2 downwards.
 				if ((count % 2 ) > 0)
 				{
-				placeholder[resultpos - 1] |= (byte)(factor<<4);
+				resultBytes[resultpos - 1] |= (byte)(factor<<4);
 				resultpos--;
 				}
 				else 
-				placeholder[resultpos - 1] = (byte)factor;
+				resultBytes[resultpos - 1] = (byte)factor;
 
 				num = ich;
 				count++;
@@ -253,7 +253,7 @@ namespace Sybase.Data.AseClient
 		   }
 
 		   byte sign = 0;
-		   int idgitcount = 0;
+		   int digitCount = 0;
 		   byte[] value = new byte[MAXLENGTH];
 
 		   for(int j = 0;j<MAXLENGTH;j++)
@@ -305,14 +305,14 @@ namespace Sybase.Data.AseClient
          c = str[i]; 
          if (c <= '9' && c >= '0') 
          { 
-            if (idgitcount >= MAXLENGTH)
+            if (digitCount >= MAXLENGTH)
             {
                throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW, null);
             }
-            value[idgitcount] = (byte) DigitFromChar(c); 
+            value[digitCount] = (byte) DigitFromChar(c); 
             
             total_digit ++;
-            idgitcount ++; 
+            digitCount ++; 
 
             continue;
          }
@@ -336,15 +336,15 @@ namespace Sybase.Data.AseClient
             c = str[index]; 
             if (c <= '9' && c >= '0') 
             {
-               if (idgitcount >= MAXLENGTH)
+               if (digitCount >= MAXLENGTH)
                {
                   throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW, null);
                }
-               value[idgitcount] = (byte) DigitFromChar(c);
+               value[digitCount] = (byte) DigitFromChar(c);
                
                total_digit++; 
                scale++;
-               idgitcount ++; 
+               digitCount ++; 
                continue; 
             }
            
@@ -359,7 +359,7 @@ namespace Sybase.Data.AseClient
       } 
       // Precision is the number of digits kept and scale the number after the point; "-12.50"
       // gives sign 1, precision 4, scale 2.
-      return new BcdDecimal(total_digit,(int)scale, value) {_sign = sign}; 
+      return new BcdDecimal(total_digit,scale, value) {_sign = sign}; 
 		}
 
 		public override String ToString()
@@ -490,8 +490,7 @@ namespace Sybase.Data.AseClient
 		/// <returns></returns>
 		internal static UInt32 ToUInt32( BcdDecimal b )
 		{
-		   UInt32 value = (UInt32)ToUIntegerValue(b, TypeCode.UInt32);
-		   return value;
+		   return (UInt32)ToUIntegerValue(b, TypeCode.UInt32);
 		}
 
 		/// <summary>
@@ -501,8 +500,7 @@ namespace Sybase.Data.AseClient
 		/// <returns></returns>
 		internal static UInt16 ToUInt16( BcdDecimal b )
 		{
-		   UInt16 value = (UInt16)ToUIntegerValue(b, TypeCode.UInt16);
-		   return value;
+		   return (UInt16)ToUIntegerValue(b, TypeCode.UInt16);
 		}
 
 		/// <summary>
@@ -512,8 +510,7 @@ namespace Sybase.Data.AseClient
 		/// <returns></returns>
 		internal static byte ToByte( BcdDecimal b )
 		{
-		   byte value = (byte)ToUIntegerValue(b, TypeCode.Byte);
-		   return value;
+		   return (byte)ToUIntegerValue(b, TypeCode.Byte);
 		}
 
 

@@ -78,38 +78,38 @@ namespace Sybase.Data.AseClient
 		/// </summary>
 		public virtual void ReadFmt(DataInputStreamBuffer inStream, TdsTypesDefines fmtType)
 		{
-			byte a;
+			byte nameLength;
 		
 			// Each name is a one-byte length followed by the text; a zero length leaves the field
 			// at its default and reads nothing more.
 			if(fmtType == TdsTypesDefines.TDS_ROWFMT2)
 			{
-				a = inStream.ReadByte();
-				if(a > 0)
+				nameLength = inStream.ReadByte();
+				if(nameLength > 0)
 				{
-					_columnInfo._label = inStream.ReadString(a);					
+					_columnInfo._label = inStream.ReadString(nameLength);					
 			}
-				a = inStream.ReadByte();
-				if(a > 0)
+				nameLength = inStream.ReadByte();
+				if(nameLength > 0)
 				{
-					_columnInfo._catalog =  inStream.ReadString(a);					
+					_columnInfo._catalog =  inStream.ReadString(nameLength);					
 			}
-				a = inStream.ReadByte();
-				if(a > 0)
+				nameLength = inStream.ReadByte();
+				if(nameLength > 0)
 				{
-					_columnInfo._schema = inStream.ReadString(a);				
+					_columnInfo._schema = inStream.ReadString(nameLength);				
 			}
-				a = inStream.ReadByte();
-				if(a > 0)
+				nameLength = inStream.ReadByte();
+				if(nameLength > 0)
 				{
-					_columnInfo._table = inStream.ReadString(a);					
+					_columnInfo._table = inStream.ReadString(nameLength);					
 			}
 			}
 			// The column name is present in both format kinds.
-			a = inStream.ReadByte();
-			if(a > 0)
+			nameLength = inStream.ReadByte();
+			if(nameLength > 0)
 			{
-                _columnInfo._name = inStream.ReadString(a);				
+                _columnInfo._name = inStream.ReadString(nameLength);				
 			}
 			if(fmtType == TdsTypesDefines.TDS_ROWFMT2)
 			{
@@ -176,18 +176,18 @@ namespace Sybase.Data.AseClient
 				_columnInfo._scale = inStream.ReadByte();
 			}
 			// A locale is present for every type and comes after all of the type-specific fields.
-			a = inStream.ReadByte();
-			if(a > 0)
+			nameLength = inStream.ReadByte();
+			if(nameLength > 0)
 			{
-				_columnInfo._locale = inStream.ReadString(a);				
+				_columnInfo._locale = inStream.ReadString(nameLength);				
 			}
 			// For blobs the class name comes last, after the locale.
 			if(_columnInfo._type == TdsTypesDefines.TDS_BLOB)
 			{
-				a = inStream.ReadByte();
-				if(a > 0)
+				nameLength = inStream.ReadByte();
+				if(nameLength > 0)
 				{
-                    _columnInfo._className = inStream.ReadString(a);					
+                    _columnInfo._className = inStream.ReadString(nameLength);					
 				}
 			}
 			// The SQL type must be set before the C type, since GetDefaultCType switches on

@@ -399,15 +399,15 @@ namespace Sybase.Data.AseClient
             string connectStr = value;
             if (GetBooleanProperty(_secureConnectionString, false))
             {
-                bool bPasswordNotExist = false;
+                bool done = false;
                 String usedPropName = GetUsedPropName(_passwordNames);
                 if (usedPropName == null)
                 {
-                    bPasswordNotExist = true;
+                    done = true;
                 }
 
                 int searchIndex = 0;
-                while(!bPasswordNotExist)
+                while(!done)
                 {
                     // The search is case-insensitive because both sides are lowered. Lowering
                     // keeps lengths for ordinary text, so indexes found here are used on the
@@ -438,7 +438,7 @@ namespace Sybase.Data.AseClient
                     // an exact match.
                     if (name.Trim().Equals(usedPropName, StringComparison.OrdinalIgnoreCase))
                     {
-                        bPasswordNotExist = true;
+                        done = true;
                         // With no ';' after the entry, the cut runs to the end of the string.
                         if (semiIndex < startIdx)
                             semiIndex = value.Length - 1;

@@ -325,14 +325,14 @@ namespace Sybase.Data.AseClient
         {
             if (_currentBuffer.AvailableToRead() >= 2)
             {
-                UInt16 result = (UInt16)BitConverter.ToUInt16(_currentBuffer.buffer, _currentBuffer.CurrentPos);
+                UInt16 result = BitConverter.ToUInt16(_currentBuffer.buffer, _currentBuffer.CurrentPos);
                 _currentBuffer.CurrentPos += 2;
                 return result;
             }
             else
             {
                 ReadBufferBytes(cached_read_buffer, 2);
-                return (UInt16)BitConverter.ToUInt16(cached_read_buffer, 0);
+                return BitConverter.ToUInt16(cached_read_buffer, 0);
             }
         }
 
@@ -347,7 +347,7 @@ namespace Sybase.Data.AseClient
             else
             {
                 ReadBufferBytes(cached_read_buffer, 4);
-                return (UInt32)BitConverter.ToUInt32(cached_read_buffer, 0);
+                return BitConverter.ToUInt32(cached_read_buffer, 0);
             }
         }
 
@@ -363,7 +363,7 @@ namespace Sybase.Data.AseClient
             {
 
                 ReadBufferBytes(cached_read_buffer, 8);
-                return (UInt64)BitConverter.ToUInt64(cached_read_buffer, 0);
+                return BitConverter.ToUInt64(cached_read_buffer, 0);
             }
         }
 
@@ -472,8 +472,7 @@ namespace Sybase.Data.AseClient
             {
                 ToYearMonthDay0(dayNum, dateArray);
             }
-            DateTime dx = new DateTime(dateArray[0], dateArray[1], dateArray[2], 0, 0, 0, 0);
-            return dx;
+            return new DateTime(dateArray[0], dateArray[1], dateArray[2], 0, 0, 0, 0);
         }
 
         public DateTime ReadTime()
@@ -492,8 +491,7 @@ namespace Sybase.Data.AseClient
             // truncation of 3.33).
             int MS300 = (timeNum % 300) * 10 / 3;
 
-            DateTime tx = new DateTime(1900, 1, 1, hours, minutes, seconds, MS300);
-            return tx;
+            return new DateTime(1900, 1, 1, hours, minutes, seconds, MS300);
         }
 
         public DateTime ReadDateTime()
@@ -522,9 +520,7 @@ namespace Sybase.Data.AseClient
             int seconds = (timeNum / 300) % 60;
             int MS300 = (timeNum % 300) * 10 / 3;
 
-            DateTime d1 = new DateTime(dateArray[0], dateArray[1], dateArray[2], hours, minutes, seconds, MS300);
-
-            return d1;
+            return new DateTime(dateArray[0], dateArray[1], dateArray[2], hours, minutes, seconds, MS300);
         }
 
         public DateTime ReadBigTime()
@@ -532,32 +528,31 @@ namespace Sybase.Data.AseClient
             // The value counts microseconds from midnight. The date part is fixed at 0001-01-01.
             UInt64 totalTime = ReadUInt64();
             int hour, minute, second;
-            long millis;
+            long micros;
             hour = minute = second = 0;
-            millis = 0;
-            ParseBigTime(ref hour, ref minute, ref second, ref millis, totalTime);
+            micros = 0;
+            ParseBigTime(ref hour, ref minute, ref second, ref micros, totalTime);
             // The six-digit fraction holds microseconds. For example 5 µs gives ".000005".
-            String bigTimeStr = "0001-01-01 " + hour + ":" + minute + ":" + second + "." + millis.ToString("000000");
-            DateTime bigTime = DateTime.Parse(bigTimeStr);
-            return bigTime;
+            String bigTimeStr = "0001-01-01 " + hour + ":" + minute + ":" + second + "." + micros.ToString("000000");
+            return DateTime.Parse(bigTimeStr);
         }
 
         public DateTime ReadBigDateTime()
         {
             UInt64 totalTime = ReadUInt64();
             int[] dateArray = new int[3];
-            // One day in microseconds, 86,400,000,000, despite the name.
-            UInt64 totalMilliSecondsInDay = 24UL * 60 * 60 * 1000 * 1000;
+            // One day in microseconds, 86,400,000,000.
+            UInt64 microsecondsPerDay = 24UL * 60 * 60 * 1000 * 1000;
             // Whole days since 0001-01-01. A value under one day leaves the date at 1-1-1.
-            Int32 totalDays = (Int32)(totalTime / totalMilliSecondsInDay);
+            Int32 totalDays = (Int32)(totalTime / microsecondsPerDay);
             dateArray[0] = 1;
             dateArray[1] = 1;
             dateArray[2] = 1;
 
             int hour, minute, second;
-            long millis;
+            long micros;
             hour = minute = second = 0;
-            millis = 0;
+            micros = 0;
             if (totalDays > 0)
             {
                 // Subtracting BASEDAYS2 and then 366 turns the count into a day number with
@@ -576,34 +571,31 @@ namespace Sybase.Data.AseClient
 
             // The time of day comes from the same microsecond total. ParseBigTime uses only its
             // remainder within the day.
-            ParseBigTime(ref hour, ref minute, ref second, ref millis, totalTime);
-            String bigTimeStr = dateArray[0] + "-" + dateArray[1] + "-" + dateArray[2] + " " + hour + ":" + minute + ":" + second + "." + millis.ToString("000000");
-            DateTime bigDateTime = DateTime.Parse(bigTimeStr);
-            return bigDateTime;
+            ParseBigTime(ref hour, ref minute, ref second, ref micros, totalTime);
+            String bigTimeStr = dateArray[0] + "-" + dateArray[1] + "-" + dateArray[2] + " " + hour + ":" + minute + ":" + second + "." + micros.ToString("000000");
+            return DateTime.Parse(bigTimeStr);
         }
 
         /// <summary>
-        /// Splits a microsecond count into time parts. The intermediates go µs → ms → s → min
-        /// despite their names. Worked example: 3,723,000,005 µs gives hour 1, minute 2, second 3,
-        /// and millis = 5. That last value is the microsecond remainder 0..999999, not
-        /// milliseconds.
+        /// Splits a microsecond count into time parts. Worked example: 3,723,000,005 µs gives hour
+        /// 1, minute 2, second 3, and micros = 5, the microsecond remainder 0..999999.
         /// </summary>
-        public void ParseBigTime(ref int hour, ref int minute, ref int second, ref long millis, UInt64 totalMicroSeconds)
+        public void ParseBigTime(ref int hour, ref int minute, ref int second, ref long micros, UInt64 totalMicroSeconds)
         {
 
             UInt64 MILLIS_TO_MICROS = 1000;
             UInt64 SECONDS_TO_MICROS = 1000000;
 
-            UInt64 totalMicroOnly, totalMillis, totalSecond;
-            UInt64 totalMinute;
-            totalMicroOnly = totalMicroSeconds / MILLIS_TO_MICROS;
-            totalMillis = totalMicroOnly / MILLIS_TO_MICROS;
-            totalSecond = totalMillis / 60;
-            totalMinute = totalSecond / 60;
-            hour = (int)(totalMinute % 24);
-            minute = (int)(totalSecond % 60);
-            second = (int)(totalMillis % 60);
-            millis = (long)(totalMicroSeconds % SECONDS_TO_MICROS);
+            UInt64 totalMillis, totalSeconds, totalMinutes;
+            UInt64 totalHours;
+            totalMillis = totalMicroSeconds / MILLIS_TO_MICROS;
+            totalSeconds = totalMillis / MILLIS_TO_MICROS;
+            totalMinutes = totalSeconds / 60;
+            totalHours = totalMinutes / 60;
+            hour = (int)(totalHours % 24);
+            minute = (int)(totalMinutes % 60);
+            second = (int)(totalSeconds % 60);
+            micros = (long)(totalMicroSeconds % SECONDS_TO_MICROS);
 
         }
 
@@ -624,9 +616,7 @@ namespace Sybase.Data.AseClient
             int minutes = timeNum % 60;
             int seconds = 0;
             int MS300 = 0;
-            DateTime d33 = new DateTime(dateArray[0], dateArray[1], dateArray[2], hours, minutes, seconds, MS300);
-
-            return d33;
+            return new DateTime(dateArray[0], dateArray[1], dateArray[2], hours, minutes, seconds, MS300);
         }
 
 
@@ -643,7 +633,7 @@ namespace Sybase.Data.AseClient
                 return retval;
             }
 
-            byte aseValue = ReadByte();
+            byte signByte = ReadByte();
             int realLen = length - 1; /* length of value in bytes on wire */
 
             /* it should never be more... If it is, something is wrong.
@@ -680,7 +670,7 @@ namespace Sybase.Data.AseClient
             int lo = cached_decimal_buffer[0] | cached_decimal_buffer[1] << 8 | cached_decimal_buffer[2] << 16 | cached_decimal_buffer[3] << 24;
             int mid = cached_decimal_buffer[4] | cached_decimal_buffer[5] << 8 | cached_decimal_buffer[6] << 16 | cached_decimal_buffer[7] << 24;
             int hi = cached_decimal_buffer[8] | cached_decimal_buffer[9] << 8 | cached_decimal_buffer[10] << 16 | cached_decimal_buffer[11] << 24;
-            return new decimal(lo, mid, hi, (aseValue == (byte)1), scale);
+            return new decimal(lo, mid, hi, (signByte == (byte)1), scale);
 
         }
 
@@ -689,8 +679,8 @@ namespace Sybase.Data.AseClient
         {
             // In MTNumeric, sign 1 means positive, which is the opposite of the wire sign byte.
             MTNumeric myNum = new MTNumeric(precision, scale);
-            byte aseValue = ReadByte();
-            if (aseValue == (byte)1)
+            byte signByte = ReadByte();
+            if (signByte == (byte)1)
             {
                 myNum.sign = 0;
             }

@@ -86,7 +86,7 @@ namespace Sybase.Data.AseClient
             {
                 // Sends the partly filled packet before ending, so trailing row data is not lost.
                 byte[] buffer = _currentBuffer.buffer;
-                int retVal = Unmanaged.CMD_WriteBytes(_TdsOutPutHandle, buffer, (int)_currentBuffer.CurrentPos);
+                int retVal = Unmanaged.CMD_WriteBytes(_TdsOutPutHandle, buffer, _currentBuffer.CurrentPos);
                 if (retVal != 0)
                 {
                     throw new AseException(DriverMsgNumber.ERR_BAD_RESPONSE, _command.Connection);
@@ -148,9 +148,9 @@ namespace Sybase.Data.AseClient
 
         internal int WriteInt64(Int64 argument)
         {
-            byte[] longintWithNullBytes = BitConverter.GetBytes(argument);
+            byte[] bytes = BitConverter.GetBytes(argument);
 
-            return WriteBytes(longintWithNullBytes, 8);
+            return WriteBytes(bytes, 8);
         }
 
         internal int WriteString(string argument, out int len)
@@ -163,13 +163,13 @@ namespace Sybase.Data.AseClient
 
             // Bytes come from the command's code page, so len may differ from the character count
             // for multi-byte encodings.
-            byte[] stringWithNullBytes =_enc. GetBytes(argument);
+            byte[] bytes =_enc. GetBytes(argument);
 
             int byteLength =_enc. GetByteCount(argument);
 
             len = byteLength;
 
-            return WriteBytes(stringWithNullBytes, byteLength);
+            return WriteBytes(bytes, byteLength);
 
         }
 
@@ -179,11 +179,11 @@ namespace Sybase.Data.AseClient
             if (argument == null)
                 return (int)CS_RETCODE.CS_SUCCEED;
 
-            byte[] stringWithNullBytes = _unibytes.GetBytes(argument);
+            byte[] bytes = _unibytes.GetBytes(argument);
 
             int byteLength = _unibytes.GetByteCount(argument);
 
-            return WriteBytes(stringWithNullBytes, byteLength);
+            return WriteBytes(bytes, byteLength);
         }
 
         internal int WriteBytes(byte[] barray, long size)
@@ -251,7 +251,7 @@ namespace Sybase.Data.AseClient
             int numDays = GetNumDays(argument);
 
             WriteInt(numDays);
-            int numSecs = GetSecs(argument);
+            int timeTicks = GetTimeIn300thsOfSecond(argument);
             // Milliseconds become microseconds and then 300ths of a second, rounded to nearest:
             // 999 ms gives 299.7 rounded to 300, which is capped at 299 so the time never reaches
             // the next second.
@@ -259,8 +259,8 @@ namespace Sybase.Data.AseClient
             tmsec=(tmsec*3+ 5000000)/10000000;
             if(tmsec==300)
                 tmsec=299;
-            numSecs += (int )tmsec;
-            WriteInt(numSecs);
+            timeTicks += (int )tmsec;
+            WriteInt(timeTicks);
             return 0;
         }
         
@@ -269,8 +269,7 @@ namespace Sybase.Data.AseClient
         {
             DateTime argument_offset = new DateTime(1900,1,1);
             TimeSpan ts = argument.Date - argument_offset;
-            int numdays = ts.Days;
-            return numdays;
+            return ts.Days;
         }
 
         internal int WriteDate(DateTime argument)
@@ -284,16 +283,15 @@ namespace Sybase.Data.AseClient
         }
 
         // Gets the time of day as the number of 300ths of a second since midnight.
-        private int GetSecs(DateTime argument)
+        private int GetTimeIn300thsOfSecond(DateTime argument)
         {
-            int seconds = argument.Hour * C300TH_P_HOUR + argument.Minute * C300TH_P_MIN + argument.Second*C300TH_P_SEC;
-            return seconds;
+            return argument.Hour * C300TH_P_HOUR + argument.Minute * C300TH_P_MIN + argument.Second*C300TH_P_SEC;
         }
 
         internal int WriteTime(DateTime argument)
         {
-            int numSecs = GetSecs(argument);
-            return WriteInt(numSecs);
+            int timeTicks = GetTimeIn300thsOfSecond(argument);
+            return WriteInt(timeTicks);
         }
 
         internal int WriteBigDateTime(DateTime argument)
