@@ -522,28 +522,7 @@ namespace Sybase.Data.AseClient
 			// internal-error exception.
 			if ((_options & AseBulkCopyOptions.KeepIdentity) == AseBulkCopyOptions.KeepIdentity) 
 			{
-				string tableOwner=_schema.Rows[0]["TABLE_SCHEMA"] as string;
-				string tableCatalog=_schema.Rows[0]["TABLE_CATALOG"] as string;
-				string tableName =_schema.Rows[0]["TABLE_NAME"] as string;
-				string cmd = "set identity_insert " + tableCatalog + "." +tableOwner +"." + tableName + " on";
-				AseCommand tmpCmd;
-				tmpCmd = _conn.CreateCommand();
-			    tmpCmd.CommandText = cmd;
-			    tmpCmd.CommandTimeout = _timeout;
-			    tmpCmd.Transaction = _transaction;
-			    tmpCmd.CommandType = System.Data.CommandType.Text;
-			    try 
-				{
-			        tmpCmd.ExecuteNonQuery();
-			    } 
-				catch (AseException  ) 
-				{
-			        throw new AseException(DriverMsgNumber.ERR_INTERNAL_ERROR, null);
-			    }
-				finally
-				{
-					tmpCmd.Dispose();
-				}
+				EnableIdentityInsert();
 			}
 		}
 
