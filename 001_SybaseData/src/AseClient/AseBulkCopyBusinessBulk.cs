@@ -166,6 +166,25 @@ namespace Sybase.Data.AseClient
         /// Queues one row with the manager built by the current batch's BulkOperation, so it may
         /// only run after that call.
         /// </summary>
+        /// <summary>
+        /// The row's values in mapping order: SourceOrdinal picks each value, so the values follow
+        /// mapping order rather than table order. With no mappings at all, the whole row is sent
+        /// unchanged.
+        /// </summary>
+        private object[] MappedValues(DataRow row)
+        {
+            if (_colMaps.Length == 0)
+            {
+                return row.ItemArray;
+            }
+            object[] rowValues = new object[_colMaps.Length];
+            for (int i = 0; i < _colMaps.Length; i++)
+            {
+                rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
+            }
+            return rowValues;
+        }
+
         private void BulkInsert(object[] rowValues, AseBulkCopyColumnMapping[] colMaps, Type[] types)
         {
             _AseBulkManager.PrepareSendBulk(rowValues, colMaps, types);
@@ -223,21 +242,7 @@ namespace Sybase.Data.AseClient
                 {
                     BulkOperation();
                 }
-                object[] rowValues = new object[_colMaps.Length];
-
-                for (int i = 0; i < _colMaps.Length; i++)
-                {
-                    // SourceOrdinal picks the value, so the values follow mapping order rather
-                    // than table order.
-                    rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
-                }
-                // With no mappings at all, the whole row is sent unchanged.
-                if (_colMaps.Length == 0)
-                {
-                    rowValues = row.ItemArray;
-                }
-
-                BulkInsert(rowValues, _colMaps, _types);
+                BulkInsert(MappedValues(row), _colMaps, _types);
 
                 currentRow++;
                 if (_batchSize != 0 && currentRow >= _batchSize)
@@ -257,8 +262,7 @@ namespace Sybase.Data.AseClient
 
         /// <summary>
         /// Works like RunInsertsRowsCollection, but counts and sends only rows whose RowState
-        /// equals the constructor's state. Each row's full ItemArray is passed rather than values
-        /// picked by mapping.
+        /// equals the constructor's state.
         /// </summary>
         internal void RunInsertsRowsCollectionAndRowState()
         {
@@ -275,16 +279,7 @@ namespace Sybase.Data.AseClient
                     {
                         BulkOperation();
                     }
-                    object[] rowValues = new object[_colMaps.Length];
-                    for (int i = 0; i < _colMaps.Length; i++)
-                    {
-                        rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
-                    }
-                    if (_colMaps.Length == 0)
-                    {
-                        rowValues = row.ItemArray;
-                    }
-                    BulkInsert(rowValues, _colMaps, _types);
+                    BulkInsert(MappedValues(row), _colMaps, _types);
                     currentRow++;
                     if (_batchSize != 0 && currentRow >= _batchSize)
                     {

@@ -132,6 +132,22 @@ namespace Sybase.Data.AseClient
 
         }
 
+        /// <summary>
+        /// The row's values in mapping order, picked by SourceOrdinal; with no mappings at all,
+        /// the whole row is sent unchanged.
+        /// </summary>
+        private object[] MappedValues(DataRow row)
+        {
+            if (_colMaps.Length == 0)
+                return row.ItemArray;
+            object[] rowValues = new object[_colMaps.Length];
+            for (int i = 0; i < _colMaps.Length; i++)
+            {
+                rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
+            }
+            return rowValues;
+        }
+
         private void BulkInsert(object[] rowValues, AseBulkCopyColumnMapping[] colMaps, Type[] types)
         {
 
@@ -200,17 +216,7 @@ namespace Sybase.Data.AseClient
                     }
 
 
-                    object[] rowValues = new object[_colMaps.Length];
-
-                    for (int i = 0; i < _colMaps.Length; i++)
-                    {
-                        rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
-                    }
-
-                    if (_colMaps.Length == 0)
-                        rowValues = row.ItemArray;
-
-                    BulkInsert(rowValues, _colMaps, _types);
+                    BulkInsert(MappedValues(row), _colMaps, _types);
 
                     rowsCopied++;
 
@@ -263,17 +269,7 @@ namespace Sybase.Data.AseClient
                             BulkOperation();
                         }
 
-                        object[] rowValues = new object[_colMaps.Length];
-
-                        for (int i = 0; i < _colMaps.Length; i++)
-                        {
-                            rowValues[i] = row.ItemArray[_colMaps[i].SourceOrdinal];
-                        }
-
-                        if (_colMaps.Length == 0)
-                            rowValues = row.ItemArray;
-
-                        BulkInsert(rowValues, _colMaps, _types);
+                        BulkInsert(MappedValues(row), _colMaps, _types);
 
                         rowsCopied++;
 
