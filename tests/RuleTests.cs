@@ -37,6 +37,12 @@ namespace Sybase.Data.AseClient.Tests
             AseConnection connection = new AseConnection(ProviderTests.ConnectionString.Replace("Password=ase", "Password=wrong"));
             Assert.Throws<AseException>(() => connection.Open());
             Assert.Equal(System.Data.ConnectionState.Closed, connection.State);
+            // A connection string set after an open is the one the next open logs in with.
+            connection = new AseConnection(ProviderTests.ConnectionString);
+            connection.Open();
+            connection.Close();
+            connection.ConnectionString = ProviderTests.ConnectionString.Replace("Password=ase", "Password=other");
+            Assert.Throws<AseException>(() => connection.Open());
         }
 
         [Fact]

@@ -176,8 +176,9 @@ namespace Sybase.Data.AseClient
                     }
                     // Rebuilding here drops every value set before, then seeds ProgName, so a
                     // parsed "ProgName" entry replaces the seeded value rather than adding a
-                    // second key.
+                    // second key. The login properties cached by getTdsProperties are built again.
                     CreateConnPropsHashTable();
+                    numProps = 0;
                     bool isQuote;
                     int startIndex1, endIndex;
                     char quoteChar, cc;
@@ -621,8 +622,8 @@ namespace Sybase.Data.AseClient
 
         /// <summary>
         /// Settings with a known alias are sent under their protocol name and all other stored
-        /// names are passed through unchanged. The result is built once and cached: numProps stays
-        /// nonzero, so later changes to the table are not reflected.
+        /// names are passed through unchanged. The result is built once and cached until the connection
+        /// string is set again, which resets numProps; other changes to the table are not reflected.
         /// </summary>
         internal void getTdsProperties(out string[] names, out string[] values, out Int32 size)
         {
