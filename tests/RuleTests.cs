@@ -37,12 +37,20 @@ namespace Sybase.Data.AseClient.Tests
             AseConnection connection = new AseConnection(ProviderTests.ConnectionString.Replace("Password=ase", "Password=wrong"));
             Assert.Throws<AseException>(() => connection.Open());
             Assert.Equal(System.Data.ConnectionState.Closed, connection.State);
-            // A connection string set after an open is the one the next open logs in with.
-            connection = new AseConnection(ProviderTests.ConnectionString);
+            // A connection string set after an open is the one the next open logs in with, and the
+            // pool of the former string goes on logging in with that one.
+            string pooled = ProviderTests.ConnectionString + ";Application Name=rules";
+            connection = new AseConnection(pooled);
             connection.Open();
             connection.Close();
             connection.ConnectionString = ProviderTests.ConnectionString.Replace("Password=ase", "Password=other");
             Assert.Throws<AseException>(() => connection.Open());
+            using (AseConnection first = new AseConnection(pooled))
+            using (AseConnection second = new AseConnection(pooled))
+            {
+                first.Open();
+                second.Open();
+            }
         }
 
         [Fact]

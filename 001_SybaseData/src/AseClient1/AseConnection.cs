@@ -415,6 +415,9 @@ namespace Sybase.Data.AseClient1
 				    {
 				    	throw new AseException(DriverMsgNumber.ERR_ALREADY_CONNECTED, ThisConnection);
 				    }
+				    // The new string gets properties of its own, so a pool made for the former
+				    // string keeps the properties it was made with.
+				    _connectionString = new ConnectionProperties();
 				    _connectionString.FullString = value;
 				    if (value != null) 
 				    {

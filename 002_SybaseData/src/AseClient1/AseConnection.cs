@@ -598,7 +598,9 @@ namespace Sybase.Data.AseClient1
                     throw new AseException(DriverMsgNumber.ERR_ALREADY_CONNECTED, this.ThisConnection);
                 }
 
-                // Set the connection string.
+                // Set the connection string, on properties of its own: a pool made for the former
+                // string keeps the properties it was made with.
+                _connectionString = new ConnectionProperties();
                 _connectionString.FullString = value;
 
                 // Check if the new connPropString is used to set an empty string for the connection string - "".
