@@ -17,6 +17,13 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal("-123.46", AseDecimal.Round(value, 2).ToString());
             Assert.Equal("-123.45", AseDecimal.Truncate(value, 2).ToString());
             Assert.Equal(-123.456m, Convert.ToDecimal(value.ToDouble()));
+            // A System.Decimal keeps all its digits and its scale.
+            Assert.Equal("-123.456", new AseDecimal(-123.456m).ToString());
+            Assert.True(new AseDecimal(-123.456m) == value);
+            // Floor moves a negative value down only where it has a fraction.
+            Assert.Equal("-124", AseDecimal.Floor(value).ToString());
+            Assert.Equal("-5", AseDecimal.Floor(AseDecimal.Parse("-5.00")).ToString());
+            Assert.Equal("-1", AseDecimal.Floor(AseDecimal.Parse("-0.50")).ToString());
             // The point stays the decimal point under a culture that writes a comma.
             System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");

@@ -165,19 +165,24 @@ namespace Sybase.Data.AseClient
 
 			int[] bits = Decimal.GetBits(magnitude);
 
-			// Bits 16 to 23 of the flags word hold the scale of a System.Decimal.
+			// Bits 16 to 23 of the flags word hold the scale of a System.Decimal. The digits stored
+			// are those of the unscaled integer, so the precision counts the scale's digits too, and
+			// is at least the scale and at least 1, as Parse gives.
 			_scale = (byte)((bits[3] & 0xFF0000) >> 16);
-			_precision = ComputePrecision(magnitude);
+			magnitude = new decimal(bits[0], bits[1], bits[2], false, 0);
+			_precision = Math.Max(ComputePrecision(magnitude), Math.Max(_scale, 1));
 			if (_precision > MAXPRECISION)
 			{
 				throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW);
 			}
+			_length = ComputeLengthFromPrecision(_precision);
 
 			_value = new byte[MAXLENGTH];
 			System.Int64 intermediateResult	= 0;
-			// The magnitude is written as 16 base-256 bytes, lowest byte first. Example: 300 gives
-			// bytes 44 and 1.
-			for(int iByte = 0; iByte < MAXLENGTH / 2; iByte++)
+			// The magnitude is written as base-256 bytes, highest byte first, in the first
+			// _length - 1 bytes that ToBcdDecimal reads. Example: 3.00 (precision 3, length 3)
+			// gives bytes 1 and 44.
+			for(int iByte = _length - 2; iByte >= 0; iByte--)
 			{
 				intermediateResult	= (System.Int64)(magnitude % 256);
 				_value[iByte]		= (byte)intermediateResult;
@@ -713,14 +718,19 @@ namespace Sybase.Data.AseClient
 							tempValue[resvalue_i++] = valueMantissa[origValue_i++];
 
 						int flooringPos	= rescalc - sizeToMove;
-						// Only negative values (_sign 1) are adjusted, and RoundValue adds one to
-						// the last digit. Non-negative values are truncated only.
-						if (this._sign == 0x01)
+						// Only negative values (_sign 1) with a nonzero dropped digit are adjusted:
+						// RoundValue adds one to the last kept digit, and with no digit kept the
+						// result is 1. The dropped digits are the last sizeToMove of the
+						// neededLength digits. Other values are truncated only.
+						if (this._sign == 0x01 && Array.FindIndex(valueMantissa, neededLength - sizeToMove, sizeToMove, dropped => dropped != 0) >= 0)
 						{
-							RoundValue(valueMantissa, tempValue, 
-								flooringPos, 
-								resvalue_i - 1,
-								mathFunction);
+							if (flooringPos > 0)
+								RoundValue(valueMantissa, tempValue, 
+									flooringPos, 
+									resvalue_i - 1,
+									mathFunction);
+							else
+								tempValue[resvalue_i - 1] = 1;
 						}
 						break;
 					default:
@@ -776,8 +786,8 @@ namespace Sybase.Data.AseClient
 
 		public static AseDecimal Floor(AseDecimal n)
 		{
-			// Scale 0 keeps whole digits only. Negative values are moved one unit down in
-			// magnitude terms by the floor branch.
+			// Scale 0 keeps whole digits only. Negative values with a fraction are moved one unit
+			// down in magnitude terms by the floor branch.
 			return n.ToBcdDecimal(n._precision, 0, MathFunctions.NUME_FLOOR).ToAseDecimal();
 		}
 
