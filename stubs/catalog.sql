@@ -53,7 +53,7 @@ BEGIN
       WHEN DATA_TYPE = 'decimal' THEN 1 + CEIL(NUMERIC_PRECISION * LOG2(10) / 8)
       WHEN CHARACTER_MAXIMUM_LENGTH IS NOT NULL THEN CHARACTER_MAXIMUM_LENGTH ELSE 4 END AS size,
     IFNULL(NUMERIC_PRECISION, 0) AS prec, IFNULL(NUMERIC_SCALE, 0) AS scale,
-    IS_NULLABLE = 'YES' AND DATA_TYPE <> 'bit' AS nullable, NULL AS default_value,
+    IS_NULLABLE = 'YES' AND DATA_TYPE <> 'bit' AS nullable, NULLIF(COLUMN_DEFAULT, 'NULL') AS default_value,
     EXTRA LIKE '%auto_increment%' AS is_identity, 0 AS lock_flag
   FROM information_schema.COLUMNS
   WHERE TABLE_SCHEMA = COALESCE(p_catalog, DATABASE()) AND TABLE_NAME = p_table

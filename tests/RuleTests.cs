@@ -71,18 +71,21 @@ namespace Sybase.Data.AseClient.Tests
                 string columns = "";
                 for (int i = 1; i <= 8; i++)
                 {
-                    columns += "b" + i + " bit not null, ";
+                    columns += "b" + i + " bit not null" + (i == 1 ? " default 1, " : ", ");
                     rows.Columns.Add("b" + i, typeof(bool));
                 }
                 rows.Columns.Add("c", typeof(string));
                 rows.Columns.Add("bin", typeof(byte[]));
                 rows.Columns.Add("tail", typeof(int));
+                rows.Columns.Add("d", typeof(double));
                 // Eight bit columns share one byte; a short value must not shorten the next row's
-                // value, and an empty char takes the width of one space.
-                rows.Rows.Add(true, false, true, false, false, false, false, true, "ab", new byte[] { 1, 2 }, 7);
-                rows.Rows.Add(false, false, false, false, false, false, false, false, "xyz12", new byte[] { 1, 2, 3, 4 }, 8);
-                rows.Rows.Add(true, true, true, true, true, true, true, true, "", new byte[] { 9 }, 9);
-                new AseCommand("create table " + table + " (" + columns + "c char(5) not null, bin binary(4) not null, tail int not null)", connection).ExecuteNonQuery();
+                // value, and an empty char takes the width of one space. A row's bit replaces the
+                // default, a bit column left out takes its default in every row, and a double goes
+                // into a decimal column.
+                rows.Rows.Add(true, false, true, false, false, false, false, true, "ab", new byte[] { 1, 2 }, 7, 1.5);
+                rows.Rows.Add(false, false, false, false, false, false, false, false, "xyz12", new byte[] { 1, 2, 3, 4 }, 8, -2.25);
+                rows.Rows.Add(true, true, true, true, true, true, true, true, "", new byte[] { 9 }, 9, 0.0);
+                new AseCommand("create table " + table + " (" + columns + "c char(5) not null, bin binary(4) not null, tail int not null, d decimal(6,2) not null, b9 bit not null default 1)", connection).ExecuteNonQuery();
                 try
                 {
                     using (AseBulkCopy bulk = new AseBulkCopy(connection, AseBulkCopyOptions.EnableBulkLoad_1, null))
@@ -91,14 +94,14 @@ namespace Sybase.Data.AseClient.Tests
                         bulk.WriteToServer(rows);
                     }
                     string result = "";
-                    using (AseDataReader reader = new AseCommand("select concat(b1+0, b2+0, b3+0, b4+0, b5+0, b6+0, b7+0, b8+0, ' ', c, ' ', hex(bin), ' ', tail) from " + table + " order by tail", connection).ExecuteReader())
+                    using (AseDataReader reader = new AseCommand("select concat(b1+0, b2+0, b3+0, b4+0, b5+0, b6+0, b7+0, b8+0, ' ', c,  ' ', hex(bin), ' ', tail, ' ', d, ' ', b9+0) from " + table + " order by tail", connection).ExecuteReader())
                     {
                         while (reader.Read())
                         {
                             result += reader.GetString(0) + ";";
                         }
                     }
-                    Assert.Equal("10100001 ab 01020000 7;00000000 xyz12 01020304 8;11111111  09000000 9;", result);
+                    Assert.Equal("10100001 ab 01020000 7 1.50 1;00000000 xyz12 01020304 8 -2.25 1;11111111  09000000 9 0.00 1;", result);
                 }
                 finally
                 {

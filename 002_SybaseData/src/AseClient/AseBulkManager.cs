@@ -38,6 +38,7 @@ namespace Sybase.Data.AseClient
         private int _bytesForBits=0;
         private int _cntBytes=0;      
         private double[] _BitV = null;
+        private double[] _defaultBitV = null;
 
         protected bool _isBatchError = false;
 
@@ -140,18 +141,23 @@ namespace Sybase.Data.AseClient
                 // _countBits is reused from here on as the per-row bit cursor in SetBitData, so it
                 // must start at zero.
                 _countBits = 0;
-                // Bit defaults could not be packed in InitFmtData because _BitV did not exist yet.
+                // Bit defaults could not be packed in InitFmtData because _BitV did not exist yet. A
+                // bit column without a default packs 0.
                 if (_defaultBits) 
                 {
                     for (int i =0;i <_ColumnsCount;i++)
                     {
                         if (_TdsBulkData[i].cType == AseDbType.Bit)
                         {
-                            SetBitData(_TdsBulkData[i].Data);
+                            SetBitData(_TdsBulkData[i].Data ?? false);
                         }
                     }
                     _defaultBits = false;
+                    // Each row starts from the packed defaults, with the cursor at the first bit.
+                    _countBits = 0;
+                    _cntBytes = 0;
                 }
+                _defaultBitV = (double[])_BitV.Clone();
             } 		
         }
         internal void InitFmtData(AseDbType type, bool isNull, bool isAutoincrement,long len, int Precision, int Scale, int i, string val, int DateTimeLen,string columnName)
@@ -587,7 +593,8 @@ namespace Sybase.Data.AseClient
 
         /// <summary>
         /// Packs one bit column into _BitV, low bit first, eight columns per byte. For example, a
-        /// true third bit adds 4 to its byte. Bits past _bytesForBits are counted but not stored.
+        /// true third bit sets 4 in its byte, in place of the default packed there. Bits past
+        /// _bytesForBits are counted but not stored.
         /// Bit columns must be set in column order.
         /// </summary>
         private void SetBitData(object val)
@@ -603,7 +610,7 @@ namespace Sybase.Data.AseClient
             if((_BitV != null) &&
                (_cntBytes<_bytesForBits))
             {
-                _BitV[_cntBytes] += (data * (Math.Pow(2, _countBits)));
+                _BitV[_cntBytes] += ((data - (((int)_BitV[_cntBytes] >> _countBits) & 1)) * (Math.Pow(2, _countBits)));
             }
             _countBits ++;
             if(_countBits > 7)
@@ -649,7 +656,8 @@ namespace Sybase.Data.AseClient
                         _TdsBulkData[i].Data = null;
                         return;
                     }
-                    MTNumeric mt = new MTNumeric((decimal)val, _TdsBulkData[i].Precision, _TdsBulkData[i].Scale, _TdsBulkData[i].cType);
+                    // A value of another type was converted to MTNumeric by ConvertObject already.
+                    MTNumeric mt = val is MTNumeric ? (MTNumeric)val : new MTNumeric((decimal)val, _TdsBulkData[i].Precision, _TdsBulkData[i].Scale, _TdsBulkData[i].cType);
                     _TdsBulkData[i].Data = mt;
                 }
             }
@@ -997,8 +1005,8 @@ namespace Sybase.Data.AseClient
         }     
      
         /// <summary>
-        /// Runs after every row, even a failed one. Data returns to the column defaults, so columns
-        /// that the next row leaves unset take their default values.
+        /// Runs after every row, even a failed one. Data and the bit bytes return to the column
+        /// defaults, so columns that the next row leaves unset take their default values.
         /// </summary>
         private void Reset()
         {
@@ -1012,7 +1020,7 @@ namespace Sybase.Data.AseClient
             _endnulls = 0;
             for (int i =0;i<_bytesForBits;i++)
             {
-                _BitV[i] = 0;
+                _BitV[i] = _defaultBitV[i];
             }
             _countBits = 0;
             _cntBytes =0;
