@@ -40,6 +40,8 @@ namespace Sybase.Data.AseClient1
 		private int _numOfTdsCols = UninitializedNumericField;
         internal static int UninitializedNumericField = -1;
 		private DataInputStreamBuffer _inputStream;
+		// The first result's meta type, for a stream built on a later result.
+		private int _metaType;
 		private bool _hasNextRow = true;
 		private int _numOfRowsFetched = 0;
 		internal RowManager _rowManager;
@@ -76,6 +78,7 @@ namespace Sybase.Data.AseClient1
 									out isNeedInitReader,
 									out rmtType);
 			CheckResult(res);
+			_metaType = metaType;
 			// With no result handle, Read returns false without touching the stream.
 			if (_ursHandle == IntPtr.Zero) {
 				_bNoResultSet = true;
@@ -1068,7 +1071,14 @@ namespace Sybase.Data.AseClient1
 				_bNoResultSet = false;
 			}
 			if (!_bNoResultSet) {
-				_inputStream.SetResultSetHandle(_ursHandle);
+				// Where no earlier result had rows format, the stream is built here, and the
+				// result's PDU is loaded.
+				if ( _inputStream == null ) {
+					_inputStream = new DataInputStreamBuffer(_ursHandle, _command, _metaType, isNeedInitReader);
+					bInitRS = false;
+				} else {
+					_inputStream.SetResultSetHandle(_ursHandle);
+				}
 				// When the native layer asks for no reader init, the PDU is re-read. Otherwise it
 				// has already placed the stream at curPos_RC.
 				if (!bInitRS) { //re-read PDU

@@ -140,10 +140,14 @@ namespace Sybase.Data.AseClient1
         private DataRow[] _rowMetaData;
 
         /// <summary>
-        /// Byte stream over the result-set handle. It is created for the first result set and
-        /// re-pointed at each later one.
+        /// Byte stream over the result-set handle. It is created for the first result set with
+        /// rows format and re-pointed at each later one.
         /// </summary>
         private DataInputStreamBuffer _inputStream;
+        /// <summary>
+        /// The PDU buffer size the first result reported, for a stream built on a later result.
+        /// </summary>
+        private int _ursSize;
         /// <summary>
         /// Rows counted since the last end-of-rows check. The count is passed to RS_EndHasNext and
         /// reset there, and also whenever a new rows format is read.
@@ -237,6 +241,7 @@ namespace Sybase.Data.AseClient1
             // Throws for error codes; informational codes raise the connection's info event and
             // execution continues.
             CheckResult(retCode);
+            _ursSize = ursSize;
 
             // A zero handle means the statement produced no rows format, so no stream or metadata
             // is set up and Read returns false.
@@ -2225,7 +2230,17 @@ namespace Sybase.Data.AseClient1
 
             if (_bNoResultSet == false)
             {
-                _inputStream.SetResultSetHandle(_ursHandle);
+                // Where no earlier result had rows format, the stream is built here, and the
+                // result's first PDU is loaded.
+                if (_inputStream == null)
+                {
+                    _inputStream = new DataInputStreamBuffer(_ursHandle, _command, _ursSize, _ursSize);
+                    staysInLoadedPdu = false;
+                }
+                else
+                {
+                    _inputStream.SetResultSetHandle(_ursHandle);
+                }
 
                 if (staysInLoadedPdu == false)
                 {
