@@ -197,6 +197,35 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal(2, adapter.Update(table));
             Assert.Equal("changed", Scalar("select name from " + _table + " where id = 1"));
             Assert.Equal("five", Scalar("select name from " + _table + " where id = 5"));
+            // The keys of a table in another database are looked up there, on an open or a closed
+            // connection, which is left as it was; a key column missing from the select list gives
+            // no key, on every call.
+            Execute("create table asetest2." + _table + " (a int not null, b int not null, name varchar(10), primary key (a, b))");
+            try
+            {
+                foreach (AseConnection connection in new[] { _connection, new AseConnection(ConnectionString + ";Pooling=false") })
+                {
+                    ConnectionState state = connection.State;
+                    Func<string, AseCommandBuilder> builderFor = columns =>
+                    {
+                        AseCommandBuilder other = new AseCommandBuilder();
+                        other.DataAdapter = new AseDataAdapter();
+                        other.DataAdapter.SelectCommand = new AseCommand("select " + columns + " from asetest2." + _table, connection);
+                        return other;
+                    };
+                    Assert.EndsWith("WHERE ( a = @p4 ) AND ( b = @p5 )", builderFor("a, b, name").GetUpdateCommand().CommandText);
+                    Assert.Equal(state, connection.State);
+                    AseCommandBuilder partial = builderFor("a, name");
+                    Assert.Throws<MissingPrimaryKeyException>(() => partial.GetUpdateCommand());
+                    Assert.Throws<MissingPrimaryKeyException>(() => partial.GetUpdateCommand());
+                    Assert.Equal(state, connection.State);
+                }
+                Assert.Equal("asetest", _connection.Database);
+            }
+            finally
+            {
+                Execute("drop table asetest2." + _table);
+            }
         }
     }
 }

@@ -21,6 +21,8 @@ setup
 mariadb -e "CREATE DATABASE IF NOT EXISTS asetest2;
 GRANT ALL ON asetest2.* TO 'ase'@'localhost';
 GRANT ALL ON asetest2.* TO 'ase'@'127.0.0.1';"
+# The server's catalog procedures are there in every database, so a lookup after "use asetest2" finds them too.
+mariadb asetest2 < "$(dirname "$0")/../stubs/catalog.sql"
 sec=/run/mysqld/mysqld-secondary.sock
 if ! mariadb-admin --socket=$sec ping >/dev/null 2>&1; then
   [ -d /var/lib/mysql-secondary/mysql ] || mariadb-install-db --user=mysql --datadir=/var/lib/mysql-secondary >/dev/null

@@ -766,7 +766,7 @@ namespace Sybase.Data.AseClient1
 						closenow = true;
 					}
 		
-					usecmd.ExecuteReader();
+					usecmd.ExecuteNonQuery();
 					if( closenow )
 						usecmd.Connection.Close();
 				}
@@ -807,7 +807,15 @@ namespace Sybase.Data.AseClient1
 			string tablename = GetBaseTableName();
 			string catalogname = GetBaseCatalogName();
 			string cscatalogname=DataAdapter.SelectCommand.Connection.Database;
-			// Switches to the table's database for the catalog lookup, then switches back below.
+			// A closed connection is opened here and closed at the end, so the switch to the
+			// table's database holds for the catalog lookup; it is switched back below.
+			bool closenow=false;
+
+			if( _adapter.SelectCommand.Connection.State == ConnectionState.Closed ) 
+			{
+				_adapter.SelectCommand.Connection.Open();
+				closenow = true;
+			}
 			if(  catalogname != null && catalogname.CompareTo(cscatalogname)!= 0 ) 
 				ChangeDb(catalogname);
 
@@ -817,14 +825,6 @@ namespace Sybase.Data.AseClient1
 			{
 				try 
 				{
-					bool closenow=false;
-
-					if( specialColumnsCmd.Connection.State == ConnectionState.Closed ) 
-					{
-						specialColumnsCmd.Connection.Open();
-						closenow = true;
-					}
-	
 					Sybase.Data.AseClient.AseDataReader reader = specialColumnsCmd.ExecuteReader();
 				
 					while (reader.Read()) 
@@ -832,15 +832,15 @@ namespace Sybase.Data.AseClient1
 						string colname = reader.GetString(1);
 						int col = this.GetColumnIndex(colname);
 						// If a key column isn't in the select list, rows can't be matched, so the
-						// method reports no key.
+						// method reports no key: the keys found so far are dropped.
 						if (col == -1) 
 						{
-							return false;
+							_keyColumns.Clear();
+							break;
 						}
 						_keyColumns.Add(col);
 					}
-					if( closenow )
-						specialColumnsCmd.Connection.Close();
+					reader.Close();
 				}
 				catch (Exception e ) 
 				{
@@ -852,6 +852,8 @@ namespace Sybase.Data.AseClient1
 			
 			if(  catalogname != null && catalogname.CompareTo(cscatalogname)!= 0 ) 
 				ChangeDb(cscatalogname);
+			if( closenow )
+				_adapter.SelectCommand.Connection.Close();
 			
 			if (_keyColumns.Count > 0) 
 			{
