@@ -1,8 +1,9 @@
 /*
  * Defines a code-access permission for the client and an attribute that builds it declaratively,
  * both resting on the DBDataPermission machinery. The attribute's CreatePermission turns the
- * Unrestricted flag into a PermissionState and carries AllowBlankPassword across. CreateInstance
- * supplies empty instances of the permission type to the base class.
+ * Unrestricted flag into a PermissionState, adds the connection string and key restrictions to a
+ * restricted one, and carries AllowBlankPassword across. CreateInstance supplies empty instances of
+ * the permission type to the base class.
  */
 using System;
 using System.Data.Common;
@@ -72,7 +73,7 @@ namespace Sybase.Data.AseClient1
         {
             AseClientPermission perm;
             // Unrestricted true gives a permission that grants everything; otherwise it starts
-            // empty.
+            // empty, and the attribute's connection string and key restrictions are added to it.
             if (this.Unrestricted)
             {
                 perm = new AseClientPermission(PermissionState.Unrestricted);
@@ -80,9 +81,9 @@ namespace Sybase.Data.AseClient1
             else
             {
                 perm = new AseClientPermission(PermissionState.None);
+                perm.Add(this.ConnectionString, this.KeyRestrictions, this.KeyRestrictionBehavior);
             }
-            // Only AllowBlankPassword is taken from the attribute; this method transfers no other
-            // attribute settings to the permission.
+            // AllowBlankPassword is taken from the attribute in both branches.
             perm.AllowBlankPassword = base.AllowBlankPassword;
             return perm;
         }

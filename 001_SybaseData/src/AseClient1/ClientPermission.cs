@@ -39,11 +39,14 @@ namespace Sybase.Data.AseClient1
 			AseClientPermission perm = null;
 
 			// Unrestricted grants every connection; otherwise the permission starts with no
-			// access.
+			// access, and the attribute's connection string and key restrictions are added to it.
 			if (this.Unrestricted)
 				perm = new AseClientPermission (PermissionState.Unrestricted);
 			else
+			{
 				perm = new AseClientPermission (PermissionState.None);
+				perm.Add (this.ConnectionString, this.KeyRestrictions, this.KeyRestrictionBehavior);
+			}
 
 			// Copied in both branches, so the blank-password setting holds even when unrestricted.
 			perm.AllowBlankPassword = this.AllowBlankPassword;
