@@ -24,6 +24,8 @@ namespace Sybase.Data.AseClient.Tests
             Assert.Equal("-124", AseDecimal.Floor(value).ToString());
             Assert.Equal("-5", AseDecimal.Floor(AseDecimal.Parse("-5.00")).ToString());
             Assert.Equal("-1", AseDecimal.Floor(AseDecimal.Parse("-0.50")).ToString());
+            // A value with fewer digits than its precision keeps its digits in place.
+            Assert.Equal("5.3", AseDecimal.Round(AseDecimal.Parse("5.25").ToAseDecimal(10, 2), 1).ToString());
             // The point stays the decimal point under a culture that writes a comma.
             System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");

@@ -663,6 +663,10 @@ namespace Sybase.Data.AseClient
 				inputPrecision = (Int16)resultLength; 
 				rescalc++;
 			}
+			// The digits stand right-aligned in the neededLength slots with zeros in front, so all
+			// neededLength slots are the digit string that the scale change below works on.
+			int significantDigits = rescalc;
+			rescalc = (Int16)neededLength;
 
 			// This is the change in scale. A negative value drops trailing digits: scale 4 to
 			// scale 2 gives -2. A positive value appends zeros: scale 2 to scale 5 gives 3.
@@ -747,9 +751,9 @@ namespace Sybase.Data.AseClient
 				***************************************************************/
 				Int32	resscale;
 				resscale		= sizeToMove + rescalc;
-				// Appending sizeToMove zeros must still fit in outputPrecision digits, or the
-				// conversion fails with an overflow.
-				if (resscale > outputPrecision)
+				// The significant digits with sizeToMove zeros appended must still fit in
+				// outputPrecision digits, or the conversion fails with an overflow.
+				if (sizeToMove + significantDigits > outputPrecision)
 				{
 					throw new AseException(DriverMsgNumber.ERR_DATA_OVERFLOW);
 
@@ -770,13 +774,15 @@ namespace Sybase.Data.AseClient
 			}
 
 			i = 0;
-			short k = 0;
+			// The digit string, rescalc digits long or resscale once zeros are appended, is OR-ed
+			// into the output buffer right-aligned in outputPrecision digits.
+			int digitCount = (outputScale > _scale) ? outputScale - _scale + rescalc : rescalc;
+			int k = outputPrecision - digitCount;
 
-			// Exactly outputPrecision digits are OR-ed into the output buffer, including any zero
-			// slots left in valueMantissa.
-			while (i < outputPrecision)
+			while (i < digitCount)
 			{
-				bcdValue[k] |= valueMantissa[i];
+				if (k >= 0)
+					bcdValue[k] |= valueMantissa[i];
 				i++;
 				k++;
 			}
