@@ -724,9 +724,9 @@ namespace Sybase.Data.AseClient
 						int flooringPos	= rescalc - sizeToMove;
 						// Only negative values (_sign 1) with a nonzero dropped digit are adjusted:
 						// RoundValue adds one to the last kept digit, and with no digit kept the
-						// result is 1. The dropped digits are the last sizeToMove of the
-						// neededLength digits. Other values are truncated only.
-						if (this._sign == 0x01 && Array.FindIndex(valueMantissa, neededLength - sizeToMove, sizeToMove, dropped => dropped != 0) >= 0)
+						// result is 1. The dropped digits are the sizeToMove from flooringPos on.
+						// Other values are truncated only.
+						if (this._sign == 0x01 && Array.FindIndex(valueMantissa, flooringPos, sizeToMove, dropped => dropped != 0) >= 0)
 						{
 							if (flooringPos > 0)
 								RoundValue(valueMantissa, tempValue, 
